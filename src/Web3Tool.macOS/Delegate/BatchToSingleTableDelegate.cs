@@ -1,0 +1,10 @@
+using System;
+namespace Web3Tool.Delegate
+{
+    public class BatchToSingleTableDelegate
+    {
+        public BatchToSingleTableDelegate()
+        {
+        }
+    }
+}

@@ -1,0 +1,255 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+namespace Web3Tool.FunClass
+{
+    public class FileHelper
+    {
+        public static void FileWriterLine(string fileName, string line)
+        {
+            try
+            {
+                FileStream f = new FileStream(fileName, FileMode.Append, FileAccess.Write);
+                StreamWriter m_streamWriter = new StreamWriter(f);
+                m_streamWriter.WriteLine(line);
+                m_streamWriter.Flush();
+                m_streamWriter.Close();
+
+            } catch(Exception ee)
+            {
+                Console.WriteLine(ee.Message, ee.InnerException);
+            }
+        }
+
+
+        public static void WriterSerialize(string fileName, object ob)
+        {
+
+            FileStream fileStream1 = new FileStream(fileName, FileMode.Create);
+            BinaryFormatter binaryFormatter = new BinaryFormatter();
+            binaryFormatter.Serialize(fileStream1, ob);
+            fileStream1.Close();
+
+
+
+        }
+
+        public static void WriterVersionData(string fileName, string version)
+        {
+            FileStream f = new FileStream(fileName, FileMode.Create);
+            StreamWriter m_streamWriter = new StreamWriter(f);
+            m_streamWriter.Write(version);
+            m_streamWriter.Close();
+
+        }
+
+        public static object ReadSerialize(string fileName)
+        {
+
+            FileStream fileStream1 = new FileStream(fileName, FileMode.Open);
+            if (fileStream1.Length > 0)
+            {
+                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                object ob = binaryFormatter.Deserialize(fileStream1);
+                fileStream1.Close();
+                return ob;
+            }
+            fileStream1.Close();
+            return null;
+
+
+        }
+
+        public static void WriteLog(string path, string line)
+        {
+            try
+            {
+                path = path + "\\log";
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
+                string timeStr = System.DateTime.Now.ToString("yyyy-MM-dd");
+                FileHelper.FileWriterLine(path + "\\" + timeStr + "_CoinFuture.log", "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
+            }
+            catch (Exception e)
+            {
+            }
+
+
+
+        }
+
+
+
+        public static void WriteLog(string path, string name, string line)
+        {
+            try
+            {
+                path = path + "\\log";
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
+                string timeStr = System.DateTime.Now.ToString("yyyy-MM-dd");
+                FileHelper.FileWriterLine(path + "\\" + timeStr + "_" + name + ".log", "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
+            }
+            catch (Exception e)
+            {
+            }
+        }
+
+
+        public static void WriteAirDrop(string path, string line)
+        {
+
+            path = path + "\\AirDrop";
+
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
+            FileHelper.FileWriterLine(path + "\\" + timeStr + "_AirDrop.txt", "" + line);
+
+        }
+
+
+        public static void WriteAddLiquidity(string path, string line)
+        {
+
+            path = path + "\\AddLiquidity";
+
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
+            FileHelper.FileWriterLine(path + "\\" + timeStr + "_AddLiquidity.txt", "" + line);
+
+
+
+
+        }
+
+
+        public static void WriteAddInput(string path, string line)
+        {
+
+            path = path + "\\Input";
+
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
+            FileHelper.FileWriterLine(path + "\\" + timeStr + "_Input.txt", "" + line);
+
+        }
+
+        public static void WriteAddSignature(string path, string line)
+        {
+
+            path = path + "\\Signature";
+
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
+            FileHelper.FileWriterLine(path + "\\" + timeStr + "_Signature.txt", "" + line);
+
+        }
+
+
+        public static void WriteAddClipSwap(string path, string line)
+        {
+
+            path = path + "\\ClipSwap";
+
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
+            FileHelper.FileWriterLine(path + "\\" + timeStr + "_ClipSwap.txt", "" + line);
+
+        }
+
+        public static void DeleteFolder(string dir)
+        {
+            try
+            {
+                if (Directory.Exists(dir)) //如果存在这个文件夹删除之 
+                {
+                    foreach (string d in Directory.GetFileSystemEntries(dir))
+                    {
+                        if (File.Exists(d))
+                        {
+                            File.Delete(d);//直接删除其中的文件  
+                        }
+                        else
+                        {
+                            DeleteFolder(d);////递归删除子文件夹
+                        }
+                    }
+                    Directory.Delete(dir);
+                }
+            }
+            catch (Exception E)
+            {
+            }
+
+
+        }
+
+
+        public static void CopyDireToDire(string sourceDire, string destDire, string backupsDire = null)
+        {
+            if (Directory.Exists(sourceDire) && Directory.Exists(destDire))
+            {
+
+                DirectoryInfo dir = new DirectoryInfo(sourceDire);
+                FileInfo[] files = dir.GetFiles();
+                // 参数依次是：拷出来的路径，拷进去的路径
+                //  copy
+                foreach (FileInfo f in files)
+                {
+                    string foldPath = f.FullName;
+                    string toPath = foldPath.Replace(sourceDire, destDire);
+                    if (backupsDire != null)
+                    {
+                        if (File.Exists(toPath))
+                        {
+                            //先备份原文件
+                            Directory.CreateDirectory(backupsDire);
+                            string toPath1 = toPath.Replace(destDire, backupsDire);
+                            File.Copy(toPath, toPath1, true);
+                        }
+
+                    }
+                    File.Copy(foldPath, toPath, true);//直接覆盖
+
+                }
+
+                //  如果有子文件夹 递归复制
+                DirectoryInfo[] secondDir = dir.GetDirectories();
+                foreach (DirectoryInfo d in secondDir)
+                {
+                    string path = d.FullName;
+                    string toPath = path.Replace(sourceDire, destDire);
+                    string toPath2 = null;
+                    if (backupsDire != null)
+                    {
+                        toPath2 = path.Replace(sourceDire, backupsDire);
+                    }
+
+                    Directory.CreateDirectory(toPath);
+                    CopyDireToDire(path, toPath, toPath2);
+                }
+
+            }
+
+        }
+    }
+}
