@@ -7,7 +7,6 @@ using AppKit;
 using Mono.Data.Sqlite;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
-using Web3Tool.Application;
 using Web3Tool.DataModel;
 using Web3Tool.Sqlite;
 using Web3Tool.FunClass;
@@ -16,8 +15,6 @@ using Web3Tool.Web3Ext;
 using Web3Tool.Enum;
 using Web3Tool.Delegate;
 using Web3Tool.DataSource;
-using Web3Tool.Web3Ext.Erc20;
-using Web3Tool.Web3Ext.Erc721;
 
 namespace Web3Tool.Win
 {

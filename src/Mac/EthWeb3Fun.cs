@@ -13,7 +13,6 @@ using Nethereum.JsonRpc.Client;
 using Nethereum.RPC.Eth.DTOs;
 using Nethereum.Hex.HexTypes;
 using Web3Tool.DataModel;
-using Web3Tool.Const;
 using Web3Tool.FunClass;
 using Nethereum.Util;
 using Nethereum.JsonRpc.Client;

@@ -4,7 +4,6 @@ using System.Numerics;
 using Mono.Data.Sqlite;
 using System.Data;
 using Nethereum.Util;
-using Web3Tool.Help;
 using Web3Tool.Sqlite;
 using Foundation;
 using AppKit;
@@ -276,7 +275,7 @@ namespace Web3Tool.DataModel
         {
             get
             {
-                return chainArray.Count;
+                return (nint)chainArray.Count;
             }
         }
 

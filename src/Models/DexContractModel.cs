@@ -3,7 +3,6 @@ using System.Linq;
 using Mono.Data.Sqlite;
 using System.Data;
 using Nethereum.Util;
-using Web3Tool.Help;
 using Web3Tool.Sqlite;
 using Foundation;
 using AppKit;

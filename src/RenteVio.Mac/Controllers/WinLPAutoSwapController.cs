@@ -6,13 +6,11 @@ using AppKit;
 using Foundation;
 using Mono.Data.Sqlite;
 using Web3Tool.Enum;
-using Web3Tool.Controls;
 using Web3Tool.Delegate;
 using Web3Tool.UIThread;
 using Web3Tool.DataModel;
 using Web3Tool.DataSource;
 using Web3Tool.FunClass;
-using Web3Tool.ExtensionClass;
 
 namespace Web3Tool.Win
 {

@@ -827,7 +827,7 @@ namespace Web3Tool.UIThread
             {
                 chainResult.SetBidType(ChainAcquisitionType.SendEth);
                 batchTransferByContractDelegate(BatchTransferType.BatchTransfer, chainResult);
-                chainResult = EthWeb3Fun.sendEth(chainModel, accountModel, contractModel, multiContract, values, 0, accounts, amounts, nonce);
+                chainResult = EthWeb3Fun.sendEth(chainModel, accountModel, contractModel, multiContract, values, 0, accounts, amounts, nonce, 0);
 
                 batchTransferByContractDelegate(BatchTransferType.BatchTransfer, chainResult);
             }

@@ -3,12 +3,10 @@ using System;
 using Foundation;
 using AppKit;
 using Web3Tool.DataModel;
-using Web3Tool.UtilClass;
 using Web3Tool.FunClass;
 using Nethereum.Web3;
 using System.Linq;
 using CoreGraphics;
-using Web3Tool.Coin;
 
 namespace Web3Tool.Win
 {

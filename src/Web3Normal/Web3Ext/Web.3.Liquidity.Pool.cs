@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Numerics;
 using Web3Tool.DataModel;
 using Web3Tool.Enum;
-using Web3Tool.EthUI;
 
 namespace Web3Tool.Web3Ext
 {
@@ -222,9 +221,9 @@ namespace Web3Tool.Web3Ext
 
                 {
 
-                    var functionInput = new Nethereum.RPC.Eth.DTOs.TransactionInput("", new HexTypes.HexBigInteger(gasNumber), accountEntity.Address);
-                    functionInput.Value = new HexTypes.HexBigInteger(0);
-                    functionInput.GasPrice = new HexTypes.HexBigInteger(gasPrice);
+                    var functionInput = new Nethereum.RPC.Eth.DTOs.TransactionInput("", new HexBigInteger(gasNumber), accountEntity.Address);
+                    functionInput.Value = new HexBigInteger(0);
+                    functionInput.GasPrice = new HexBigInteger(gasPrice);
 
                     var transaction = contractHandler.GetFunction("swapExactTokensForTokens").SendTransactionAsync(functionInput, amountIn, amountOutMin, swapEntity.Path, swapEntity.To, swapEntity.Deadline);
                     transaction.Wait();
@@ -376,7 +375,7 @@ namespace Web3Tool.Web3Ext
                 gasNumber = gasNumber + (gasNumber * 20 / 100);
 
                 //交易前检查账户余额是否足够
-                var functionInput = new Nethereum.RPC.Eth.DTOs.TransactionInput("", new HexTypes.HexBigInteger(gasNumber), accountEntity.Address);
+                var functionInput = new Nethereum.RPC.Eth.DTOs.TransactionInput("", new HexBigInteger(gasNumber), accountEntity.Address);
                 functionInput.To = routerContract.Address;
 
                 if (swapEntity.Balance > 0)
@@ -389,22 +388,22 @@ namespace Web3Tool.Web3Ext
                         result.State = -100;
                         return result;
                     }
-                    functionInput.Value = new HexTypes.HexBigInteger(amountIn - gasAmount );
+                    functionInput.Value = new HexBigInteger(amountIn - gasAmount );
                 }
                 else
                 {
                     //计算兑换的ETH数量
                     
-                    functionInput.Value = new HexTypes.HexBigInteger(amountIn );
+                    functionInput.Value = new HexBigInteger(amountIn );
                 }
 
                 var functionInput1 = new Nethereum.RPC.Eth.DTOs.TransactionInput
                 {
                     Data = "",
-                    Gas = new HexTypes.HexBigInteger(gasNumber),
+                    Gas = new HexBigInteger(gasNumber),
                     From = accountEntity.Address,
-                    Value = new HexTypes.HexBigInteger(amountIn),
-                    GasPrice = new HexTypes.HexBigInteger(gasPrice),
+                    Value = new HexBigInteger(amountIn),
+                    GasPrice = new HexBigInteger(gasPrice),
                 };
 
                 var transaction = contractHandler.GetFunction("swapExactETHForTokens").SendTransactionAsync(functionInput1, amountOutMin, swapEntity.Path, swapEntity.To, swapEntity.Deadline);
@@ -556,10 +555,10 @@ namespace Web3Tool.Web3Ext
                 var functionInput = new Nethereum.RPC.Eth.DTOs.TransactionInput
                 {
                     Data = "",
-                    Gas = new HexTypes.HexBigInteger(gasNumber),
+                    Gas = new HexBigInteger(gasNumber),
                     From = accountEntity.Address,
-                    Value = new HexTypes.HexBigInteger(0),
-                    GasPrice = new HexTypes.HexBigInteger(gasPrice),
+                    Value = new HexBigInteger(0),
+                    GasPrice = new HexBigInteger(gasPrice),
                 };
 
 

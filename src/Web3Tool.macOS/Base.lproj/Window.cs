@@ -6,10 +6,7 @@ namespace Web3Tool.Base.lproj {
     using Web3Tool.Enum;
     using Web3Tool.Delegate;
     using ObjCRuntime;
-    using Outlet = Foundation.OutletAttribute;
-    using Action = Foundation.ActionAttribute;
 
-    using Web3Tool.Base.Web3;
     using Nethereum.Web3.Accounts;
     using System;
     using System.Threading;

@@ -22,6 +22,8 @@ namespace Web3Tool.FunClass
 
         public static decimal appoveMax = 18000000000000000000m;
         public static BigInteger gWeiUnit = 1000000000;
+        public const int swapExactTokensForTokens = 0; //LPPutUpModel.SwapType: 代币换代币
+        public const int swapExactEthForTokens = 1; //LPPutUpModel.SwapType: 平台币换代币
 
 
 

@@ -45,10 +45,7 @@ namespace Web3Tool.Sqlite {
             }
             SqliteConnection sqliteConnection = new SqliteConnection("Data Source=" + databasePath);
             if (!isExists) {
-                string[] executeSqlArr = new string[]{"CREATE TABLE People" +
-                " (ID TEXT, Name TEXT, Occupation TEXT, isManager BOOLEAN, ManagerID TEXT)"
-
-                    };
+                string[] executeSqlArr = CreateTableSql(fileName);
                 sqliteConnection.Open();
                 foreach (string executeSql in executeSqlArr) {
                     using (SqliteCommand sqliteCommand = sqliteConnection.CreateCommand()) {
@@ -61,6 +58,38 @@ namespace Web3Tool.Sqlite {
 
             }
             return sqliteConnection;
+        }
+
+        const string ChainColumns = "(Id TEXT DEFAULT '', Name TEXT DEFAULT '', Url TEXT DEFAULT '', NetworkId TEXT DEFAULT '', ChainExplorer TEXT DEFAULT '', Remark TEXT DEFAULT '', CreateTime TEXT DEFAULT '', TokenCode TEXT DEFAULT '', ApiUrl TEXT DEFAULT ''";
+        const string ContractTable = "CREATE TABLE Contract (Id TEXT DEFAULT '', Name TEXT DEFAULT '', Address TEXT DEFAULT '', NetworkId TEXT DEFAULT '', UnitDecimal TEXT DEFAULT '18', Remark TEXT DEFAULT '', CreateTime TEXT DEFAULT '', ABI TEXT DEFAULT '', Type TEXT DEFAULT '', TokenCode TEXT DEFAULT '')";
+
+        /// <summary>
+        /// 新数据库文件的表和 ABI 种子数据
+        /// </summary>
+        static string[] CreateTableSql(string fileName) {
+            switch (fileName) {
+                case "CoinData.db":
+                    return new string[] { "CREATE TABLE Chain " + ChainColumns + ")",
+                        "CREATE TABLE MoreChain " + ChainColumns + ", ParentId TEXT)",
+                        ContractTable,
+                        "INSERT INTO Contract(Id,Name,NetworkId,ABI,Type,TokenCode,Remark) VALUES('erc20-abi','ERC20','0','" + Abi("ERC20") + "','1','USDT','ABI')" };
+                case "CoinFuture.db":
+                    return new string[] { "CREATE TABLE Account (Id TEXT DEFAULT '', Name TEXT DEFAULT '', Address TEXT DEFAULT '', NetworkId TEXT DEFAULT '', PrivateKey TEXT DEFAULT '', Remark TEXT DEFAULT '', CreateTime TEXT DEFAULT '', PrivateKeyDisplay TEXT DEFAULT '')" };
+                case "BConData.db":
+                    return new string[] { ContractTable,
+                        "CREATE TABLE LPContract (Id TEXT DEFAULT '', Name TEXT DEFAULT '', Address TEXT DEFAULT '', NetworkId TEXT DEFAULT '', ABI TEXT DEFAULT '', Remark TEXT DEFAULT '', CreateTime TEXT DEFAULT '', ContractAddress TEXT DEFAULT '', Type TEXT DEFAULT '')",
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('router-abi','Router ABI','56','" + Abi("UniswapV2Router02") + "','100000','ABI')",
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('factory-abi','Factory ABI','56','" + Abi("UniswapV2Factory") + "','2','ABI')",
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('pair-abi','Pair ABI','56','" + Abi("UniswapV2Pair") + "','1','ABI')" };
+                case "ToolConData.db":
+                    return new string[] { "CREATE TABLE multisendcontract (Type TEXT DEFAULT '', ABI TEXT DEFAULT '')",
+                        "INSERT INTO multisendcontract(Type,ABI) VALUES('0','" + Abi("MultiSend") + "')" };
+            }
+            return new string[0];
+        }
+
+        static string Abi(string name) {
+            return File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Abi", name + ".json")).Trim().Replace("'", "''");
         }
     }
 }

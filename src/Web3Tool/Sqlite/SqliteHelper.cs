@@ -32,7 +32,7 @@ namespace Web3Tool.Sqlite {
             return recordsAffected;
         }
 
-        public static int ExecuteNonQuery(SqliteConnection conn, string[] sqlArr) {
+        public static int ExecuteNonQuery(SqliteConnection conn, params string[] sqlArr) {
             bool isClose = false;
             if (conn.State != ConnectionState.Open) {
                 isClose = true;

@@ -11,7 +11,6 @@ using Web3Tool.DataSource;
 using Web3Tool.Enum;
 using Web3Tool.Sqlite;
 using Web3Tool.UIThread;
-using Web3Tool.Utils;
 using Web3Tool.Delegate;
 
 namespace Web3Tool.Win

@@ -10,7 +10,6 @@ using Web3Tool.DataModel;
 using Web3Tool.Sqlite;
 using Web3Tool.Enum;
 using Web3Tool.UIThread;
-using Web3Tool.NPOIExcel;
 
 namespace Web3Tool.Win {
 	public partial class WinMarketAccountController : NSWindowController {

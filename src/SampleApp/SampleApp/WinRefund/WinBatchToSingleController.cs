@@ -383,7 +383,7 @@ namespace Web3Tool.Win
                         TextFieldUnitDecimal.StringValue = resultModel.IntValue.ToString();
                         break;
                     case ChainAcquisitionType.BatchChainBalance:
-                        for (var i = 0; i < accountArray.Count; i++)
+                        for (var i = 0; i < (int)accountArray.Count; i++)
                         {
                             var childAccountModel = accountArray.GetItem<AccountModel>((nuint)i);
                             if (childAccountModel.Address == resultModel.Address)
@@ -400,7 +400,7 @@ namespace Web3Tool.Win
                         }
                         break;
                     case ChainAcquisitionType.BatchTokenBalance:
-                        for (var i = 0; i < accountArray.Count; i++)
+                        for (var i = 0; i < (int)accountArray.Count; i++)
                         {
                             var childAccountModel = accountArray.GetItem<AccountModel>((nuint)i);
                             if (childAccountModel.Address == resultModel.Address)

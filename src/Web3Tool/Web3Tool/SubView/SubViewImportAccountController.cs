@@ -164,7 +164,7 @@ namespace Web3Tool.SubView
             if (isOk)
             {
                 accountModel.PrivateKey = Web3Tool.FunClass.AESHelper.AesEncrypt(accountModel.PrivateKey, Web3Tool.FunClass.CoreFunType.userInfoEntity.Password);
-                accountModel.Sequence = accountArray.Count + 1;
+                accountModel.Sequence = (int)accountArray.Count + 1;
                 accountModel.State = 1;
                 AddAccount(accountModel);
                 accountModel.Create(AccountConn);

@@ -5,7 +5,6 @@ using System.Threading;
 using Web3Tool.DataModel;
 using Web3Tool.DataSource;
 using Web3Tool.Sqlite;
-using Web3Tool.Views;
 using Web3Tool.Win;
 using Web3Tool.Web3Ext;
 using AppKit;

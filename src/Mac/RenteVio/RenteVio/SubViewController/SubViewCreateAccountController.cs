@@ -8,14 +8,12 @@ using Web3Tool.DataSource;
 using Web3Tool.Enum;
 using Web3Tool.FunClass;
 using Web3Tool.Sqlite;
-using Web3Tool.Views;
 using Web3Tool.Win;
 using Web3Tool.Web3Ext;
 using AppKit;
 using CoreGraphics;
 using Foundation;
 using Mono.Data.Sqlite;
-using Web3Tool.ErcToken;
 
 namespace Web3Tool.SubView
 {

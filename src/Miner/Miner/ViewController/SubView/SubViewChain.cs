@@ -1,7 +1,6 @@
 using System;
 using AppKit;
 using Foundation;
-using Web3Tool.EthUI;
 
 namespace Web3Tool.SubView
 {
