@@ -54,7 +54,6 @@ namespace AppKit
         public virtual NSObject[] AccessibilityVisibleColumns => new NSObject[0];
 
         public NSView Superview { get; private set; }
-        public NSView[] Subviews => subviews.ToArray();
         public void AddSubview(NSView view) { view.RemoveFromSuperview(); subviews.Add(view); view.Superview = this; }
         public void RemoveFromSuperview() { Superview?.subviews.Remove(this); Superview = null; }
 
@@ -133,7 +132,7 @@ namespace AppKit
         public INSComboBoxDataSource DataSource { get; set; }
         NSComboBoxDataSource Source => DataSource as NSComboBoxDataSource;
         public nint Count => Source?.ItemCount(this) ?? items.Count;
-        public nint SelectedIndex { get; private set; } = -1;
+        public nint SelectedIndex { get; internal set; } = -1;
         public event EventHandler SelectionChanged;
         internal void RaiseSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
 
@@ -146,7 +145,6 @@ namespace AppKit
             SelectedIndex = inRange ? index : -1;
             if (inRange) StringValue = GetItemObject(index)?.ToString() ?? "";
         }
-        internal void Deselect() => SelectedIndex = -1;
         internal string[] Titles()
         {
             var titles = new List<string>();
@@ -187,22 +185,12 @@ namespace AppKit
 
     public class NSTableView : NSControl
     {
-        readonly List<NSTableColumn> columns = new List<NSTableColumn>();
+        // The nib's columns are unknown: 16 untitled ones (src's widest table has 14).
+        readonly NSObject[] columns = Enumerable.Range(0, 16).Select(i => new NSTableColumn("column" + i)).ToArray<NSObject>();
 
         public INSTableViewDelegate Delegate { get; set; }
-        public NSTableColumn[] TableColumns() => columns.ToArray();
-        public void AddColumn(NSTableColumn column) => columns.Add(column);
-        // The nib's columns are unknown: a table that was given none has 16 untitled ones (src's widest has 14).
-        public override NSObject[] AccessibilityVisibleColumns
-        {
-            get
-            {
-                if (columns.Count == 0) for (int i = 0; i < 16; i++) columns.Add(new NSTableColumn("column" + i));
-                return columns.ToArray<NSObject>();
-            }
-        }
+        public override NSObject[] AccessibilityVisibleColumns => columns;
         public NSIndexSet SelectedRows { get; private set; } = new NSIndexSet();
-        public nint SelectedRow => SelectedRows.Any() ? (nint)SelectedRows.First() : -1;
         public void SelectRow(nint row, bool byExtendingSelection) => SelectRows(NSIndexSet.FromIndex(row), byExtendingSelection);
         public void SelectRows(NSIndexSet rows, bool byExtendingSelection)
         {
@@ -248,7 +236,6 @@ namespace AppKit
         public static NSColor Blue => FromRgb(0, 0, 1);
         public static NSColor SystemGreen => FromRgb(0.2f, 0.78f, 0.35f);
         public CGColor CGColor => new CGColor(r, g, b, a);
-        public override string Description => "rgba(" + r + ", " + g + ", " + b + ", " + a + ")";
     }
 
     public class NSScreen : NSObject

@@ -89,8 +89,6 @@ namespace Foundation
         public NSString(string str) { value = str ?? throw new ArgumentNullException(nameof(str)); }
         public static implicit operator string(NSString str) => str?.value;
         public override string Description => value;
-        public override bool Equals(object obj) => obj is NSString s && s.value == value;
-        public override int GetHashCode() => value.GetHashCode();
     }
 
     public class NSNumber : NSObject
@@ -104,8 +102,6 @@ namespace Foundation
         public string StringValue => Description;
         // Foundation prints no trailing zeros and no exponent: 1.50 -> "1.5".
         public override string Description => IsNaN ? "NaN" : (Value / 1.0000000000000000000000000000m).ToString(CultureInfo.InvariantCulture);
-        public override bool Equals(object obj) => obj is NSNumber n && n.IsNaN == IsNaN && n.Value == Value;
-        public override int GetHashCode() => Value.GetHashCode();
     }
 
     public struct NSDecimal
@@ -151,7 +147,6 @@ namespace Foundation
         public T GetItem<T>(nuint index) where T : class, INativeObject { lock (Items) return Items[checked((int)index)] as T; }
         public IEnumerator<NSObject> GetEnumerator() => ((IEnumerable<NSObject>)Snapshot()).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public override string Description => "(" + string.Join(", ", Snapshot().Select(o => o?.Description)) + ")";
     }
 
     public class NSArray<T> : NSArray where T : class, INativeObject

@@ -48,7 +48,6 @@ namespace AppKit
         public NSMenu MainMenu { get; set; }
         public NSWindow[] Windows => StandIn.OpenWindows();
         public NSArray<NSWindow> DangerousWindows => new NSArray<NSWindow>(StandIn.OpenWindows());
-        public NSWindow KeyWindow => StandIn.Front;
         // The first open window that is no sheet.
         public NSWindow MainWindow => StandIn.OpenWindows().FirstOrDefault(w => w.SheetParent == null);
 
@@ -445,7 +444,7 @@ namespace AppKit
                     int index = Array.IndexOf(cb.Titles(), value);
                     if (index < 0 && int.TryParse(value, out int i) && i >= 0 && i < cb.Count) index = i;
                     if (index >= 0) { cb.SelectItem(index); cb.RaiseSelectionChanged(); cb.RaiseActivated(); }
-                    else { cb.StringValue = value; cb.Deselect(); cb.RaiseChanged(); }
+                    else { cb.StringValue = value; cb.SelectedIndex = -1; cb.RaiseChanged(); }
                     break;
                 case NSButton b:
                     b.State = value == "1" ? NSCellStateValue.On : NSCellStateValue.Off;

@@ -278,6 +278,7 @@ namespace Web3Tool.Base.lproj {
         void ToolBarBatchToSingle_Action(NSObject sender)
         {
             winBatchToSingleController = new WinBatchToSingleController(SqliteConnLoad.GetDatabaseConnection(DbFileType.Chain));
+            winBatchToSingleController.ShowWindow();
         }
 
         

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Web3Tool.Tests
+{
+    /// <summary>
+    /// Starts the program as Main starts it, with typed commands as its standard input, and returns what it printed.
+    /// </summary>
+    public static class ProgramRun
+    {
+        static readonly object gate = new object();
+
+        public static string NewHome()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "web3tool-test-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        // The program's data folder for a home made by NewHome.
+        public static string DataPath(string home, string file = "")
+        {
+            return Path.Combine(home, "Web3Tool", file);
+        }
+
+        public static string Run(string home, params string[] lines)
+        {
+            lock (gate)
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+                TextReader oldIn = Console.In;
+                TextWriter oldOut = Console.Out;
+                var output = new StringWriter();
+                Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+                Console.SetOut(TextWriter.Synchronized(output));
+                try
+                {
+                    MainClass.Main(new string[0]);
+                }
+                finally
+                {
+                    Console.SetIn(oldIn);
+                    Console.SetOut(oldOut);
+                }
+                return output.ToString();
+            }
+        }
+
+        // stubs/chain/deployed.json, written by the running local chain.
+        public static JObject Chain
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "stubs", "chain", "deployed.json")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+                }
+                return JObject.Parse(File.ReadAllText(Path.Combine(dir, "stubs", "chain", "deployed.json")));
+            }
+        }
+    }
+}
