@@ -31,6 +31,12 @@ namespace Web3Tool
                 CoreFunUtils.ChainTokenAddress();
             }
 
+            // 主菜单（故事板里的 Help ▸ Help）
+            NSMenuItem helpMenuItem = new NSMenuItem("Help") { Submenu = new NSMenu("Help") };
+            helpMenuItem.Submenu.AddItem(new NSMenuItem("Help"));
+            NSApplication.SharedApplication.MainMenu = new NSMenu("Main");
+            NSApplication.SharedApplication.MainMenu.AddItem(helpMenuItem);
+
             mainWindowController = new WindowController(IntPtr.Zero);
             mainWindowController.Window.ContentViewController = new ViewController();
             mainWindowController.ShowWindow(this);

@@ -36,13 +36,7 @@ namespace AppKit
         // Runs one command line as the main loop would (see StandIn.Execute for the commands).
         public static void RunCommand(string line) => StandIn.Execute(line);
 
-        NSApplication()
-        {
-            var help = new NSMenuItem("Help") { Submenu = new NSMenu("Help") };
-            help.Submenu.AddItem(new NSMenuItem("Help"));
-            MainMenu = new NSMenu("Main");
-            MainMenu.AddItem(help);
-        }
+        NSApplication() { }
 
         public NSApplicationDelegate Delegate { get; set; }
         public NSMenu MainMenu { get; set; }
