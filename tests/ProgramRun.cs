@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -25,7 +26,8 @@ namespace Web3Tool.Tests
             return Path.Combine(home, "Web3Tool", file);
         }
 
-        public static string Run(string home, params string[] lines)
+        // Each line is a command, or an array of commands (e.g. AddLocalChain()).
+        public static string Run(string home, params object[] lines)
         {
             lock (gate)
             {
@@ -33,7 +35,7 @@ namespace Web3Tool.Tests
                 TextReader oldIn = Console.In;
                 TextWriter oldOut = Console.Out;
                 var output = new StringWriter();
-                Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+                Console.SetIn(new StringReader(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n"));
                 Console.SetOut(TextWriter.Synchronized(output));
                 try
                 {
@@ -46,6 +48,14 @@ namespace Web3Tool.Tests
                 }
                 return output.ToString();
             }
+        }
+
+        // The commands that add the local chain (network id 56, stubs/chain's RPC URL) in the chain sub view, as a user would.
+        public static string[] AddLocalChain(string name = "Local")
+        {
+            return new[] { "click ShowSubView_Action: 1", "set TextFieldNetworkName " + name, "set TextFieldNetworkId 56",
+                "set TextFieldSymbol BNB", "set TextFieldRpcName local", "set TextFieldRpcUrl " + Chain["rpcUrl"],
+                "set TextFieldChainExplorer http://127.0.0.1/tx/", "set TextFieldRemark local chain", "click ButtonAddChain_Action:" };
         }
 
         // stubs/chain/deployed.json, written by the running local chain.
