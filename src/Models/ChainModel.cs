@@ -122,6 +122,7 @@ namespace Web3Tool.DataModel
                     {
                         chain.Id = rdr["Id"].ToString();
                         chain.Name = rdr["Name"].ToString();
+                        chain.RpcName = rdr["Name"].ToString();
                         chain.NetworkId = Convert.ToInt32((string)rdr["NetworkId"]);
                         chain.RpcUrl = rdr["Url"].ToString();
                         chain.ChainExplorer = rdr["ChainExplorer"].ToString();
@@ -148,10 +149,10 @@ namespace Web3Tool.DataModel
             string id = Guid.NewGuid().ToString();
 
 			string sql1 = "insert into MoreChain(id,parentId,name,url,networkid,chainexplorer,remark,createtime,tokencode,apiurl) values('" + SqlText(id) + "','" + SqlText(ParentId) + "','" + SqlText(this.RpcName) + "','" + SqlText(this.RpcUrl) + "','" + NetworkId.ToString() + "','" + SqlText(this.ChainExplorer) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','" + SqlText(this.Symbol) + "','" + SqlText(ApiUrl) + "')";
-            Id = Guid.NewGuid().ToString();
+            string contractId = Guid.NewGuid().ToString();
             string code = Symbol;
             CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-			string sql2 = "insert into Contract(id,name,address,networkid,unitDecimal,remark,createtime,abi,type,tokenCode) values('" + SqlText(Id) + "','" + SqlText(code) + "','','" + NetworkId.ToString() + "','18','" + SqlText(Remark) + "','" + SqlText(CreateTime) + "','','10000','" + SqlText(Symbol) + "')";
+			string sql2 = "insert into Contract(id,name,address,networkid,unitDecimal,remark,createtime,abi,type,tokenCode) values('" + SqlText(contractId) + "','" + SqlText(code) + "','','" + NetworkId.ToString() + "','18','" + SqlText(Remark) + "','" + SqlText(CreateTime) + "','','10000','" + SqlText(Symbol) + "')";
 
 			return SqliteHelper.ExecuteNonQuery(conn, sql, sql1, sql2);
 		}

@@ -241,7 +241,7 @@ namespace Web3Tool.SubView
 
             if (chain.Create(Conn) > 0)
             {
-                chain.Sequence = this.ChainArray.Count() + 2;
+                chain.Sequence = this.ChainArray.Count() + 1;
                 AddChain(chain);
             }
         }
