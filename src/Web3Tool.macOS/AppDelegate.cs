@@ -26,6 +26,7 @@ namespace Web3Tool
                 CoreFunType.userInfoEntity = new UserInfoEntity();
             }
             CoreFunType.GoPlusLabV1Url = Environment.GetEnvironmentVariable("WEB3TOOL_GOPLUS_URL") ?? CoreFunType.GoPlusLabV1Url;
+            CoreFunType.versionUrl = Environment.GetEnvironmentVariable("WEB3TOOL_VERSION_URL");
             if (CoreFunType.dicChainTokenAddress.Count == 0)
             {
                 CoreFunUtils.ChainTokenAddress();

@@ -98,12 +98,12 @@ namespace Web3Tool.Base.lproj {
             try
             {
 
-                string Info = httpManager.requestHttpGet("https://toolblog.example/jsonconf/version_9_dmg.json", "", null);
+                string Info = httpManager.requestHttpGet(CoreFunType.versionUrl ?? "https://toolblog.example/jsonconf/version_9_dmg.json", "", null);
 
 
                 if (string.IsNullOrEmpty(Info))
                 {
-                    Info = httpManager.requestHttpGet("https://update-mirror.example/version_9_dmg.json", "", null);
+                    Info = httpManager.requestHttpGet(CoreFunType.versionUrl ?? "https://update-mirror.example/version_9_dmg.json", "", null);
 
                 }
 

@@ -19,6 +19,7 @@ namespace Web3Tool.FunClass
         public static UserInfoEntity userInfoEntity;
 
         public static VersionModel versionEnt;
+        public static string versionUrl; //版本文件地址(WEB3TOOL_VERSION_URL), 为空时用代码里的地址
 
         public static decimal appoveMax = 18000000000000000000m;
         public static BigInteger gWeiUnit = 1000000000;

@@ -107,11 +107,11 @@ namespace Web3Tool.Win {
 
 			try {
 				string result = httpUtilManager.requestHttpGet (
-					"https://blog.rentevio.example/jsonconf/version_9_dmg.json", "", null);
+					CoreFunType.versionUrl ?? "https://blog.rentevio.example/jsonconf/version_9_dmg.json", "", null);
 				
 				if (String.IsNullOrEmpty (result)) {
 					result = httpUtilManager.requestHttpGet(
-						"https://update-mirror.example/version_9_dmg.json", "", null); //备份
+						CoreFunType.versionUrl ?? "https://update-mirror.example/version_9_dmg.json", "", null); //备份
 				}
 
 				if (String.IsNullOrEmpty (result)) {
