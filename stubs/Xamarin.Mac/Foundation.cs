@@ -244,7 +244,8 @@ namespace Foundation
     {
         public static string[] GetDirectories(NSSearchPathDirectory directory, NSSearchPathDomain domain, bool expandTilde = true)
         {
-            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            // $HOME as it is now (Mono reads UserProfile once at start), so that a run can point it elsewhere.
+            string home = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string dir = directory == NSSearchPathDirectory.DownloadsDirectory ? "Downloads" : "Documents";
             return new[] { expandTilde ? System.IO.Path.Combine(home, dir) : "~/" + dir };
         }
