@@ -32,6 +32,11 @@ namespace Web3Tool.Tests
             lock (gate)
             {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+                // The version check at start asks a closed local port unless a test points it at its own server.
+                if (Environment.GetEnvironmentVariable("WEB3TOOL_VERSION_URL") == null)
+                {
+                    Environment.SetEnvironmentVariable("WEB3TOOL_VERSION_URL", "http://127.0.0.1:9/version_9_dmg.json");
+                }
                 TextReader oldIn = Console.In;
                 TextWriter oldOut = Console.Out;
                 var output = new StringWriter();
