@@ -166,8 +166,8 @@ namespace Web3Tool.SubView
                 accountModel.PrivateKey = Web3Tool.FunClass.AESHelper.AesEncrypt(accountModel.PrivateKey, Web3Tool.FunClass.CoreFunType.userInfoEntity.Password);
                 accountModel.Sequence = (int)accountArray.Count + 1;
                 accountModel.State = 1;
-                AddAccount(accountModel);
                 accountModel.Create(AccountConn);
+                AddAccount(accountModel);
                 accountModel = new AccountModel();
                 //点击添加地址时自动选中第一行
                 if (accountArray.Count > 0)

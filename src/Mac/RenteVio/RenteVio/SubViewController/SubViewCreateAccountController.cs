@@ -239,8 +239,8 @@ namespace Web3Tool.SubView
         private void createAccountDelegateProc(AccountModel account)
         {
             NSApplication.SharedApplication.InvokeOnMainThread(() => {
-                AddAccount(account);
                 account.Create(AccountConn);
+                AddAccount(account);
             });
         }
         #endregion
