@@ -298,7 +298,7 @@ namespace Web3Tool.SubView
 				};
 
 				ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
-				contractModel.Name = ComboBoxContract.StringValue;
+				LoadSelectedContract(ContractDataSource.IDForIndex(0));
 
 				AccountConn.Open();
 
