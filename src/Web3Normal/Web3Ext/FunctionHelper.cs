@@ -125,22 +125,8 @@ namespace Web3Tool.Web3Ext
         /// UniswapV2Router02 swapExactTokensForTokensSupportingFeeOnTransferTokens(uint256,uint256,address[],address,uint256)
         /// </summary>
         [Function("swapExactTokensForTokensSupportingFeeOnTransferTokens")]
-        public class SwapExactTokensForTokensSupportingFeeOnTransferTokens : FunctionMessage
+        public class SwapExactTokensForTokensSupportingFeeOnTransferTokens : SwapExactTokensForTokens
         {
-            [Parameter("uint256", "amountIn", 1)]
-            public BigInteger AmountIn { get; set; }
-
-            [Parameter("uint256", "amountOutMin", 2)]
-            public BigInteger AmountOutMin { get; set; }
-
-            [Parameter("address[]", "path", 3)]
-            public string[] Path { get; set; }
-
-            [Parameter("address", "to", 4)]
-            public string To { get; set; }
-
-            [Parameter("uint256", "deadline", 5)]
-            public BigInteger Deadline { get; set; }
         }
     }
 }
