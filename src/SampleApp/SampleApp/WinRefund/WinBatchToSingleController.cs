@@ -278,7 +278,7 @@ namespace Web3Tool.Win
                 };
 
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
-                contractModel = new Web3Tool.DataModel.ContractModel(Conn, ContractDataSource.IDForIndex(0));
+                this.contractModel = new Web3Tool.DataModel.ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
