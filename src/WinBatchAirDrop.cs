@@ -427,11 +427,13 @@ namespace Web3Tool.Win
         #region 发送交易线程回调
 		private void batchTransferByContractDelegateProc(BatchTransferType batchTransferType, ChainResultModel resultModel)
         {
-            ChainResultModel newResultModel = new ChainResultModel();
+            ChainResultModel newResultModel = new ChainResultModel(resultModel);
             newResultModel.Id = resultModel.Id;
             newResultModel.TransHash = resultModel.TransHash;
             newResultModel.BidType = resultModel.BidType;
-            newResultModel.State = resultModel.State;
+            newResultModel.DecimalValue = resultModel.DecimalValue;
+            newResultModel.IsLast = resultModel.IsLast;
+            newResultModel.CreateTime = resultModel.CreateTime;
 
             NSApplication.SharedApplication.InvokeOnMainThread(delegate
             {
@@ -439,7 +441,6 @@ namespace Web3Tool.Win
                 {
                     if (newResultModel.BidType > 0)
                     {
-                        newResultModel.ErrorMessage = resultModel.ErrorMessage;
                         AddChainResult(newResultModel);
                         if (newResultModel.State != 1)
                         {

@@ -484,11 +484,13 @@ namespace Web3Tool.Win
         /// <param name="resultModel"></param>
         private void batchTransferByContractDelegateProc(BatchTransferType batchTransferType, ChainResultModel resultModel)
         {
-            ChainResultModel result = new ChainResultModel();
+            ChainResultModel result = new ChainResultModel(resultModel);
             result.Id = resultModel.Id;
             result.TransHash = resultModel.TransHash;
             result.BidType = resultModel.BidType;
-            result.State = resultModel.State;
+            result.DecimalValue = resultModel.DecimalValue;
+            result.IsLast = resultModel.IsLast;
+            result.CreateTime = resultModel.CreateTime;
 
             NSApplication.SharedApplication.InvokeOnMainThread(delegate
             {
@@ -496,7 +498,6 @@ namespace Web3Tool.Win
                 {
                     if (result.BidType > 0)
                     {
-                        result.ErrorMessage = resultModel.ErrorMessage;
                         AddChainResult(result);
                         if (result.State != 1)
                         {

@@ -452,18 +452,16 @@ namespace Web3Tool.Win
 
         void batchTransferByContractDelegateProc(BatchTransferType batchTransferType, ChainResultModel resultModel)
         {
-            ChainResultModel result = new ChainResultModel();
+            ChainResultModel result = new ChainResultModel(resultModel);
             result.Id = resultModel.Id;
             result.TransHash = resultModel.TransHash;
             result.BidType = resultModel.BidType;
-            result.State = resultModel.State;
             NSApplication.SharedApplication.InvokeOnMainThread(() =>
             {
                 if (batchTransferType == BatchTransferType.BatchToSingle)
                 {
                     if (result.BidType > 0)
                     {
-                        result.ErrorMessage = resultModel.ErrorMessage;
                         AddChainResult(result);
                         if (result.State != 1)
                         {
