@@ -910,7 +910,7 @@ namespace Web3Tool.Win
 								}
 								else
 								{
-									if (account.State == 0)
+									if (account.State == -1111)
 									{
 										account.State = 1;
 										account.Create(AccountConn);
