@@ -1108,13 +1108,13 @@ namespace Web3Tool.Win
 			if (sender.State == NSCellStateValue.On)
 			{
 				airDropTotalCount++;
-				airDropTotalAmount = airDropTotalAmount.Add(accountArray.GetItem<AccountModel>(0).TransferAmount);
+				airDropTotalAmount = airDropTotalAmount.Add(accountArray.GetItem<AccountModel>((nuint)TableViewAccount.RowForView(sender)).TransferAmount);
 
 			}
 			else
 			{
 				airDropTotalCount--;
-				airDropTotalAmount = airDropTotalAmount.Subtract(accountArray.GetItem<AccountModel>(0).TransferAmount);
+				airDropTotalAmount = airDropTotalAmount.Subtract(accountArray.GetItem<AccountModel>((nuint)TableViewAccount.RowForView(sender)).TransferAmount);
 
 			}
 			this.TextFieldTotalAmount.StringValue = airDropTotalAmount.StringValue;

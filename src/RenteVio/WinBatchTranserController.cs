@@ -936,13 +936,13 @@ namespace Web3Tool.Win
             {
                 //选中
                 transferTotalCount++;
-                transferTotalAmount = transferTotalAmount.Add(accountArray.GetItem<AccountModel>(0).TransferAmount);
+                transferTotalAmount = transferTotalAmount.Add(accountArray.GetItem<AccountModel>((nuint)TableViewAccount.RowForView(sender)).TransferAmount);
             }
             else
             {
                 //取消选中
                 transferTotalCount--;
-                transferTotalAmount = transferTotalAmount.Subtract(accountArray.GetItem<AccountModel>(0).TransferAmount);
+                transferTotalAmount = transferTotalAmount.Subtract(accountArray.GetItem<AccountModel>((nuint)TableViewAccount.RowForView(sender)).TransferAmount);
             }
             TextFieldTransferTotalAmount.StringValue = transferTotalAmount.StringValue;
             TextFieldTransferTotalCount.StringValue = transferTotalCount.ToString();

@@ -200,6 +200,8 @@ namespace AppKit
             SelectedRows = set;
         }
         public void ReloadData() { }
+        // No cell views: a control clicked in a row (e.g. a row's check box) is taken to be in the selected row.
+        public nint RowForView(NSView view) => SelectedRows.Select(r => (nint)r).DefaultIfEmpty(-1).First();
         // No cell views come from a nib: callers make their own.
         public NSView MakeView(string identifier, NSObject owner) => null;
         public NSTableRowView GetRowView(nint row, bool makeIfNecessary) => new NSTableRowView();

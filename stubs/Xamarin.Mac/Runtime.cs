@@ -334,7 +334,7 @@ namespace AppKit
         //   click SELECTOR [TEXT]      sends the action, as a button whose Title, AlternateTitle (and Tag when a number) are TEXT;
         //                              its State is On when TEXT is 1
         //   set OUTLET VALUE           types into a text field or combo box, selects a combo box item by title or index,
-        //                              or sets a check box to 0 or 1
+        //                              sets a check box to 0 or 1, or selects a table's row
         //   set KEY.ROW.PROPERTY VALUE sets an [Export]ed property of a row of an [Export]ed array
         //   show | windows | front N | close | menu TITLE/ITEM | wait SECONDS | quit
         internal static void Execute(string line)
@@ -445,6 +445,7 @@ namespace AppKit
                     b.RaiseActivated();
                     break;
                 case NSTextField tf: tf.StringValue = value; tf.RaiseChanged(); break;
+                case NSTableView t: t.SelectRow((nint)long.Parse(value, CultureInfo.InvariantCulture), false); break;
                 case NSControl c: c.StringValue = value; c.RaiseActivated(); break;
                 case NSProgressIndicator pi: pi.DoubleValue = double.Parse(value, CultureInfo.InvariantCulture); break;
                 default: Console.WriteLine("? cannot set " + (control?.GetType().Name ?? "null")); break;
