@@ -278,7 +278,7 @@ namespace Web3Tool.Win
                 };
 
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
-                contractModel = new Web3Tool.DataModel.ContractModel(Conn, ContractDataSource.IDForIndex(0));
+                this.contractModel = new Web3Tool.DataModel.ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
@@ -452,18 +452,16 @@ namespace Web3Tool.Win
 
         void batchTransferByContractDelegateProc(BatchTransferType batchTransferType, ChainResultModel resultModel)
         {
-            ChainResultModel result = new ChainResultModel();
+            ChainResultModel result = new ChainResultModel(resultModel);
             result.Id = resultModel.Id;
             result.TransHash = resultModel.TransHash;
             result.BidType = resultModel.BidType;
-            result.State = resultModel.State;
             NSApplication.SharedApplication.InvokeOnMainThread(() =>
             {
                 if (batchTransferType == BatchTransferType.BatchToSingle)
                 {
                     if (result.BidType > 0)
                     {
-                        result.ErrorMessage = resultModel.ErrorMessage;
                         AddChainResult(result);
                         if (result.State != 1)
                         {
