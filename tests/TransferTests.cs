@@ -113,8 +113,8 @@ namespace Web3Tool.Tests
                 "click ButtonBatchTransfer_Action:", "1000",
                 Tick(1), Tick(2), "set TextFieldTransferAmount 0", "click ButtonLoadAccount_Action:", "click ButtonBatchTransfer_Action:", "1000",
                 "set TextFieldTransferAmount 0.05", "click ButtonLoadAccount_Action:", "set accountModelArray.3.TransferAmount 0.07", Tick(3),
-                "click ButtonBatchTransfer_Action:", Confirm("wrong1234"), "1000", "set SecureTextFieldPassword " + Password, "click ButtonOk_Action:", "wait 3",
-                "set ComboBoxContract Token B", "wait 2", "click ButtonBatchTransfer_Action:", Confirm(Password), "wait 3",
+                "click ButtonBatchTransfer_Action:", Confirm("wrong1234"), "1000", "set SecureTextFieldPassword " + Password, "click ButtonOk_Action:", "wait 5",
+                "set ComboBoxContract Token B", "wait 2", "click ButtonBatchTransfer_Action:", Confirm(Password), "wait 5",
                 "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenBalance_Action:", "wait 2", "show");
 
             Assert.DoesNotContain("Exception", output);
@@ -166,7 +166,7 @@ namespace Web3Tool.Tests
                 "click ButtonExcelImportAddress_Action:", xlsx,
                 "set CheckBoxRandom 1", "click CheckBoxRandom_Action: 1", "set TextFieldMinAmount 1", "set TextFieldMaxAmount 5", "set CheckBoxRandomIsDecimal 1",
                 "click ButtonLoadAccount_Action:", "wait 1", Tick(1), Tick(2), Tick(3), "show",
-                "set CheckBoxIsHolder 1", "click ButtonAirDrop_Action:", Confirm(Password), "wait 3", "show",
+                "set CheckBoxIsHolder 1", "click ButtonAirDrop_Action:", Confirm(Password), "wait 5", "show",
                 "set CheckBoxIsHolder 0", "set CheckBoxIsZero 1", "click ButtonAirDrop_Action:", Confirm(Password), "wait 2", "show");
 
             Assert.DoesNotContain("Exception", output);
@@ -204,8 +204,8 @@ namespace Web3Tool.Tests
 
             string output = ProgramRun.Run(home, "click ToolBarBatchToSingle_Action:", "wait 1", "set ComboBoxAccount Main", "wait 1",
                 "click ButtonBatchToSingle_Action:", "1000", Tick(1), Tick(2), Tick(3),
-                "set TextFieldBatchSingleAmount 0.05", "set TextFieldBatchToSingleLimit 0.1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 3", "show",
-                "set ComboBoxContract Token B", "wait 2", "set ButtonIsAllChecked 1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 3", "show");
+                "set TextFieldBatchSingleAmount 0.05", "set TextFieldBatchToSingleLimit 0.1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show",
+                "set ComboBoxContract Token B", "wait 2", "set ButtonIsAllChecked 1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show");
 
             Assert.DoesNotContain("Exception", output);
             Assert.Contains("alert Informational: 请选择转入的地址！", output);
