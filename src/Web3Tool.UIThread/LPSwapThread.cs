@@ -193,6 +193,7 @@ namespace Web3Tool.UIThread
                                                 lPPutUp.State = (int)TransState.Run;
                                                 lPPutUp.LoopSwapCount--;
                                                 lPPutUp.LoopedSwapCount++;
+                                                this.swapGrabExeBuy(lPPutUp);
                                             }
                                         }
 
