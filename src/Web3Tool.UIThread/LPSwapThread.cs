@@ -286,7 +286,6 @@ namespace Web3Tool.UIThread
 
             bidResult.Sequence = lPPutUp.Sequence;
             bidResult.BidType = (int)ChainAcquisitionType.None;
-            lPPutUp.State = bidResult.State;
             lPSwapDelegate.Invoke(lPSwapType, bidResult, lPPutUp);
 
         }
