@@ -504,8 +504,6 @@ namespace Web3Tool.UIThread
         {
             lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
-            lPPutUp.SwapEntity.GasPrice = lPPutUp.GasPrice;
 
             var tempState = lPPutUp.SwapEntity.State;
             Web3Ext.EthWeb3LP.swapExactTokensForTokensSupportingFeeOnTransferTokens(chainModel, lPPutUp.Account, this.contractRouter, contractAModel, contractBModel, lPPutUp.SwapEntity);
@@ -578,7 +576,6 @@ namespace Web3Tool.UIThread
                                             lPPutUp.State = (int)TransState.Run;
                                             lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-                                            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
 
                                             //买入
 
@@ -792,7 +789,6 @@ namespace Web3Tool.UIThread
                                             lPPutUp.State = (int)TransState.Run;
                                             lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-                                            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
 
 
                                             bidResult.BidType = (int)ChainAcquisitionType.None;
