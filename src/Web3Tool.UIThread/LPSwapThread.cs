@@ -237,7 +237,7 @@ namespace Web3Tool.UIThread
         {
             var bidResult = new ChainResultModel();
 
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
 
 
             if (lPPutUp.SwapType == (int)FunClass.CoreFunType.swapExactEthForTokens)
@@ -395,7 +395,7 @@ namespace Web3Tool.UIThread
 
         void swapExeSell(LPPutUpModel lPPutUp)
         {
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
 
             var bidResult = new ChainResultModel();
@@ -502,7 +502,7 @@ namespace Web3Tool.UIThread
 
         void swapExeSecondSell(LPPutUpModel lPPutUp)
         {
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
 
             var tempState = lPPutUp.SwapEntity.State;
@@ -574,7 +574,7 @@ namespace Web3Tool.UIThread
                                         if (Convert.ToDateTime(lPPutUp.StartDealTime) <= DateTime.Now)
                                         {
                                             lPPutUp.State = (int)TransState.Run;
-                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
 
                                             //买入
@@ -787,7 +787,7 @@ namespace Web3Tool.UIThread
                                         if (Convert.ToDateTime(lPPutUp.StartDealTime) <= DateTime.Now)
                                         {
                                             lPPutUp.State = (int)TransState.Run;
-                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
 
 
