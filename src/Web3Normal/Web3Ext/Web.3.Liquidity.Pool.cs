@@ -402,7 +402,7 @@ namespace Web3Tool.Web3Ext
                     Data = "",
                     Gas = new HexBigInteger(gasNumber),
                     From = accountEntity.Address,
-                    Value = new HexBigInteger(amountIn),
+                    Value = functionInput.Value,
                     GasPrice = new HexBigInteger(gasPrice),
                 };
 
