@@ -1274,6 +1274,7 @@ namespace Web3Tool.Win
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
                     lPPutUp.Account.PrivateKey = account.PrivateKey;
                     lPPutUp.BuyOrSell = "买";
+                    lPPutUp.OrderType = CheckBoxBuyMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastBuy : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldBuyPriceA.DoubleValue);
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldBuyAmountA.StringValue);
@@ -1493,6 +1494,7 @@ namespace Web3Tool.Win
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
                     lPPutUp.Account.PrivateKey = account.PrivateKey;
                     lPPutUp.BuyOrSell = "卖";
+                    lPPutUp.OrderType = CheckBoxSellMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastSell : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldSellPriceA.DoubleValue);
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
