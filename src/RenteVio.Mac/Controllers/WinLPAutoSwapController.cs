@@ -1276,6 +1276,7 @@ namespace Web3Tool.Win
                     lPPutUp.BuyOrSell = "买";
                     lPPutUp.OrderType = CheckBoxBuyMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastBuy : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldBuyPriceA.DoubleValue);
+                    lPPutUp.BuyPrice = (decimal)TextFieldBuyPriceA.DoubleValue;
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldBuyAmountA.StringValue);
 
@@ -1496,6 +1497,7 @@ namespace Web3Tool.Win
                     lPPutUp.BuyOrSell = "卖";
                     lPPutUp.OrderType = CheckBoxSellMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastSell : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldSellPriceA.DoubleValue);
+                    lPPutUp.SellPrice = (decimal)TextFieldSellPriceA.DoubleValue;
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
                     lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
