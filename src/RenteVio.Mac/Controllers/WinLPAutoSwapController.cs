@@ -360,6 +360,7 @@ namespace Web3Tool.Win
                             TextFieldTokenAReserves.StringValue = chainResult.TokenAReserves.ToString();
                             TextFieldTokenBReserves.StringValue = chainResult.TokenBReserves.ToString();
                             TextFieldPriceRefreshTime.StringValue = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            lPSwapThreadBuy.setPriceReserves(chainResult.TokenAPrice, chainResult.TokenBPrice, chainResult.TokenAReserves, chainResult.TokenBReserves);
                         }
                         break;
                 }
