@@ -169,6 +169,10 @@ namespace Web3Tool.UIThread
                                         }
                                         isNoStart = true;
                                     }
+                                    else if (lPPutUp.State == (int)TransState.Run)
+                                    {
+                                        isNoStart = true;
+                                    }
                                     else if (lPPutUp.State == (int)TransState.Success)
                                     {
                                         if (lPPutUp.IsDelaySell || lPPutUp.IsIncreaseSell)
