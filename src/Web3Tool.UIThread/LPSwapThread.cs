@@ -325,7 +325,6 @@ namespace Web3Tool.UIThread
                         }
                         else
                         {
-                            isHashPutUpSell = false;
                             continue;
                         }
                     }
