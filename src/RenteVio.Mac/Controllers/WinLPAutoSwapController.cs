@@ -441,6 +441,7 @@ namespace Web3Tool.Win
                         {
                             ProgressIndicatorBatchChainBalance.StopAnimation(this);
                             ProgressIndicatorBatchChainBalance.Hidden = true;
+                            acquisitionThreadBatchChainBalance = null;
                         }
                         break;
                     case ChainAcquisitionType.BatchTokenBalance:
@@ -466,6 +467,7 @@ namespace Web3Tool.Win
                         {
                             ProgressIndicatorBatchTokenBalance.StopAnimation(this);
                             ProgressIndicatorBatchTokenBalance.Hidden = true;
+                            acquisitionThreadBatchTokenBalance = null;
                         }
                         break;
                     case ChainAcquisitionType.BatchAllowance:
