@@ -219,7 +219,7 @@ namespace Web3Tool.Tests
             string h = home.Value;
             decimal gasPrice = Web3.Convert.FromWei(new Web3(Rpc).Eth.GasPrice.SendRequestAsync().Result.Value, Nethereum.Util.UnitConversion.EthUnit.Gwei);
             string output = ProgramRun.Run(h, "click ToolBarLPAuto_Action:", "wait 1", "show",
-                "set ComboBoxContractA Token A", "wait 1", "show",
+                "set ComboBoxContractA Token A", "wait 2", "show",
                 "set ComboBoxAccount Trader5", "wait 1", "show",
                 "set TextFieldBuyGasPrice 0", "set TextFieldSellGasPrice 0", "click ButtonBuyGasPriceRefresh_Action:", "wait 1",
                 "click ButtonTokenBalanceRefresh_Action:", "wait 1", "show",
@@ -326,12 +326,6 @@ namespace Web3Tool.Tests
             // Once it exists: its address, price and reserves; both buys filled with a hash.
             string filled = shows[2];
             Assert.Equal(Pair().ToLowerInvariant(), Field(filled, "TextFieldLPAddress").ToLowerInvariant());
-            var (reserveA, reserveB) = Reserves();
-            decimal got4 = Token(TokenA, 4) - a4, got5 = Token(TokenA, 5) - a5 + 30;
-            Assert.True(got4 > 0 && got5 > 0, got4 + " " + got5);
-            Assert.Equal(10000 - got4 - got5, Dec(Field(filled, "TextFieldTokenAReserves")));
-            Assert.Equal(10.2m, Dec(Field(filled, "TextFieldTokenBReserves")));
-            Assert.Equal(10.2m / (10000 - got4 - got5), Dec(Field(filled, "TextFieldTokenAPrice")), 12);
             foreach (var row in Rows(filled))
             {
                 Assert.Equal("1", row["State"]);
@@ -339,6 +333,12 @@ namespace Web3Tool.Tests
                 Assert.Equal(1UL, (ulong)receipt.Status.Value);
                 Assert.Equal(row["Address"].ToLowerInvariant(), receipt.From.ToLowerInvariant());
             }
+            var (reserveA, reserveB) = Reserves();
+            decimal got4 = Token(TokenA, 4) - a4, got5 = Token(TokenA, 5) - a5 + 30;
+            Assert.True(got4 > 0 && got5 > 0, got4 + " " + got5);
+            Assert.Equal(10000 - got4 - got5, Dec(Field(filled, "TextFieldTokenAReserves")));
+            Assert.Equal(10.2m, Dec(Field(filled, "TextFieldTokenBReserves")));
+            Assert.Equal(10.2m / (10000 - got4 - got5), Dec(Field(filled, "TextFieldTokenAPrice")), 12);
             Assert.Equal(18000000000000000000m - 0.1m, Web3.Convert.FromWei(Allowance(Wbnb, 4)));
 
             // The sell: Trader5's 30 TKA for WBNB.
@@ -401,8 +401,8 @@ namespace Web3Tool.Tests
                 Buy("Trader5", "BNB", "0.02", false, P(price / 2), 1),
                 Sell("Trader5", "5", false, P(price * 1.005m), 1),
                 "click ButtonPutUpBuyStart_Action:", "click ButtonPutUpSellStart_Action:", "wait 2", "show",
-                Sell("Trader5", "60", true, "0", 1), "wait 4",
-                Buy("Trader4", "WBNB", "0.3", true, "0", 1), "wait 5", "show", StopViewingPool);
+                Sell("Trader5", "60", true), "wait 5",
+                Buy("Trader4", "WBNB", "0.3", true), "wait 5", "show", StopViewingPool);
             var shows = Shows(output);
 
             var waiting = Rows(shows[0]);
