@@ -169,6 +169,10 @@ namespace Web3Tool.UIThread
                                         }
                                         isNoStart = true;
                                     }
+                                    else if (lPPutUp.State == (int)TransState.Run)
+                                    {
+                                        isNoStart = true;
+                                    }
                                     else if (lPPutUp.State == (int)TransState.Success)
                                     {
                                         if (lPPutUp.IsDelaySell || lPPutUp.IsIncreaseSell)
@@ -193,6 +197,7 @@ namespace Web3Tool.UIThread
                                                 lPPutUp.State = (int)TransState.Run;
                                                 lPPutUp.LoopSwapCount--;
                                                 lPPutUp.LoopedSwapCount++;
+                                                this.swapGrabExeBuy(lPPutUp);
                                             }
                                         }
 
@@ -236,7 +241,7 @@ namespace Web3Tool.UIThread
         {
             var bidResult = new ChainResultModel();
 
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
 
 
             if (lPPutUp.SwapType == (int)FunClass.CoreFunType.swapExactEthForTokens)
@@ -285,7 +290,6 @@ namespace Web3Tool.UIThread
 
             bidResult.Sequence = lPPutUp.Sequence;
             bidResult.BidType = (int)ChainAcquisitionType.None;
-            lPPutUp.State = bidResult.State;
             lPSwapDelegate.Invoke(lPSwapType, bidResult, lPPutUp);
 
         }
@@ -321,7 +325,6 @@ namespace Web3Tool.UIThread
                         }
                         else
                         {
-                            isHashPutUpSell = false;
                             continue;
                         }
                     }
@@ -395,7 +398,7 @@ namespace Web3Tool.UIThread
 
         void swapExeSell(LPPutUpModel lPPutUp)
         {
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
 
             var bidResult = new ChainResultModel();
@@ -502,10 +505,8 @@ namespace Web3Tool.UIThread
 
         void swapExeSecondSell(LPPutUpModel lPPutUp)
         {
-            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
-            lPPutUp.SwapEntity.GasPrice = lPPutUp.GasPrice;
 
             var tempState = lPPutUp.SwapEntity.State;
             Web3Ext.EthWeb3LP.swapExactTokensForTokensSupportingFeeOnTransferTokens(chainModel, lPPutUp.Account, this.contractRouter, contractAModel, contractBModel, lPPutUp.SwapEntity);
@@ -576,9 +577,8 @@ namespace Web3Tool.UIThread
                                         if (Convert.ToDateTime(lPPutUp.StartDealTime) <= DateTime.Now)
                                         {
                                             lPPutUp.State = (int)TransState.Run;
-                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-                                            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
 
                                             //买入
 
@@ -790,9 +790,8 @@ namespace Web3Tool.UIThread
                                         if (Convert.ToDateTime(lPPutUp.StartDealTime) <= DateTime.Now)
                                         {
                                             lPPutUp.State = (int)TransState.Run;
-                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.Now);
+                                            lPPutUp.SwapEntity.Deadline = CoreFunUtils.GetSeconds(DateTime.UtcNow.AddMinutes(20));
                                             lPPutUp.SwapEntity.To = lPPutUp.Account.Address;
-                                            lPPutUp.SwapEntity.GasLimit = lPPutUp.GasLimit;
 
 
                                             bidResult.BidType = (int)ChainAcquisitionType.None;
