@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -14,6 +16,18 @@ namespace Web3Tool.Tests
     public static class ProgramRun
     {
         static readonly object gate = new object();
+
+        // What a run prints goes to that run's output, also from the threads it started once it has ended.
+        static readonly AsyncLocal<TextWriter> runOutput = new AsyncLocal<TextWriter>();
+
+        sealed class RunWriter : TextWriter
+        {
+            public static readonly RunWriter Instance = new RunWriter();
+            public override Encoding Encoding => Encoding.UTF8;
+            public override void Write(char value) => runOutput.Value?.Write(value);
+            public override void Write(string value) => runOutput.Value?.Write(value);
+            public override void WriteLine(string value) => runOutput.Value?.WriteLine(value);
+        }
 
         public static string NewHome()
         {
@@ -40,8 +54,9 @@ namespace Web3Tool.Tests
                 TextReader oldIn = Console.In;
                 TextWriter oldOut = Console.Out;
                 var output = new StringWriter();
+                runOutput.Value = TextWriter.Synchronized(output);
                 Console.SetIn(new StringReader(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n"));
-                Console.SetOut(TextWriter.Synchronized(output));
+                Console.SetOut(RunWriter.Instance);
                 try
                 {
                     MainClass.Main(new string[0]);

@@ -87,12 +87,17 @@ namespace AppKit
 
         internal static void Reset() => s = new State();
 
+        // The run that started the calling thread (threads inherit it): work handed on by a run that has ended
+        // never runs, as it would not once the real program's process is gone.
+        static readonly AsyncLocal<State> run = new AsyncLocal<State>();
+
         // ---- main thread and main loop ----
 
         internal static void Invoke(Action action, bool wait)
         {
             // Without a running main loop the block runs at once on the calling thread.
-            var st = s;
+            var st = run.Value ?? s;
+            if (st.Terminated) return;
             var done = wait ? new ManualResetEventSlim() : null;
             bool queued = false;
             if (!wait || Thread.CurrentThread != st.MainThread)
@@ -188,6 +193,7 @@ namespace AppKit
         internal static void RunMain(NSApplication app)
         {
             var st = s;
+            run.Value = st;
             st.MainThread = Thread.CurrentThread;
             st.Running = true;
             try
