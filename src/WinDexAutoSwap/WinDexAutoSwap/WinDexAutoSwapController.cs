@@ -1965,6 +1965,11 @@ namespace Web3Tool.Win
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 					}
+					if (CheckBoxIsSellAll.State == (NSCellStateValue)1)
+					{
+						lPPutUp.IsAllSell = true;
+						lPPutUp.OrderType = (int)LPOrderType.LPOpenBookSell;
+					}
 					if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
