@@ -1478,6 +1478,7 @@ namespace Web3Tool.Win
 					if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
 					{
 						lPPutUp.IsAllBuy = true;
+						lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
 						amountB = 0;
 						amountA = 0;
 					}
@@ -1708,6 +1709,7 @@ namespace Web3Tool.Win
 				if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
 				{
 					lPPutUp.IsAllBuy = true;
+					lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
 					amountB = 0;
 					amountA = 0;
 				}
