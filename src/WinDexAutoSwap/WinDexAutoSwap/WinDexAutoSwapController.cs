@@ -1085,6 +1085,7 @@ namespace Web3Tool.Win
 				if (lPSwapThreadSell.thread != null)
 				{
 					lPSwapThreadSell.thread.Abort();
+					lPSwapThreadSell.thread = null;
 				}
 				lPSwapThreadSell.lPSellPutUpEntityArr.Clear();
 			}
@@ -1093,6 +1094,7 @@ namespace Web3Tool.Win
 				if (lPSwapThreadBuy.thread != null)
 				{
 					lPSwapThreadBuy.thread.Abort();
+					lPSwapThreadBuy.thread = null;
 				}
 				lPSwapThreadBuy.lPBuyPutUpEntityArr.RemoveAllObjects();
 			}
