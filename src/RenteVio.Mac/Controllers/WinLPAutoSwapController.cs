@@ -360,6 +360,7 @@ namespace Web3Tool.Win
                             TextFieldTokenAReserves.StringValue = chainResult.TokenAReserves.ToString();
                             TextFieldTokenBReserves.StringValue = chainResult.TokenBReserves.ToString();
                             TextFieldPriceRefreshTime.StringValue = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            lPSwapThreadBuy.setPriceReserves(chainResult.TokenAPrice, chainResult.TokenBPrice, chainResult.TokenAReserves, chainResult.TokenBReserves);
                         }
                         break;
                 }
@@ -1274,7 +1275,9 @@ namespace Web3Tool.Win
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
                     lPPutUp.Account.PrivateKey = account.PrivateKey;
                     lPPutUp.BuyOrSell = "买";
+                    lPPutUp.OrderType = CheckBoxBuyMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastBuy : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldBuyPriceA.DoubleValue);
+                    lPPutUp.BuyPrice = (decimal)TextFieldBuyPriceA.DoubleValue;
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldBuyAmountA.StringValue);
 
@@ -1493,7 +1496,9 @@ namespace Web3Tool.Win
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
                     lPPutUp.Account.PrivateKey = account.PrivateKey;
                     lPPutUp.BuyOrSell = "卖";
+                    lPPutUp.OrderType = CheckBoxSellMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastSell : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldSellPriceA.DoubleValue);
+                    lPPutUp.SellPrice = (decimal)TextFieldSellPriceA.DoubleValue;
                     lPPutUp.AmountB = new NSDecimalNumber(amount);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
                     lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
