@@ -389,6 +389,7 @@ namespace Web3Tool.Win
 							{
 								ProgressIndicatorBatchChainBalance.StopAnimation(this);
 								ProgressIndicatorBatchChainBalance.Hidden = true;
+								acquisitionThreadBatchChainBalance = null;
 							}
 							break;
 						case ChainAcquisitionType.BatchTokenBalance:
@@ -418,6 +419,7 @@ namespace Web3Tool.Win
 							{
 								ProgressIndicatorBatchTokenBalance.StopAnimation(this);
 								ProgressIndicatorBatchTokenBalance.Hidden = true;
+								acquisitionThreadBatchTokenBalance = null;
 							}
 							break;
 						case ChainAcquisitionType.BatchAllowance:
