@@ -276,7 +276,7 @@ namespace Web3Tool.Tests
                 "set CheckBoxBuyNowTime 1", "click ButtonPutUpBuy_Action:", "click TableButtonCancel_Action: 2", "1001",
                 "click ButtonPutUpBuyStart_Action:", "1001", "wait 4",
                 "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenABalance_Action:", "click ButtonBatchTokenBAllowance_Action:", "wait 2", "show",
-                "click TableButtonTokenAApprove_Action: 2", "1001", "wait 3", "show",
+                "click ButtonBatchTokenBBalance_Action:", "click TableButtonTokenAApprove_Action: 2", "1001", "wait 3", "show",
                 "click TableButtonViewApprove_Action: 1", "wait 1", "show",
                 "click TableButtonTransHashToExplorer_Action:", StopPool);
 
@@ -296,6 +296,7 @@ namespace Web3Tool.Tests
             }
             Assert.Equal(Web3.Convert.ToWei(18000000000000000000m), Allowance("tokenB", 7));
             Assert.Equal("18000000000000000000", Orders(shows[3])[1]["TokenAAllowance"]);
+            Assert.Equal(new[] { Token("wbnb", 6), Token("wbnb", 7) }, Orders(shows[3]).Select(r => decimal.Parse(r["TokenBBalance"])));
             Assert.Equal(Web3.Convert.FromWei(Allowance("tokenB", 6)), decimal.Parse(Orders(shows[4])[0]["TokenAAllowance"]));
         }
     }
