@@ -389,6 +389,7 @@ namespace Web3Tool.Win
 							{
 								ProgressIndicatorBatchChainBalance.StopAnimation(this);
 								ProgressIndicatorBatchChainBalance.Hidden = true;
+								acquisitionThreadBatchChainBalance = null;
 							}
 							break;
 						case ChainAcquisitionType.BatchTokenBalance:
@@ -418,6 +419,7 @@ namespace Web3Tool.Win
 							{
 								ProgressIndicatorBatchTokenBalance.StopAnimation(this);
 								ProgressIndicatorBatchTokenBalance.Hidden = true;
+								acquisitionThreadBatchTokenBalance = null;
 							}
 							break;
 						case ChainAcquisitionType.BatchAllowance:
@@ -1085,6 +1087,7 @@ namespace Web3Tool.Win
 				if (lPSwapThreadSell.thread != null)
 				{
 					lPSwapThreadSell.thread.Abort();
+					lPSwapThreadSell.thread = null;
 				}
 				lPSwapThreadSell.lPSellPutUpEntityArr.Clear();
 			}
@@ -1093,6 +1096,7 @@ namespace Web3Tool.Win
 				if (lPSwapThreadBuy.thread != null)
 				{
 					lPSwapThreadBuy.thread.Abort();
+					lPSwapThreadBuy.thread = null;
 				}
 				lPSwapThreadBuy.lPBuyPutUpEntityArr.RemoveAllObjects();
 			}
@@ -1478,6 +1482,7 @@ namespace Web3Tool.Win
 					if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
 					{
 						lPPutUp.IsAllBuy = true;
+						lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
 						amountB = 0;
 						amountA = 0;
 					}
@@ -1708,6 +1713,7 @@ namespace Web3Tool.Win
 				if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
 				{
 					lPPutUp.IsAllBuy = true;
+					lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
 					amountB = 0;
 					amountA = 0;
 				}
@@ -1964,6 +1970,11 @@ namespace Web3Tool.Win
 					{
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
+					}
+					if (CheckBoxIsSellAll.State == (NSCellStateValue)1)
+					{
+						lPPutUp.IsAllSell = true;
+						lPPutUp.OrderType = (int)LPOrderType.LPOpenBookSell;
 					}
 					if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
 					{
