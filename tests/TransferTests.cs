@@ -109,7 +109,7 @@ namespace Web3Tool.Tests
             decimal senderTokens = Token(Address(2));
 
             string output = ProgramRun.Run(home, "click ToolBarBatchTransfer_Action:", "wait 1", "set ComboBoxAccount Sender",
-                "click ButtonRpcMore_Action:", "click RadioButton_Action: " + second, "click ButtonOk_Action:",
+                "click ButtonRpcMore_Action:", "click RadioButton_Action: " + second, "click ButtonOk_Action:", "wait 2",
                 "click ButtonBatchTransfer_Action:", "1000",
                 Tick(1), Tick(2), "set TextFieldTransferAmount 0", "click ButtonLoadAccount_Action:", "click ButtonBatchTransfer_Action:", "1000",
                 "set TextFieldTransferAmount 0.05", "click ButtonLoadAccount_Action:", "set accountModelArray.3.TransferAmount 0.07", Tick(3),
