@@ -247,7 +247,8 @@ namespace Foundation
             // $HOME as it is now (Mono reads UserProfile once at start), so that a run can point it elsewhere.
             string home = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string dir = directory == NSSearchPathDirectory.DownloadsDirectory ? "Downloads" : "Documents";
-            return new[] { expandTilde ? System.IO.Path.Combine(home, dir) : "~/" + dir };
+            // The user's folders exist on a Mac.
+            return new[] { expandTilde ? System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, dir)).FullName : "~/" + dir };
         }
     }
 }

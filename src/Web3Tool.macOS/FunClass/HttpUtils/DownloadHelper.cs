@@ -24,78 +24,36 @@ namespace Web3Tool.FunClass.HttpUtils
         /// <returns>下载成功返回 true</returns>
         public bool DownloadFile(string url, string destFile)
         {
-            string tempFile = destFile + ".download";
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Method = "GET";
-                request.Timeout = 30000;
-                request.ReadWriteTimeout = 30000;
-                request.UserAgent = "Web3Tool";
-
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
+                using (FileStream fileStream = new FileStream(destFile, FileMode.Create, FileAccess.Write))
                 {
                     long totalBytes = response.ContentLength;
                     long readBytes = 0;
-                    int lastPercent = -1;
                     byte[] buffer = new byte[64 * 1024];
-
-                    string dir = Path.GetDirectoryName(Path.GetFullPath(destFile));
-                    if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
+                    int count;
+                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        Directory.CreateDirectory(dir);
-                    }
-
-                    using (FileStream fileStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write))
-                    {
-                        int count;
-                        while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        fileStream.Write(buffer, 0, count);
+                        readBytes += count;
+                        if (totalBytes > 0)
                         {
-                            fileStream.Write(buffer, 0, count);
-                            readBytes += count;
-                            if (totalBytes > 0)
-                            {
-                                int percent = (int)(readBytes * 100 / totalBytes);
-                                if (percent != lastPercent)
-                                {
-                                    lastPercent = percent;
-                                    ShowDownloadPercent?.Invoke(percent);
-                                }
-                            }
+                            ShowDownloadPercent?.Invoke((int)(readBytes * 100 / totalBytes));
                         }
                     }
-
-                    if (totalBytes > 0 && readBytes < totalBytes)
-                    {
-                        throw new IOException("download incomplete: " + readBytes + "/" + totalBytes);
-                    }
-                    if (lastPercent != 100)
+                    if (totalBytes <= 0)
                     {
                         ShowDownloadPercent?.Invoke(100);
                     }
                 }
-
-                if (File.Exists(destFile))
-                {
-                    File.Delete(destFile);
-                }
-                File.Move(tempFile, destFile);
                 return true;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("DownloadFile " + url + ": " + ex.Message);
-                try
-                {
-                    if (File.Exists(tempFile))
-                    {
-                        File.Delete(tempFile);
-                    }
-                }
-                catch (Exception)
-                {
-                }
                 return false;
             }
         }

@@ -65,21 +65,7 @@ namespace Web3Tool.FunClass.HttpUtils
                 {
                     foreach (KeyValuePair<string, string> header in headers)
                     {
-                        switch (header.Key.ToLowerInvariant())
-                        {
-                            case "accept":
-                                request.Accept = header.Value;
-                                break;
-                            case "content-type":
-                                request.ContentType = header.Value;
-                                break;
-                            case "user-agent":
-                                request.UserAgent = header.Value;
-                                break;
-                            default:
-                                request.Headers[header.Key] = header.Value;
-                                break;
-                        }
+                        request.Headers[header.Key] = header.Value;
                     }
                 }
 
