@@ -498,26 +498,29 @@ namespace AppKit
 
         static void Show()
         {
+            // One write, so that lines printed by other threads meanwhile do not land inside a table.
+            var text = new System.Text.StringBuilder();
             var app = NSApplication.SharedApplication;
             var shown = new List<object> { Targets().FirstOrDefault() };
             if (Front != null && Front == app.MainWindow) shown.Add(app.CurrentContentController);
             foreach (var target in shown.Where(t => t != null).Distinct())
             {
-                Console.WriteLine(target.GetType().Name + (target is NSWindowController wc && wc.IsWindowLoaded ? " (window " + wc.Window.GetType().Name + ")" : ""));
+                text.AppendLine(target.GetType().Name + (target is NSWindowController wc && wc.IsWindowLoaded ? " (window " + wc.Window.GetType().Name + ")" : ""));
                 var outlets = new SortedDictionary<string, object>(StringComparer.Ordinal);
                 foreach (var owner in OutletOwners(target))
                     foreach (var p in Outlets(owner).Where(p => !outlets.ContainsKey(p.Name))) outlets[p.Name] = p.GetValue(owner);
-                foreach (var o in outlets) Console.WriteLine("  " + o.Key + ": " + Describe(o.Value));
+                foreach (var o in outlets) text.AppendLine("  " + o.Key + ": " + Describe(o.Value));
                 foreach (var p in Arrays(target))
                 {
                     var items = (p.GetValue(target) as NSArray)?.ToArray() ?? new NSObject[0];
-                    Console.WriteLine("  " + ExportName(p) + ": " + items.Length + " rows");
+                    text.AppendLine("  " + ExportName(p) + ": " + items.Length + " rows");
                     for (int i = 0; i < items.Length; i++)
-                        Console.WriteLine("    [" + i + "] " + string.Join("  ", Exported(items[i].GetType())
+                        text.AppendLine("    [" + i + "] " + string.Join("  ", Exported(items[i].GetType())
                             .Where(x => !typeof(NSArray).IsAssignableFrom(x.PropertyType))
                             .Select(x => ExportName(x) + "=" + Text(Get(x, items[i])))));
                 }
             }
+            Console.Write(text.ToString());
         }
 
         static object Get(PropertyInfo p, object o)
