@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
+using System.Diagnostics;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,20 +16,6 @@ namespace Web3Tool.Tests
     /// </summary>
     public static class ProgramRun
     {
-        static readonly object gate = new object();
-
-        // What a run prints goes to that run's output, also from the threads it started once it has ended.
-        static readonly AsyncLocal<TextWriter> runOutput = new AsyncLocal<TextWriter>();
-
-        sealed class RunWriter : TextWriter
-        {
-            public static readonly RunWriter Instance = new RunWriter();
-            public override Encoding Encoding => Encoding.UTF8;
-            public override void Write(char value) => runOutput.Value?.Write(value);
-            public override void Write(string value) => runOutput.Value?.Write(value);
-            public override void WriteLine(string value) => runOutput.Value?.WriteLine(value);
-        }
-
         public static string NewHome()
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "web3tool-test-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -40,33 +27,39 @@ namespace Web3Tool.Tests
             return Path.Combine(home, "Web3Tool", file);
         }
 
-        // Each line is a command, or an array of commands (e.g. AddLocalChain()).
+        // Each line is a command, or an array of commands (e.g. AddLocalChain()). The program runs in a process of its own,
+        // as Main starts it, with this process's environment and its data folder under home; stdout and stderr are returned.
         public static string Run(string home, params object[] lines)
         {
-            lock (gate)
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web3Tool.exe") + "\"")
             {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-                // The version check at start asks a closed local port unless a test points it at its own server.
-                if (Environment.GetEnvironmentVariable("WEB3TOOL_VERSION_URL") == null)
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                StandardOutputEncoding = Encoding.UTF8,
+                StandardErrorEncoding = Encoding.UTF8,
+            };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = home;
+            start.EnvironmentVariables["LANG"] = "C.UTF-8";
+            // The version check at start asks a closed local port unless a test points it at its own server.
+            if (string.IsNullOrEmpty(start.EnvironmentVariables["WEB3TOOL_VERSION_URL"]))
+            {
+                start.EnvironmentVariables["WEB3TOOL_VERSION_URL"] = "http://127.0.0.1:9/version_9_dmg.json";
+            }
+            using (Process program = Process.Start(start))
+            {
+                Task<string> output = program.StandardOutput.ReadToEndAsync();
+                Task<string> errors = program.StandardError.ReadToEndAsync();
+                using (var input = new StreamWriter(program.StandardInput.BaseStream, new UTF8Encoding(false)))
                 {
-                    Environment.SetEnvironmentVariable("WEB3TOOL_VERSION_URL", "http://127.0.0.1:9/version_9_dmg.json");
+                    input.Write(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n");
                 }
-                TextReader oldIn = Console.In;
-                TextWriter oldOut = Console.Out;
-                var output = new StringWriter();
-                runOutput.Value = TextWriter.Synchronized(output);
-                Console.SetIn(new StringReader(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n"));
-                Console.SetOut(RunWriter.Instance);
-                try
+                if (!program.WaitForExit(600000))
                 {
-                    MainClass.Main(new string[0]);
+                    program.Kill();
                 }
-                finally
-                {
-                    Console.SetIn(oldIn);
-                    Console.SetOut(oldOut);
-                }
-                return output.ToString();
+                return output.Result + errors.Result;
             }
         }
 

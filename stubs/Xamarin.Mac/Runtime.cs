@@ -21,7 +21,6 @@ namespace AppKit
         public static NSApplication SharedApplication { get; private set; } = new NSApplication();
 
         // Starts afresh: a new shared application and notification center, no windows, no queued work.
-        // Tests may call it again in the same process.
         public static void Init()
         {
             StandIn.Reset();
@@ -30,8 +29,14 @@ namespace AppKit
         }
 
         // Runs the main loop on the calling thread: Delegate.DidFinishLaunching, then commands from Console.In
-        // until `quit`, the end of input or Terminate; then Delegate.WillTerminate. Returns; never exits the process.
-        public static void Main(string[] args) => StandIn.RunMain(SharedApplication);
+        // until `quit`, the end of input or Terminate; then Delegate.WillTerminate. As AppKit's, it never returns:
+        // the process ends with the main loop, its other threads with it.
+        public static void Main(string[] args)
+        {
+            StandIn.RunMain(SharedApplication);
+            Console.Out.Flush();
+            Environment.Exit(0);
+        }
 
         // Runs one command line as the main loop would (see StandIn.Execute for the commands).
         public static void RunCommand(string line) => StandIn.Execute(line);
@@ -87,17 +92,12 @@ namespace AppKit
 
         internal static void Reset() => s = new State();
 
-        // The run that started the calling thread (threads inherit it): work handed on by a run that has ended
-        // never runs, as it would not once the real program's process is gone.
-        static readonly AsyncLocal<State> run = new AsyncLocal<State>();
-
         // ---- main thread and main loop ----
 
         internal static void Invoke(Action action, bool wait)
         {
             // Without a running main loop the block runs at once on the calling thread.
-            var st = run.Value ?? s;
-            if (st.Terminated) return;
+            var st = s;
             var done = wait ? new ManualResetEventSlim() : null;
             bool queued = false;
             if (!wait || Thread.CurrentThread != st.MainThread)
@@ -193,7 +193,6 @@ namespace AppKit
         internal static void RunMain(NSApplication app)
         {
             var st = s;
-            run.Value = st;
             st.MainThread = Thread.CurrentThread;
             st.Running = true;
             try
