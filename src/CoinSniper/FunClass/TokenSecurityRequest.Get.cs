@@ -41,17 +41,6 @@ namespace Web3Tool.FunClass
                 JObject token = result[address.ToLowerInvariant()] as JObject;
                 if (token == null)
                 {
-                    foreach (JProperty property in result.Properties())
-                    {
-                        if (string.Equals(property.Name, address, StringComparison.OrdinalIgnoreCase))
-                        {
-                            token = property.Value as JObject;
-                            break;
-                        }
-                    }
-                }
-                if (token == null)
-                {
                     return tokenSecurityEntity;
                 }
 

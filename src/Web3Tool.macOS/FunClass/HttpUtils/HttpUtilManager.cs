@@ -44,13 +44,9 @@ namespace Web3Tool.FunClass.HttpUtils
         /// <returns>响应内容; 请求失败(网络错误或非 2xx 状态)时返回 ""</returns>
         public string requestHttpGet(string url, string param, Dictionary<string, string> headers)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                return "";
-            }
             if (!string.IsNullOrEmpty(param))
             {
-                url += (url.Contains("?") ? "&" : "?") + param.TrimStart('?', '&');
+                url += (url.Contains("?") ? "&" : "?") + param;
             }
 
             try
