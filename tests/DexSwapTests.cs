@@ -234,6 +234,23 @@ namespace Web3Tool.Tests
         }
 
         [Fact]
+        public void MaxSlippageSendsTheSwapWithNoMinimumOutput()
+        {
+            Wrap(6, 0.1m);
+            string output = ProgramRun.Run(home.Path, Open, ViewPool, "set ComboBoxAccount trader6", "set TextFieldBuyAmountB 0.01",
+                "set TextFieldBuyRandomMin 0", "set TextFieldBuyRandomMax 1", "set CheckBoxBuyNowTime 1", "set TextFieldBuySlippage 5",
+                "set CheckBoxBuyMaxSlippage 1", "click ButtonPutUpBuy_Action:", "set CheckBoxBuyMaxSlippage 0", "click ButtonPutUpBuy_Action:",
+                "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
+
+            var rows = Orders(output);
+            Assert.Equal(new[] { "100", "5" }, rows.Select(r => r["Slippage"]));
+            // swapExactTokensForTokens(amountIn, amountOutMin, ...): the ticked box sends no minimum, the field 95% of the quote.
+            var minimums = rows.Select(r => Word("0x" + new Web3(Rpc).Eth.Transactions.GetTransactionByHash.SendRequestAsync(r["TranHash"]).Result.Input.Substring(10), 1)).ToArray();
+            Assert.Equal(BigInteger.Zero, minimums[0]);
+            Assert.True(minimums[1] > 0, minimums[1].ToString());
+        }
+
+        [Fact]
         public void SellsAllAFixedAmountLaterAndMarksTooMuch()
         {
             GiveTokenB(6, 500);

@@ -1244,6 +1244,7 @@ namespace Web3Tool.Win
                     {
                         lPPutUp.SwapEntity.IsEstimateLimit = true;
                     }
+                    lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
                     if (CheckBoxBuyMaxSlippage.State == NSCellStateValue.On)
                     {
                         lPPutUp.Slippage = 100;
@@ -1271,7 +1272,6 @@ namespace Web3Tool.Win
                         lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
                     }
                     
-                    lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
                     lPPutUp.SwapEntity.GasLimit = gasLimit;
                     lPPutUp.SwapEntity.To = account.Address;
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
@@ -1466,6 +1466,7 @@ namespace Web3Tool.Win
                     {
                         lPPutUp.SwapEntity.IsEstimateLimit = true;
                     }
+                    lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
                     if (CheckBoxSellMaxSlippage.State == NSCellStateValue.On)
                     {
                         lPPutUp.Slippage = 100;
@@ -1492,7 +1493,6 @@ namespace Web3Tool.Win
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
                     }
-                    lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
                     lPPutUp.SwapEntity.GasLimit = gasLimit;
                     lPPutUp.SwapEntity.To = account.Address;
                     lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;

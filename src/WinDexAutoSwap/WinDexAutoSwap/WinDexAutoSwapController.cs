@@ -1506,6 +1506,7 @@ namespace Web3Tool.Win
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
+					lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
 					if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
 					{
 						lPPutUp.Slippage = 100;
@@ -1534,7 +1535,6 @@ namespace Web3Tool.Win
 						lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 					}
-					lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
 					lPPutUp.SwapEntity.GasLimit = gasLimit;
 					lPPutUp.SwapEntity.To = accountModel.Address;
 					lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
@@ -1737,6 +1737,7 @@ namespace Web3Tool.Win
 				{
 					lPPutUp.SwapEntity.IsEstimateLimit = true;
 				}
+				lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
 				if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
 				{
 					lPPutUp.Slippage = 100;
@@ -1765,7 +1766,6 @@ namespace Web3Tool.Win
 					lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 					lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 				}
-				lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
 				lPPutUp.SwapEntity.GasLimit = gasLimit;
 				lPPutUp.SwapEntity.To = accountModelNew.Address;
 				lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
@@ -1980,6 +1980,7 @@ namespace Web3Tool.Win
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
+					lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
 					if (CheckBoxSellMaxSlippage.State == (NSCellStateValue)1)
 					{
 						lPPutUp.Slippage = 100;
@@ -2008,7 +2009,6 @@ namespace Web3Tool.Win
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
 					}
-					lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
 					lPPutUp.SwapEntity.GasLimit = gasLimit;
 					lPPutUp.SwapEntity.To = accountModel.Address;
 					lPPutUp.SwapEntity.GasPrice = chainModel.GasPrice;
