@@ -127,6 +127,8 @@ namespace Web3Tool.Tests
                 "click ButtonDexSave_Action:", "1000",
                 "set TextFieldName Pancake", "click ButtonDexSave_Action:", "click ButtonDexSave_Action:", "1000", "show");
             string[] alerts = Alerts(output), shows = Shows(output);
+            // A new data folder lists no DEX of its own.
+            Assert.Contains("dexModelArray: 0 rows", shows[0]);
             Assert.Equal(3, alerts.Length);
             Assert.Contains("请输入正确的路由合约地址！", alerts[0]);
             Assert.Contains("dex名称不能为空！", alerts[1]);

@@ -78,9 +78,9 @@ namespace Web3Tool.Sqlite {
                 case "BConData.db":
                     return new string[] { ContractTable,
                         "CREATE TABLE LPContract (Id TEXT DEFAULT '', Name TEXT DEFAULT '', Address TEXT DEFAULT '', NetworkId TEXT DEFAULT '', ABI TEXT DEFAULT '', Remark TEXT DEFAULT '', CreateTime TEXT DEFAULT '', ContractAddress TEXT DEFAULT '', Type TEXT DEFAULT '')",
-                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('router-abi','Router ABI','56','" + Abi("UniswapV2Router02") + "','100000','ABI')",
-                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('factory-abi','Factory ABI','56','" + Abi("UniswapV2Factory") + "','2','ABI')",
-                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('pair-abi','Pair ABI','56','" + Abi("UniswapV2Pair") + "','1','ABI')" };
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('router-abi','Router ABI','0','" + Abi("UniswapV2Router02") + "','100000','ABI')",
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('factory-abi','Factory ABI','0','" + Abi("UniswapV2Factory") + "','2','ABI')",
+                        "INSERT INTO LPContract(Id,Name,NetworkId,ABI,Type,Remark) VALUES('pair-abi','Pair ABI','0','" + Abi("UniswapV2Pair") + "','1','ABI')" };
                 case "ToolConData.db":
                     return new string[] { "CREATE TABLE multisendcontract (Type TEXT DEFAULT '', ABI TEXT DEFAULT '')",
                         "INSERT INTO multisendcontract(Type,ABI) VALUES('0','" + Abi("MultiSend") + "')" };
