@@ -262,8 +262,17 @@ namespace Web3Tool.Tests
         public void Job2_MarketAccountWindowChoosesTheTradingAccountsOneOrderEach()
         {
             string h = home.Value;
+            decimal[] before = null;
+            // Between two queries account 0 sends Trader4 coin and Trader5 Token A.
+            Action transfer = () =>
+            {
+                before = new[] { Coin(4), Coin(5), Token(TokenA, 4), Token(TokenA, 5) };
+                Web3Of(0).Eth.GetEtherTransferService().TransferEtherAndWaitForReceiptAsync(Address(4), 1m).Wait();
+                TokenAUpTo(5, before[3] + 5);
+            };
+            string[] query = { "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenBalance_Action:", "wait 2", "show" };
             string output = ProgramRun.Run(h, "click ToolBarLPAuto_Action:", "set ComboBoxContractA Token A", "wait 1", "click ButtonLPInfo_Action:", "wait 1",
-                "click ButtonLoadMarketAccount_Action:", "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenBalance_Action:", "wait 2", "show",
+                "click ButtonLoadMarketAccount_Action:", query, transfer, query,
                 "set accountModelArray.1.IsChoice 1", "click TableCheckBoxChoice_Action: 1", "click ButtonOk_Action:", "show",
                 "set TextFieldSellAmountA 1", "set CheckBoxSellMarketOrder 0", "set TextFieldSellPriceA 1000", "click ButtonPutUpSell_Action:", "wait 1", "show",
                 "click ButtonLoadMarketAccount_Action:", "click CheckBoxIsAllChoice_Action: 0", "click ButtonOk_Action:", "show", StopViewingPool);
@@ -273,15 +282,19 @@ namespace Web3Tool.Tests
             var accounts = Rows(shows[0], "accountModelArray");
             Assert.Equal(new[] { "Trader4", "Trader5" }, accounts.Select(r => r["Name"]));
             Assert.Equal(new[] { "True", "False" }, accounts.Select(r => r["IsChoice"]));
+            Assert.Equal(before, accounts.Select(r => Dec(r["ChainBalance"])).Concat(accounts.Select(r => Dec(r["TokenBalance"]))));
+            // The next click queries again.
+            accounts = Rows(shows[1], "accountModelArray");
             Assert.Equal(new[] { Coin(4), Coin(5) }, accounts.Select(r => Dec(r["ChainBalance"])));
             Assert.Equal(new[] { Token(TokenA, 4), Token(TokenA, 5) }, accounts.Select(r => Dec(r["TokenBalance"])));
-            Assert.Equal("2", Field(shows[1], "TextFieldTotalAccountCount"));
-            var orders = Rows(shows[2]);
+            Assert.Equal(before[0] + 1, Coin(4));
+            Assert.Equal("2", Field(shows[2], "TextFieldTotalAccountCount"));
+            var orders = Rows(shows[3]);
             Assert.Equal(new[] { "Trader4", "Trader5" }, orders.Select(r => r["Name"]));
             Assert.Equal(new[] { Address(4), Address(5) }, orders.Select(r => r["Address"].ToLowerInvariant()));
             Assert.Equal(new[] { Allowance(TokenA, 4), Allowance(TokenA, 5) }, orders.Select(r => Web3.Convert.ToWei(Dec(r["TokenAAllowance"]))));
             // Nothing chosen: the window hands nothing back.
-            Assert.Equal("2", Field(shows[3], "TextFieldTotalAccountCount"));
+            Assert.Equal("2", Field(shows[4], "TextFieldTotalAccountCount"));
         }
 
         [Fact]

@@ -27,7 +27,8 @@ namespace Web3Tool.Tests
             return Path.Combine(home, "Web3Tool", file);
         }
 
-        // Each line is a command, or an array of commands (e.g. AddLocalChain()). The program runs in a process of its own,
+        // Each line is a command, an array of commands (e.g. AddLocalChain()), or an Action that runs once the program has taken
+        // every command before it (e.g. a transfer between two clicks). The program runs in a process of its own,
         // as Main starts it, with this process's environment and its data folder under home; stdout and stderr are returned.
         public static string Run(string home, params object[] lines)
         {
@@ -49,17 +50,37 @@ namespace Web3Tool.Tests
             }
             using (Process program = Process.Start(start))
             {
-                Task<string> output = program.StandardOutput.ReadToEndAsync();
+                var output = new StringBuilder();
+                Task reading = Task.Run(() => { for (int c; (c = program.StandardOutput.Read()) >= 0;) lock (output) output.Append((char)c); });
                 Task<string> errors = program.StandardError.ReadToEndAsync();
                 using (var input = new StreamWriter(program.StandardInput.BaseStream, new UTF8Encoding(false)))
                 {
-                    input.Write(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n");
+                    int step = 0;
+                    foreach (object line in lines.SelectMany(l => l as object[] ?? new[] { l }))
+                    {
+                        if (!(line is Action action))
+                        {
+                            input.Write(line + "\n");
+                            continue;
+                        }
+                        // The program echoes a comment when it reaches it, after the commands before it.
+                        string mark = "# step " + ++step;
+                        input.Write(mark + "\n");
+                        input.Flush();
+                        for (int i = 0; i < 6000 && !program.HasExited; i++)
+                        {
+                            lock (output) if (output.ToString().Contains("> " + mark + "\n")) break;
+                            System.Threading.Thread.Sleep(100);
+                        }
+                        action();
+                    }
                 }
                 if (!program.WaitForExit(600000))
                 {
                     program.Kill();
                 }
-                return output.Result + errors.Result;
+                reading.Wait();
+                return output + errors.Result;
             }
         }
 

@@ -150,6 +150,7 @@ namespace Web3Tool.Win {
 					if (resultModel.IsLast) {
 						ProgressIndicatorBatchChainBalance.StopAnimation (this);
 						ProgressIndicatorBatchChainBalance.Hidden = true;
+						acquisitionThreadBatchChainBalance = null;
 					}
 					break;
 				case ChainAcquisitionType.BatchTokenBalance:
@@ -165,6 +166,7 @@ namespace Web3Tool.Win {
 					if (resultModel.IsLast) {
 						ProgressIndicatorBatchTokenBalance.StopAnimation (this);
 						ProgressIndicatorBatchTokenBalance.Hidden = true;
+						acquisitionThreadBatchTokenBalance = null;
 					}
 					break;
 				default:
