@@ -86,6 +86,22 @@ namespace Web3Tool.Tests
         }
 
         [Fact]
+        public async Task TheRpcSheetSwitchesTheChainsNodeAndTokensAreReadFromIt()
+        {
+            string a = Contract("tokenA"), node = (string)ProgramRun.Chain["rpcUrl"] + "/";
+            string home = ProgramRun.NewHome();
+            ProgramRun.Run(home, ProgramRun.AddLocalChain(), "click ShowSubView_Action: 5", "click ButtonRpcMore_Action:",
+                "click ButtonAdd_Action:", "set TextFieldRpcName second", "set TextFieldRpcUrl " + node, "click ButtonOk_Action:");
+            string id = Rows(home, "CoinData.db", "select Id from MoreChain where Url='" + node + "'").Single();
+            string output = ProgramRun.Run(home, "click ShowSubView_Action: 5", "click ButtonRpcMore_Action:", "click RadioButton_Action: " + id,
+                "click ButtonOk_Action:", "set TextFieldAddress " + a, "click ButtonContractInfo_Action:", "wait 3", "show");
+            Assert.Equal(new[] { node }, Rows(home, "CoinData.db", "select Url from Chain"));
+            var token = new Web3(node).Eth.ERC20.GetContractService(a);
+            Assert.Contains("TextFieldName: \"" + await token.NameQueryAsync() + "\"", Shows(output)[0]);
+            Assert.Contains("TextFieldTotalSupply: \"" + Web3.Convert.FromWei(await token.TotalSupplyQueryAsync()) + "\"", Shows(output)[0]);
+        }
+
+        [Fact]
         public void TokenAddRefusesEmptyFieldsAndDuplicatesAndEachChainListsItsOwn()
         {
             string a = Contract("tokenA");

@@ -9,6 +9,7 @@ using Web3Tool.DataSource;
 using Web3Tool.Delegate;
 using Web3Tool.Enum;
 using System.Linq;
+using Web3Tool.Win;
 
 namespace Web3Tool.SubView
 {
@@ -419,6 +420,16 @@ namespace Web3Tool.SubView
 
         partial void ButtonRpcMore_Action(AppKit.NSButton sender)
         {
+            WinMoreRpcController winMoreRpc = new WinMoreRpcController(Conn, Chain, (rpcChain, curRpcChain, isChange) =>
+            {
+                if (isChange)
+                {
+                    Chain.RpcName = rpcChain.RpcName;
+                    Chain.RpcUrl = rpcChain.RpcUrl;
+                    ChainModel.RpcChange(Conn, Chain, rpcChain, curRpcChain);
+                }
+            });
+            winMoreRpc.ShowSheet(View.Window);
         }
 
         partial void TableButtonCopyAddress_Action(AppKit.NSButton sender)
