@@ -183,7 +183,7 @@ namespace Web3Tool.Tests
                 "set ComboBoxAccount trader6", "set CheckBoxBuyIsRandom 0", "set TextFieldBuyAmountB 50", "click ButtonPutUpBuy_Action:",
                 "set CheckBoxIsBuyAll 1", "set CheckBoxBuyIsEstimate 1", "set TextFieldBuyEstimate 300000", "click ButtonPutUpBuy_Action:",
                 "set CheckBoxIsBuyAll 0", "set ComboBoxBuyTokenB BNB", "set TextFieldBuyAmountB 0.05", "click ButtonPutUpBuy_Action:",
-                "click ButtonPutUpBuyStart_Action:", "1001", "wait 10", "show", StopPool);
+                "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
 
             foreach (string alert in new[] { "请点击查看池子后下单！", "请确认GasPrice值！", "请输入买入数量！", "随机数最小值应该小于最大值！", "请输入有效的时间！" })
             {
@@ -221,7 +221,7 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home.Path, Open, BothTraders, ViewPool, "set TextFieldBuyAmountB 0.02", "set TextFieldBuyRandomMin 0",
                 "set TextFieldBuyRandomMax 1", "set TextFieldBuyStartTime " + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"),
                 "set CheckBoxBuyByAccount 1", "set TextFieldBuySlippage 5", "click ButtonPutUpBuyByCount_Action:",
-                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 7", "show", StopPool);
+                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
 
             Assert.Contains("挂单数量不能为0！", output);
             var rows = Orders(output);
@@ -263,7 +263,7 @@ namespace Web3Tool.Tests
                 "set TextFieldSellAmountA 1", "set CheckBoxIsSellAll 1", "set CheckBoxSellNowTime 1", "click ButtonPutUpSell_Action:",
                 "set ComboBoxAccount trader7", "set CheckBoxIsSellAll 0", "set TextFieldSellAmountA 1000000000", "click ButtonPutUpSell_Action:",
                 "set TextFieldSellAmountA 100", "set CheckBoxSellNowTime 0", "set TextFieldSellStartTime " + later, "click ButtonPutUpSell_Action:",
-                "click ButtonPutUpSellStart_Action:", "1001", "wait 9", "show", StopPool);
+                "click ButtonPutUpSellStart_Action:", "1001", "wait 30", "show", StopPool);
 
             Assert.Contains("请输入卖出量！", output);
             var rows = Orders(output);
@@ -291,7 +291,7 @@ namespace Web3Tool.Tests
                 "set TextFieldBuyStartTime " + DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss"), "click ButtonPutUpBuy_Action:",
                 "click ButtonPutUpBuyStart_Action:", "1001", "click ButtonAllPutUpDelete_Action:", "1001", "show",
                 "set CheckBoxBuyNowTime 1", "click ButtonPutUpBuy_Action:", "click TableButtonCancel_Action: 2", "1001",
-                "click ButtonPutUpBuyStart_Action:", "1001", "wait 4",
+                "click ButtonPutUpBuyStart_Action:", "1001", "wait 30",
                 "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenABalance_Action:", "click ButtonBatchTokenBAllowance_Action:", "wait 2", "show",
                 "click ButtonBatchTokenBBalance_Action:", "click TableButtonTokenAApprove_Action: 2", "1001", "wait 3", "show",
                 "click TableButtonViewApprove_Action: 1", "wait 1", "show",

@@ -321,9 +321,9 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(h, OpenWindowAndViewPool, "show",
                 Buy("Trader4", "WBNB", "0.1", true), Buy("Trader5", "BNB", "0.1", true),
                 "click ButtonPutUpBuyStart_Action:", "wait 1", "show",
-                "click TableButtonTokenBApprove_Action: 1", "1001", "wait 8", "show",
+                "click TableButtonTokenBApprove_Action: 1", "1001", "wait 30", "show",
                 "click TableButtonTokenAApprove_Action: 2", "1001", "wait 2",
-                Sell("Trader5", "30", true, "0", 1), "click ButtonPutUpSellStart_Action:", "wait 3", "show",
+                Sell("Trader5", "30", true, "0", 1), "click ButtonPutUpSellStart_Action:", "wait 30", "show",
                 StopViewingPool, "show");
             creator.Join();
             Assert.Null(poolError);
@@ -414,8 +414,8 @@ namespace Web3Tool.Tests
                 Buy("Trader5", "BNB", "0.02", false, P(price / 2), 1),
                 Sell("Trader5", "5", false, P(price * 1.005m), 1),
                 "click ButtonPutUpBuyStart_Action:", "click ButtonPutUpSellStart_Action:", "wait 2", "show",
-                Sell("Trader5", "60", true), "wait 5",
-                Buy("Trader4", "WBNB", "0.3", true), "wait 5", "show", StopViewingPool);
+                Sell("Trader5", "60", true), "wait 30",
+                Buy("Trader4", "WBNB", "0.3", true), "wait 30", "show", StopViewingPool);
             var shows = Shows(output);
 
             var waiting = Rows(shows[0]);

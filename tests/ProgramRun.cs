@@ -89,7 +89,7 @@ namespace Web3Tool.Tests
         {
             return new[] { "click ShowSubView_Action: 1", "set TextFieldNetworkName " + name, "set TextFieldNetworkId 56",
                 "set TextFieldSymbol BNB", "set TextFieldRpcName local", "set TextFieldRpcUrl " + Chain["rpcUrl"],
-                "set TextFieldChainExplorer http://127.0.0.1/tx/", "set TextFieldRemark local chain", "click ButtonAddChain_Action:" };
+                "set TextFieldChainExplorer http://127.0.0.1", "set TextFieldRemark local chain", "click ButtonAddChain_Action:" };
         }
 
         // stubs/chain/deployed.json, written by the running local chain.
