@@ -22,12 +22,15 @@ namespace Web3Tool.Sqlite {
             }
             int recordsAffected;
 
-            using (SqliteCommand sqliteCommand = conn.CreateCommand()) {
-                sqliteCommand.CommandText = sql;
-                recordsAffected = sqliteCommand.ExecuteNonQuery();
+            try {
+                using (SqliteCommand sqliteCommand = conn.CreateCommand()) {
+                    sqliteCommand.CommandText = sql;
+                    recordsAffected = sqliteCommand.ExecuteNonQuery();
+                }
+            } finally {
+                if (isClose)
+                    conn.Close();
             }
-            if (isClose)
-                conn.Close();
 
             return recordsAffected;
         }
@@ -49,11 +52,14 @@ namespace Web3Tool.Sqlite {
                     }
                 }
                 transaction.Commit();
+            } catch (System.Exception) {
+                transaction.Rollback();
+                recordsAffected = 0;
+            } finally {
+                transaction.Dispose();
                 if (isClose) {
                     conn.Close();
                 }
-            } catch (System.Exception) {
-                transaction.Rollback();
             }
             return recordsAffected;
 
@@ -76,11 +82,13 @@ namespace Web3Tool.Sqlite {
             if (conn.State == ConnectionState.Closed)
                 conn.Open();
             SqliteDataAdapter adapter = new SqliteDataAdapter(cmd);
-            adapter.Fill(ds);
-
-            adapter.Dispose();
-            cmd.Dispose();
-            conn.Close();
+            try {
+                adapter.Fill(ds);
+            } finally {
+                adapter.Dispose();
+                cmd.Dispose();
+                conn.Close();
+            }
             return ds;
         }
     }
