@@ -45,14 +45,21 @@ namespace Web3Tool.Sqlite {
             }
             SqliteConnection sqliteConnection = new SqliteConnection("Data Source=" + databasePath);
             if (!isExists) {
-                string[] executeSqlArr = CreateTableSql(fileName);
-                sqliteConnection.Open();
-                foreach (string executeSql in executeSqlArr) {
-                    using (SqliteCommand sqliteCommand = sqliteConnection.CreateCommand()) {
-                        sqliteCommand.CommandText = executeSql;
-                        sqliteCommand.CommandType = System.Data.CommandType.Text;
-                        sqliteCommand.ExecuteNonQuery();
+                try {
+                    string[] executeSqlArr = CreateTableSql(fileName);
+                    sqliteConnection.Open();
+                    foreach (string executeSql in executeSqlArr) {
+                        using (SqliteCommand sqliteCommand = sqliteConnection.CreateCommand()) {
+                            sqliteCommand.CommandText = executeSql;
+                            sqliteCommand.CommandType = System.Data.CommandType.Text;
+                            sqliteCommand.ExecuteNonQuery();
+                        }
                     }
+                } catch {
+                    // 建表失败时删除新建的文件，下次重新建表
+                    sqliteConnection.Close();
+                    File.Delete(databasePath);
+                    throw;
                 }
                 sqliteConnection.Close();
 
