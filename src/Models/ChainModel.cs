@@ -71,32 +71,38 @@ namespace Web3Tool.DataModel
 				conn.Open();
 			}
 
-			using (SqliteCommand cmd = conn.CreateCommand())
+			try
 			{
-				cmd.CommandText = "SELECT a.*,b.Name as RpcName FROM [Chain] a left join [MoreChain] b on a.Id=b.ParentId WHERE a.ID = @COL1";
-				cmd.Parameters.AddWithValue("@COL1", id);
-
-				using (SqliteDataReader rdr = cmd.ExecuteReader())
+				using (SqliteCommand cmd = conn.CreateCommand())
 				{
+					cmd.CommandText = "SELECT a.*,b.Name as RpcName FROM [Chain] a left join [MoreChain] b on a.Id=b.ParentId WHERE a.ID = @COL1";
+					cmd.Parameters.AddWithValue("@COL1", id);
 
-					while (rdr.Read())
+					using (SqliteDataReader rdr = cmd.ExecuteReader())
 					{
-						this.Id = (string)rdr["Id"];
-						this.Name = (string)rdr["Name"];
-						rdr["RpcName"].ToString();
-						this.RpcName = rdr["RpcName"].ToString();
-						this.NetworkId = Convert.ToInt32((string)rdr["NetworkId"]);
-						this.RpcUrl = (string)rdr["Url"];
-						this.ChainExplorer = (string)rdr["ChainExplorer"];
-						this.Symbol = (string)rdr["TokenCode"];
-                        this.Remark = (string)rdr["Remark"];
-						this.CreateTime = rdr["CreateTime"].ToString();
+
+						while (rdr.Read())
+						{
+							this.Id = (string)rdr["Id"];
+							this.Name = (string)rdr["Name"];
+							rdr["RpcName"].ToString();
+							this.RpcName = rdr["RpcName"].ToString();
+							this.NetworkId = Convert.ToInt32((string)rdr["NetworkId"]);
+							this.RpcUrl = (string)rdr["Url"];
+							this.ChainExplorer = (string)rdr["ChainExplorer"];
+							this.Symbol = (string)rdr["TokenCode"];
+	                        this.Remark = (string)rdr["Remark"];
+							this.CreateTime = rdr["CreateTime"].ToString();
+						}
 					}
 				}
 			}
-			if (mustClose)
+			finally
 			{
-				conn.Close();
+				if (mustClose)
+				{
+					conn.Close();
+				}
 			}
 		}
 
@@ -241,8 +247,7 @@ namespace Web3Tool.DataModel
 
             using (SqliteCommand cmd = conn.CreateCommand())
             {
-                cmd.CommandText = "SELECT ID FROM [People] WHERE ManagerID = @COL1";//数据表名和字段名
-                cmd.Parameters.AddWithValue("@COL1", this.Id);//值
+                cmd.CommandText = "SELECT ID FROM [Chain] ORDER BY Name";//数据表名和字段名
 
                 using (SqliteDataReader rdr = cmd.ExecuteReader())
                 {
