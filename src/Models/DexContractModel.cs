@@ -35,17 +35,19 @@ namespace Web3Tool.DataModel
 			this.Remark = remark;
 			this.CreateTime= createTime;;
 			string sql = "Select * from LPContract where type='2' and networkid='"+NetworkId.ToString()+"' and contractAddress='"+SqlText(Address)+"'";
-			SqliteCommand cmd = conn.CreateCommand();
-
-			cmd.CommandText = sql;
-
-
-			using (SqliteDataReader rdr = cmd.ExecuteReader())
+			using (SqliteCommand cmd = conn.CreateCommand())
 			{
-				while (rdr.Read())
-				{
 
-					facAddress = rdr["address"].ToString();
+				cmd.CommandText = sql;
+
+
+				using (SqliteDataReader rdr = cmd.ExecuteReader())
+				{
+					while (rdr.Read())
+					{
+
+						facAddress = rdr["address"].ToString();
+					}
 				}
 			}
             Factory = facAddress;
@@ -79,6 +81,7 @@ namespace Web3Tool.DataModel
                         this.Name = rdr["Name"].ToString();
                         this.Address = rdr["Address"].ToString();
                         this.ABI = rdr["ABI"].ToString();
+                        this.NetworkId = Convert.ToInt32(rdr["NetworkId"].ToString());
                         this.Remark = rdr["Remark"].ToString();
                         this.CreateTime = rdr["CreateTime"].ToString();
                     }
