@@ -130,8 +130,10 @@ namespace Web3Tool.DataModel
         public void ContractForIndex(SqliteConnection Conn,nint index)
         {
 
+            bool open = false;
             if (Conn.State != ConnectionState.Open)
             {
+                open = true;
                 Conn.Open();
             }
             using (SqliteCommand sqlite = Conn.CreateCommand())
@@ -155,14 +157,19 @@ namespace Web3Tool.DataModel
                     }
                 }
             }
-            Conn.Close();
+            if (open)
+            {
+                Conn.Close();
+            }
         }
 
         public void ContractGetABI(SqliteConnection Conn,string type)
         {
 
+            bool open = false;
             if (Conn.State != ConnectionState.Open)
             {
+                open = true;
                 Conn.Open();
             }
             using (SqliteCommand sqlite = Conn.CreateCommand())
@@ -193,7 +200,10 @@ namespace Web3Tool.DataModel
                     }
                 }
             }
-            Conn.Close();
+            if (open)
+            {
+                Conn.Close();
+            }
         }
 
         public int InsertedAddress(SqliteConnection conn)
