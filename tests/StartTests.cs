@@ -21,7 +21,7 @@ namespace Web3Tool.Tests
                 "click ShowSubView_Action: 8", "show",
                 "click ToolBarAirDrop_Action:", "click ToolBarAutoDex_Action:", "click ToolBarBatchToSingle_Action:",
                 "click ToolBarBatchTransfer_Action:", "click ToolBarLPAuto_Action:", "click ToolBarSetPassword_Action:",
-                "click ToolBarUpdateVersion_Action:",
+                "click ToolBarUpdateVersion_Action:", "wait 1",
                 "windows");
 
             foreach (string controller in new[] { "SubViewChainController", "SubViewCreateAccountController", "SubViewImportAccountController",
@@ -37,6 +37,8 @@ namespace Web3Tool.Tests
             {
                 Assert.True(File.Exists(ProgramRun.DataPath(home, db)), db);
             }
+            // the windows' gas price queries without a chain fail and are logged in the data folder's log folder
+            Assert.Single(Directory.GetFiles(ProgramRun.DataPath(home, "log"), "*_CoinFuture.log"));
         }
     }
 }

@@ -25,10 +25,11 @@ namespace Web3Tool.FunClass
         public static void WriterSerialize(string fileName, object ob)
         {
 
-            FileStream fileStream1 = new FileStream(fileName, FileMode.Create);
-            BinaryFormatter binaryFormatter = new BinaryFormatter();
-            binaryFormatter.Serialize(fileStream1, ob);
-            fileStream1.Close();
+            using (FileStream fileStream1 = new FileStream(fileName, FileMode.Create))
+            {
+                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Serialize(fileStream1, ob);
+            }
 
 
 
@@ -46,15 +47,15 @@ namespace Web3Tool.FunClass
         public static object ReadSerialize(string fileName)
         {
 
-            FileStream fileStream1 = new FileStream(fileName, FileMode.Open);
-            if (fileStream1.Length > 0)
+            using (FileStream fileStream1 = new FileStream(fileName, FileMode.Open))
             {
-                BinaryFormatter binaryFormatter = new BinaryFormatter();
-                object ob = binaryFormatter.Deserialize(fileStream1);
-                fileStream1.Close();
-                return ob;
+                if (fileStream1.Length > 0)
+                {
+                    BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    object ob = binaryFormatter.Deserialize(fileStream1);
+                    return ob;
+                }
             }
-            fileStream1.Close();
             return null;
 
 
@@ -64,13 +65,13 @@ namespace Web3Tool.FunClass
         {
             try
             {
-                path = path + "\\log";
+                path = Path.Combine(path, "log");
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
                 string timeStr = System.DateTime.Now.ToString("yyyy-MM-dd");
-                FileHelper.FileWriterLine(path + "\\" + timeStr + "_CoinFuture.log", "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
+                FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_CoinFuture.log"), "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
             }
             catch (Exception e)
             {
@@ -86,13 +87,13 @@ namespace Web3Tool.FunClass
         {
             try
             {
-                path = path + "\\log";
+                path = Path.Combine(path, "log");
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
                 string timeStr = System.DateTime.Now.ToString("yyyy-MM-dd");
-                FileHelper.FileWriterLine(path + "\\" + timeStr + "_" + name + ".log", "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
+                FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_" + name + ".log"), "" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + line);
             }
             catch (Exception e)
             {
@@ -103,14 +104,14 @@ namespace Web3Tool.FunClass
         public static void WriteAirDrop(string path, string line)
         {
 
-            path = path + "\\AirDrop";
+            path = Path.Combine(path, "AirDrop");
 
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
-            FileHelper.FileWriterLine(path + "\\" + timeStr + "_AirDrop.txt", "" + line);
+            FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_AirDrop.txt"), "" + line);
 
         }
 
@@ -118,14 +119,14 @@ namespace Web3Tool.FunClass
         public static void WriteAddLiquidity(string path, string line)
         {
 
-            path = path + "\\AddLiquidity";
+            path = Path.Combine(path, "AddLiquidity");
 
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
-            FileHelper.FileWriterLine(path + "\\" + timeStr + "_AddLiquidity.txt", "" + line);
+            FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_AddLiquidity.txt"), "" + line);
 
 
 
@@ -136,28 +137,28 @@ namespace Web3Tool.FunClass
         public static void WriteAddInput(string path, string line)
         {
 
-            path = path + "\\Input";
+            path = Path.Combine(path, "Input");
 
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
-            FileHelper.FileWriterLine(path + "\\" + timeStr + "_Input.txt", "" + line);
+            FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_Input.txt"), "" + line);
 
         }
 
         public static void WriteAddSignature(string path, string line)
         {
 
-            path = path + "\\Signature";
+            path = Path.Combine(path, "Signature");
 
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
-            FileHelper.FileWriterLine(path + "\\" + timeStr + "_Signature.txt", "" + line);
+            FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_Signature.txt"), "" + line);
 
         }
 
@@ -165,14 +166,14 @@ namespace Web3Tool.FunClass
         public static void WriteAddClipSwap(string path, string line)
         {
 
-            path = path + "\\ClipSwap";
+            path = Path.Combine(path, "ClipSwap");
 
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
             string timeStr = System.DateTime.Now.ToString("yyyyMMdd");
-            FileHelper.FileWriterLine(path + "\\" + timeStr + "_ClipSwap.txt", "" + line);
+            FileHelper.FileWriterLine(Path.Combine(path, timeStr + "_ClipSwap.txt"), "" + line);
 
         }
 
