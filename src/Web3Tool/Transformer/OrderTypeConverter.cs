@@ -12,7 +12,7 @@ namespace Web3Tool.Transformer {
             
             string newOrderType = string.Empty;
             if (value == null) {
-                value = new NSObject();
+                value = new NSString("");
             } else {
                 var ordertypes = Convert.ToInt32(value.ToString());
                 switch (ordertypes)

@@ -14,7 +14,7 @@ namespace Web3Tool.Transformer
         {
             if (value == null)
             {
-                value = new NSObject();
+                value = new NSString("");
             }
             else
             {

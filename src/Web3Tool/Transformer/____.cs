@@ -19,7 +19,7 @@ namespace Web3Tool.Transformer {
             }
 
             if (value == null) {
-                value = new NSObject();
+                value = new NSString("");
             }
             Console.WriteLine(new NSString(value.ToString()));
             return new NSString(value.ToString());
