@@ -178,13 +178,13 @@ namespace Web3Tool.FunClass
         public static long GetMillis(DateTime dt)
         {
             var startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            return ((dt.Ticks - startTime.Ticks) / 10000);            //除10000调整为13位 
+            return ((dt.ToUniversalTime().Ticks - startTime.Ticks) / 10000);            //除10000调整为13位 
         }
 
         public static long GetSeconds(DateTime dt)
         {
             var startTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            return ((dt.Ticks - startTime.Ticks) / 10000 / 1000);
+            return ((dt.ToUniversalTime().Ticks - startTime.Ticks) / 10000 / 1000);
         }
 
         #endregion

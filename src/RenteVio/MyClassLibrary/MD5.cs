@@ -59,7 +59,7 @@ namespace Web3Tool.FunClass
         /// </summary>
         public   string AbstractFile(string fileName)
         {
-            FileStream fileStream = new FileStream(fileName, FileMode.Open);
+            FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             Byte[] hash = new MD5CryptoServiceProvider().ComputeHash(fileStream);
             fileStream.Close();
             StringBuilder sb = new StringBuilder();

@@ -15,7 +15,7 @@ namespace Web3Tool.FunClass
         }
          public bool openExcel()
         {
-            var workbook = new XSSFWorkbook(fileName);
+            var workbook = new XSSFWorkbook(fileName, true);
 
             // 获取第一个工作表
             ISheet sheet = workbook.GetSheetAt(0);
@@ -38,6 +38,7 @@ namespace Web3Tool.FunClass
                     }
                 }
             }
+            workbook.Close();
             return true;
         }
     }
