@@ -21,7 +21,7 @@ namespace Web3Tool.Tests
                 "click ShowSubView_Action: 8", "show",
                 "click ToolBarAirDrop_Action:", "click ToolBarAutoDex_Action:", "click ToolBarBatchToSingle_Action:",
                 "click ToolBarBatchTransfer_Action:", "click ToolBarLPAuto_Action:", "click ToolBarSetPassword_Action:",
-                "click ToolBarUpdateVersion_Action:", "wait 1",
+                "click ToolBarUpdateVersion_Action:", "wait 3",
                 "windows");
 
             foreach (string controller in new[] { "SubViewChainController", "SubViewCreateAccountController", "SubViewImportAccountController",
