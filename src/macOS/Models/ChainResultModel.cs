@@ -69,7 +69,7 @@ namespace Web3Tool.DataModel
                 #region 通用错误
                 if (!string.IsNullOrEmpty(this.errorMessage))  //错误消息描述
                 {
-                    if (this.errorMessage.IndexOf("insufficient funds") > 0)
+                    if (this.errorMessage.IndexOf("insufficient funds") >= 0)
                     {
                         this.State = -32;
                         this.errorMessage = "余额/Gas费不足";
@@ -79,17 +79,17 @@ namespace Web3Tool.DataModel
                         this.State = -103;
                         this.errorMessage = "GasPrice设置过低";
                     }
-                    if (this.errorMessage.IndexOf("exceeds block") > 0)
+                    if (this.errorMessage.IndexOf("exceeds block") >= 0)
                     {
                         this.State = -104;
                         this.errorMessage = "Gaslimit超过了块打包的值限制";
                     }
-                    if (this.errorMessage.IndexOf("already") > 0)
+                    if (this.errorMessage.IndexOf("already") >= 0)
                     {
                         this.State = -150;
                         this.errorMessage = "该账户下有待打包的交易";
                     }
-                    if (this.errorMessage.IndexOf("timeout") > 0)
+                    if (this.errorMessage.IndexOf("timeout") >= 0)
                     {
                         this.State = -20000;
                         this.errorMessage = "节点超时！";
