@@ -247,10 +247,12 @@ namespace Web3Tool.DataModel
                 case ChainAcquisitionType.EstimateSwap:
                     this.BidType = 100014;//获取swap交易Gas Limit
                     this.ErrorMessage = "获取SwapGasLimite...";
+                    this.state = 0;
                     break;
                 case ChainAcquisitionType.SwapToken:
                     this.BidType = 100015;//执行交易转账
                     this.ErrorMessage = "Swap交易...";
+                    this.state = 0;
                     break;
             }
         }
