@@ -1292,7 +1292,10 @@ namespace Web3Tool.Web3Ext
                 web3.Eth.DefaultBlock.SetValue(BlockParameter.BlockParameterType.latest);
 
                 var task = web3.Eth.Blocks.GetBlockNumber.SendRequestAsync();
-                task.Wait(5000);
+                if (!task.Wait(5000))
+                {
+                    throw new TimeoutException();
+                }
 
                 resultEnt.State = 1;
                 resultEnt.BigValue = task.Result.Value;
@@ -1554,7 +1557,10 @@ namespace Web3Tool.Web3Ext
             {
                 var web3 = new Web3(rpcUrl);
                 var count = web3.Eth.Transactions.GetTransactionCount.SendRequestAsync(address.Trim(), BlockParameter.CreateLatest());
-                count.Wait(2000);
+                if (!count.Wait(2000))
+                {
+                    throw new TimeoutException();
+                }
 
                 resultEnt.State = 1;
                 resultEnt.IntValue = (int)count.Result.Value;
