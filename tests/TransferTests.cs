@@ -205,7 +205,11 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home, "click ToolBarBatchToSingle_Action:", "wait 1", "set ComboBoxAccount Main", "wait 1",
                 "click ButtonBatchToSingle_Action:", "1000", Tick(1), Tick(2), Tick(3),
                 "set TextFieldBatchSingleAmount 0.05", "set TextFieldBatchToSingleLimit 0.1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show",
-                "set ComboBoxContract Token B", "wait 2", "set ButtonIsAllChecked 1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show");
+                "set ComboBoxContract Token B", "wait 2", "set ButtonIsAllChecked 1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show",
+                // a token transfer whose receipt does not come within the poll (the chain mines nothing meanwhile) is pending
+                (System.Action)(() => { SendToken(0, from[0], 1); Assert.True(new Web3(Rpc).Client.SendRequestAsync<bool>("miner_stop").Result); }),
+                "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 50", "show",
+                (System.Action)(() => Assert.True(new Web3(Rpc).Client.SendRequestAsync<bool>("miner_start").Result)));
 
             Assert.DoesNotContain("Exception", output);
             Assert.Contains("alert Informational: 请选择转入的地址！", output);
@@ -215,12 +219,13 @@ namespace Web3Tool.Tests
             for (int i = 0; i < 3; i++)
             {
                 Assert.Equal(i < 2 ? "1" : "-30", Cell(Row(output, i + 1, 1), "State"));
-                Assert.Equal("1", Cell(Row(output, i + 1), "State"));
-                Assert.Matches("^0x[0-9a-f]{64}$", Cell(Row(output, i + 1), "TransHash"));
+                Assert.Equal("1", Cell(Row(output, i + 1, 2), "State"));
+                Assert.Matches("^0x[0-9a-f]{64}$", Cell(Row(output, i + 1, 2), "TransHash"));
                 Assert.Equal(0m, Token(from[i]));
             }
             Assert.Equal(mainCoin + 0.1m, Coin(Address(3)));
-            Assert.Equal(mainTokens + 6m, Token(Address(3)));
+            Assert.Equal(new[] { "2", "-31", "-31" }, new[] { 1, 2, 3 }.Select(i => Cell(Row(output, i), "State")));
+            Assert.Equal(mainTokens + 6m + 1m, Token(Address(3)));
         }
     }
 }

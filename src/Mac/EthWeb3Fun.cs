@@ -1391,6 +1391,7 @@ namespace Web3Tool.Web3Ext
                     if (i >= 10)
                     {
                         toAccountEnt.State = 2;
+                        resultEnt.State = 2;
                         break;
                     }
 
