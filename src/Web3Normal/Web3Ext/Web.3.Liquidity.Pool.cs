@@ -388,6 +388,8 @@ namespace Web3Tool.Web3Ext
                         result.State = -100;
                         return result;
                     }
+                    //扣除gas费后兑换量变小，最小兑换量按比例折算
+                    amountOutMin = amountOutMin * (amountIn - gasAmount) / amountIn;
                     functionInput.Value = new HexBigInteger(amountIn - gasAmount );
                 }
                 else
