@@ -413,6 +413,7 @@ namespace Web3Tool.Web3Ext
 
                 swapEntity.DealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 swapEntity.DealDateTime = DateTime.Now;
+                result.SetBidType(ChainAcquisitionType.SwapToken);
                 result.TransHash = transaction.Result;
 
                 //监控交易结果
