@@ -388,6 +388,8 @@ namespace Web3Tool.Web3Ext
                         result.State = -100;
                         return result;
                     }
+                    //扣除gas费后兑换量变小，最小兑换量按比例折算
+                    amountOutMin = amountOutMin * (amountIn - gasAmount) / amountIn;
                     functionInput.Value = new HexBigInteger(amountIn - gasAmount );
                 }
                 else
@@ -411,6 +413,7 @@ namespace Web3Tool.Web3Ext
 
                 swapEntity.DealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 swapEntity.DealDateTime = DateTime.Now;
+                result.SetBidType(ChainAcquisitionType.SwapToken);
                 result.TransHash = transaction.Result;
 
                 //监控交易结果
