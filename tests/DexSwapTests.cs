@@ -269,6 +269,7 @@ namespace Web3Tool.Tests
             var rows = Orders(output);
             Assert.Equal(new[] { Addr(6), Addr(7), Addr(7) }, rows.Select(r => r["Address"].ToLower()));
             Assert.Equal(new[] { "1", "-32", "1" }, rows.Select(r => r["State"]));
+            Assert.All(rows, r => Assert.Equal(decimal.Parse(r["AmountA"]) * decimal.Parse(r["PriceA"]), decimal.Parse(r["AmountB"])));
             Assert.Equal(new[] { "17", "True" }, new[] { rows[0]["OrderType"], rows[0]["IsAllSell"] });
             Assert.Equal(later, rows[2]["StartDealTime"]);
             Assert.True(DateTime.Parse(rows[2]["DealTime"]) >= DateTime.Parse(later));

@@ -421,6 +421,7 @@ namespace Web3Tool.Tests
             var waiting = Rows(shows[0]);
             Assert.Equal(new[] { "-1", "9", "-1", "-1" }, waiting.Select(r => r["State"]));
             Assert.Equal(new[] { "2", "2", "2", "2" }, waiting.Select(r => r["OrderType"]));
+            Assert.Equal(Dec(waiting[3]["AmountA"]) * Dec(waiting[3]["PriceA"]), Dec(waiting[3]["AmountB"]), 12);
             var done = Rows(shows[1]);
             Assert.Equal(new[] { "1", "9", "-1", "1", "1", "1" }, done.Select(r => r["State"]));
             Assert.Equal("0", done[1]["LoopedSwapCount"]);

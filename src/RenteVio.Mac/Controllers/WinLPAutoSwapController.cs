@@ -1501,7 +1501,7 @@ namespace Web3Tool.Win
                     lPPutUp.OrderType = CheckBoxSellMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastSell : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldSellPriceA.DoubleValue);
                     lPPutUp.SellPrice = (decimal)TextFieldSellPriceA.DoubleValue;
-                    lPPutUp.AmountB = new NSDecimalNumber(amount);
+                    lPPutUp.AmountB = new NSDecimalNumber(TextFieldSellAmountB.StringValue);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
                     lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
                     lPPutUp.Sequence = (int)lPPutUpArray.Count + 1;

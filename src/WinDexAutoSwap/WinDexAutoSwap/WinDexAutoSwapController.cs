@@ -2015,7 +2015,7 @@ namespace Web3Tool.Win
 					lPPutUp.Account.PrivateKey = accountModel.PrivateKey;
 					lPPutUp.BuyOrSell = "卖";
 					lPPutUp.PriceA = new NSDecimalNumber((Decimal)TextFieldSellPriceA.DoubleValue);
-					lPPutUp.AmountB = new NSDecimalNumber(amountA);
+					lPPutUp.AmountB = new NSDecimalNumber(amountA * priceA);
 					lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
 					lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
 					lPPutUp.Sequence = (Int32)lPPutUpArray.Count + 1;
