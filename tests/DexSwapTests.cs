@@ -290,7 +290,8 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home.Path, Open, BothTraders, ViewPool, "click ButtonBatchChainBalance_Action:",
                 "set TextFieldBuyAmountB 0.01", "set TextFieldBuyRandomMin 0", "set TextFieldBuyRandomMax 1", "set TextFieldBuySlippage 5",
                 "set TextFieldBuyStartTime " + DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss"), "click ButtonPutUpBuy_Action:",
-                "click ButtonPutUpBuyStart_Action:", "1001", "click ButtonAllPutUpDelete_Action:", "1001", "show",
+                "click ButtonPutUpBuyStart_Action:", "1001", "set TextFieldSellAmountA 1", "click ButtonPutUpSell_Action:",
+                "click ButtonPutUpBuyStart_Action:", "1001", "show", "click ButtonAllPutUpDelete_Action:", "1001", "show",
                 "set CheckBoxBuyNowTime 1", "click ButtonPutUpBuy_Action:", "click TableButtonCancel_Action: 2", "1001",
                 "click ButtonPutUpBuyStart_Action:", "1001", "wait 30",
                 "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenABalance_Action:", "click ButtonBatchTokenBAllowance_Action:", "wait 2", "show",
@@ -303,7 +304,9 @@ namespace Web3Tool.Tests
             Assert.Equal(2, output.Split(new[] { "2笔挂单开始交易？" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("哈希值为空!", output);
             var shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
-            var rows = Orders(shows[2]);
+            // Stopping the running buy worker cancels its orders, not the sell orders.
+            Assert.Equal(new[] { "9", "9", "-1", "-1" }, Orders(shows[1]).Select(r => r["State"]));
+            var rows = Orders(shows[3]);
             Assert.Equal(new[] { "1", "9" }, rows.Select(r => r["State"]));
             Assert.Equal(wbnb7, Token("wbnb", 7));
             Assert.Equal(Coin(6), decimal.Parse(rows[0]["Balance"]));
@@ -313,9 +316,9 @@ namespace Web3Tool.Tests
                 Assert.Equal(Web3.Convert.FromWei(Allowance("wbnb", 6 + i)), decimal.Parse(rows[i]["TokenBAllowance"]));
             }
             Assert.Equal(Web3.Convert.ToWei(18000000000000000000m), Allowance("tokenB", 7));
-            Assert.Equal("18000000000000000000", Orders(shows[3])[1]["TokenAAllowance"]);
-            Assert.Equal(new[] { Token("wbnb", 6), Token("wbnb", 7) }, Orders(shows[3]).Select(r => decimal.Parse(r["TokenBBalance"])));
-            Assert.Equal(Web3.Convert.FromWei(Allowance("tokenB", 6)), decimal.Parse(Orders(shows[4])[0]["TokenAAllowance"]));
+            Assert.Equal("18000000000000000000", Orders(shows[4])[1]["TokenAAllowance"]);
+            Assert.Equal(new[] { Token("wbnb", 6), Token("wbnb", 7) }, Orders(shows[4]).Select(r => decimal.Parse(r["TokenBBalance"])));
+            Assert.Equal(Web3.Convert.FromWei(Allowance("tokenB", 6)), decimal.Parse(Orders(shows[5])[0]["TokenAAllowance"]));
         }
     }
 }

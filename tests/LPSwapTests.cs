@@ -447,7 +447,7 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(h, OpenWindowAndViewPool,
                 Buy("Trader4", "WBNB", "0.01", false, P(price / 2), 1), Sell("Trader5", "1", false, P(price * 2), 1),
                 "click ButtonPutUpBuyStart_Action:", "click ButtonPutUpSellStart_Action:", "wait 1", "show",
-                "click ButtonPutUpBuyStart_Action:", "1001", "show",
+                "click ButtonPutUpBuyStart_Action:", "1001", "show", "click ButtonPutUpSellStart_Action:", "1001",
                 Buy("Trader4", "WBNB", "0.01", true), Sell("Trader5", "1", true),
                 "click ButtonBuyAllCancel_Action:", "1001", "show",
                 "click ButtonSellAllCancel_Action:", "show",
@@ -456,8 +456,8 @@ namespace Web3Tool.Tests
             var shows = Shows(output);
 
             Assert.Equal(new[] { "-1", "-1" }, Rows(shows[0]).Select(r => r["State"]));
-            // Stopping the running buy worker cancels the orders.
-            Assert.Equal(new[] { "9", "9" }, Rows(shows[1]).Select(r => r["State"]));
+            // Stopping the running buy worker cancels its orders, not the sell worker's.
+            Assert.Equal(new[] { "9", "-1" }, Rows(shows[1]).Select(r => r["State"]));
             Assert.Equal(new[] { "9", "9", "9", "-1" }, Rows(shows[2]).Select(r => r["State"]));
             Assert.Equal(new[] { "9", "9", "9", "9" }, Rows(shows[3]).Select(r => r["State"]));
             // Started again, the workers find nothing to run.

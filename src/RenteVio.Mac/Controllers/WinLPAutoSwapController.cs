@@ -1322,7 +1322,8 @@ namespace Web3Tool.Win
                         lPPutUpEntityArrLock.EnterWriteLock();
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
-                            UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                            if (lPPutUp.IsBuy)
+                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadBuy.thread = null;

@@ -1808,7 +1808,10 @@ namespace Web3Tool.Win
 						lPPutUpEntityArrLock.EnterWriteLock();
 						foreach (LPPutUpModel entity in lPPutUpArray)
 						{
-							UpdateLPPutUpState(entity.Sequence, 9);
+							if (entity.IsBuy)
+							{
+								UpdateLPPutUpState(entity.Sequence, 9);
+							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
 						lPSwapThreadBuy.thread = null;
