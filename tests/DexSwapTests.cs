@@ -221,16 +221,19 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home.Path, Open, BothTraders, ViewPool, "set TextFieldBuyAmountB 0.02", "set TextFieldBuyRandomMin 0",
                 "set TextFieldBuyRandomMax 1", "set TextFieldBuyStartTime " + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"),
                 "set CheckBoxBuyByAccount 1", "set TextFieldBuySlippage 5", "click ButtonPutUpBuyByCount_Action:",
-                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
+                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:",
+                "set ComboBoxBuyTokenB BNB", "set TextFieldBuyPutUpCount 1", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
 
             Assert.Contains("挂单数量不能为0！", output);
             var rows = Orders(output);
-            Assert.Equal(3, rows.Count);
+            Assert.Equal(4, rows.Count);
             Assert.All(rows, r => Assert.Equal("1", r["State"]));
             Assert.NotEqual(rows[0]["Address"], rows[1]["Address"]);
             Assert.NotEqual(rows[1]["Address"], rows[2]["Address"]);
-            Assert.Equal(wbnb6 - 0.02m * rows.Count(r => r["Address"].ToLower() == Addr(6)), Token("wbnb", 6));
-            Assert.Equal(wbnb7 - 0.02m * rows.Count(r => r["Address"].ToLower() == Addr(7)), Token("wbnb", 7));
+            // The last order pays with the coin chosen in the token B box.
+            Assert.Equal(new[] { "0", "0", "0", "1" }, rows.Select(r => r["SwapType"]));
+            Assert.Equal(wbnb6 - 0.02m * rows.Take(3).Count(r => r["Address"].ToLower() == Addr(6)), Token("wbnb", 6));
+            Assert.Equal(wbnb7 - 0.02m * rows.Take(3).Count(r => r["Address"].ToLower() == Addr(7)), Token("wbnb", 7));
         }
 
         [Fact]

@@ -1629,7 +1629,7 @@ namespace Web3Tool.Win
 				}
 			}
 			Boolean isChainTokenSwap = false;//是否平台币互换类型
-			String swapTokenBStr = "**!!";
+			String swapTokenBStr = ComboBoxBuyTokenB.GetItemObject(ComboBoxBuyTokenB.SelectedIndex).ToString();
             String chainTokenAddress = "";
 			if (swapTokenBStr == chainModel.Symbol)
 			{
