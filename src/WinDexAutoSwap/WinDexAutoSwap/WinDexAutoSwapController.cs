@@ -1501,6 +1501,7 @@ namespace Web3Tool.Win
 							intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 						}
 						amountB = (Decimal)intRandom;
+						amountA = priceA <= 0 ? 0 : amountB / priceA;
 					}
 					if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
 					{
