@@ -116,6 +116,46 @@ namespace Web3Tool.Win
                 string id = ChainDataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
+            ComboBoxDex.Changed += (object sender, EventArgs e) =>
+            {
+                string dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxDex.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxContractA.Changed += (object sender, EventArgs e) =>
+            {
+                string idA = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
+                LoadSelectedContractA(idA);
+            };
+            ComboBoxContractA.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idA = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
+                LoadSelectedContractA(idA);
+            };
+            ComboBoxContractB.Changed += (object sender, EventArgs e) =>
+            {
+                string idB = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
+                LoadSelectedContractB(idB);
+            };
+            ComboBoxContractB.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idB = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
+                LoadSelectedContractB(idB);
+            };
+            ComboBoxAccount.Changed += (object sender, EventArgs e) =>
+            {
+                string idA = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                LoadSelectedAccount(idA);
+            };
+            ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idA = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                LoadSelectedAccount(idA);
+            };
             ComboBoxChain.StringValue = ChainDataSource.ValueForIndex(0);
             Chain = new ChainModel(Conn, ChainDataSource.IDForIndex(0));
             LoadSelectedChain(Chain.Id);
@@ -151,61 +191,21 @@ namespace Web3Tool.Win
                 thread.start();
 
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type","100000");
-                ComboBoxDex.Changed += (object sender, EventArgs e) =>
-                {
-                    string dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
-                    LoadSelectedDex(dexId);
-                };
-                ComboBoxDex.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
-                    LoadSelectedDex(dexId);
-                };
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
                 string tempId = DexDataSource.IDForIndex(0);
                 LoadSelectedDex(tempId);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContractA.Changed += (object sender, EventArgs e) =>
-                {
-                    string idA = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
-                    LoadSelectedContractA(idA);
-                };
-                ComboBoxContractA.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idA = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
-                    LoadSelectedContractA(idA);
-                };
                 ComboBoxContractA.StringValue = ContractADataSource.ValueForIndex(0);
                 LoadSelectedContractA(ContractADataSource.IDForIndex(0));
                 contractAModel = new ContractModel(Conn, ContractADataSource.IDForIndex(0));
 
                 ComboBoxContractB.DataSource = new ComboBoxDataSource(DexConn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContractB.Changed += (object sender, EventArgs e) =>
-                {
-                    string idB = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
-                    LoadSelectedContractB(idB);
-                };
-                ComboBoxContractB.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idB = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
-                    LoadSelectedContractB(idB);
-                };
                 ComboBoxContractB.StringValue = ContractBDataSource.ValueForIndex(0);
                 LoadSelectedContractB(ContractBDataSource.IDForIndex(0));
                 contractBModel = new ContractModel(DexConn, ContractBDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxAccount.Changed += (object sender, EventArgs e) =>
-                {
-                    string idA = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(idA);
-                };
-                ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idA = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(idA);
-                };
                 ComboBoxAccount.SelectItem(0);
                 string accountId = AccountDataSource.IDForIndex(0);
                 LoadSelectedAccount(accountId);

@@ -117,6 +117,46 @@ namespace Web3Tool.Win
 				var chainId = ChainDataSource.IDForIndex(ComboBoxChain.SelectedIndex);
 				LoadSelectedChain(chainId);
 			};
+            ComboBoxDex.Changed += (sender, e) =>
+            {
+                var dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxDex.SelectionChanged += (sender, e) =>
+            {
+                var dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxContractA.Changed += (sender, e) =>
+            {
+                var contractId = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
+                LoadSelectedContractA(contractId);
+            };
+            ComboBoxContractA.SelectionChanged += (sender, e) =>
+            {
+                var contractId = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
+                LoadSelectedContractA(contractId);
+            };
+            ComboBoxContractB.Changed += (sender, e) =>
+            {
+                var contractId = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
+                LoadSelectedContractB(contractId);
+            };
+            ComboBoxContractB.SelectionChanged += (sender, e) =>
+            {
+                var contractId = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
+                LoadSelectedContractB(contractId);
+            };
+            ComboBoxAccount.Changed += (sender, e) =>
+            {
+                var accountId = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                LoadSelectedAccount(accountId);
+            };
+            ComboBoxAccount.SelectionChanged += (sender, e) =>
+            {
+                var accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                LoadSelectedAccount(accountId);
+            };
 			ComboBoxChain.StringValue = ChainDataSource.ValueForIndex (0);
 			Chain = new ChainModel (Conn, ChainDataSource.IDForIndex (0));
 			LoadSelectedChain (Chain.Id);
@@ -152,64 +192,24 @@ namespace Web3Tool.Win
 
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type", "100000");
 
-                ComboBoxDex.Changed += (sender, e) =>
-                {
-                    var dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
-                    LoadSelectedDex(dexId);
-                };
-                ComboBoxDex.SelectionChanged += (sender, e) =>
-                {
-                    var dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
-                    LoadSelectedDex(dexId);
-                };
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
                 var dexId1 = DexDataSource.IDForIndex(0);
                 LoadSelectedDex(dexId1);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxContractA.Changed += (sender, e) =>
-                {
-                    var contractId = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
-                    LoadSelectedContractA(contractId);
-                };
-                ComboBoxContractA.SelectionChanged += (sender, e) =>
-                {
-                    var contractId = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
-                    LoadSelectedContractA(contractId);
-                };
                 ComboBoxContractA.StringValue = ContractADataSource.ValueForIndex(0);
                 LoadSelectedContractA(ContractADataSource.IDForIndex(0));
                  contractAModel = new ContractModel(Conn, ContractADataSource.IDForIndex(0));
 
                 ComboBoxContractB.DataSource = new ComboBoxDataSource(DexConn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxContractB.Changed += (sender, e) =>
-                {
-                    var contractId = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
-                    LoadSelectedContractB(contractId);
-                };
-                ComboBoxContractB.SelectionChanged += (sender, e) =>
-                {
-                    var contractId = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
-                    LoadSelectedContractB(contractId);
-                };
                 ComboBoxContractB.StringValue = ContractBDataSource.ValueForIndex(0);
                 LoadSelectedContractB(ContractBDataSource.IDForIndex(0));
                 contractBModel = new ContractModel(DexConn, ContractBDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxAccount.Changed += (sender, e) =>
-                {
-                    var accountId = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(accountId);
-                };
-                ComboBoxAccount.SelectionChanged += (sender, e) =>
-                {
-                    var accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(accountId);
-                };
                 ComboBoxAccount.SelectItem(0);
                 var firstAccountId = AccountDataSource.IDForIndex(0);
                 LoadSelectedAccount(firstAccountId);
