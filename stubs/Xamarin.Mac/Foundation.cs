@@ -209,19 +209,26 @@ namespace Foundation
     public class NSNotificationCenter : NSObject
     {
         public static NSNotificationCenter DefaultCenter { get; internal set; } = new NSNotificationCenter();
-        readonly List<(string name, NSObject obj, Action<NSNotification> handler)> observers = new List<(string, NSObject, Action<NSNotification>)>();
+        readonly List<(string name, NSObject obj, Action<NSNotification> handler, NSObject token)> observers = new List<(string, NSObject, Action<NSNotification>, NSObject)>();
 
         // A null object observes the notification from every sender, as in Foundation.
         public NSObject AddObserver(NSString name, Action<NSNotification> handler, NSObject fromObject = null)
         {
-            lock (observers) observers.Add((name, fromObject, handler));
-            return new NSObject();
+            var token = new NSObject();
+            lock (observers) observers.Add((name, fromObject, handler, token));
+            return token;
+        }
+
+        // Removes the observer that AddObserver returned.
+        public void RemoveObserver(NSObject observer)
+        {
+            lock (observers) observers.RemoveAll(o => o.token == observer);
         }
 
         public void PostNotificationName(string name, NSObject obj)
         {
             var note = new NSNotification(name, obj);
-            (string name, NSObject obj, Action<NSNotification> handler)[] list;
+            (string name, NSObject obj, Action<NSNotification> handler, NSObject token)[] list;
             lock (observers) list = observers.ToArray();
             foreach (var o in list)
                 if (o.name == name && (o.obj == null || o.obj == obj)) o.handler(note);

@@ -48,6 +48,7 @@ namespace Web3Tool.Win
         LPSwapThread lPSwapThreadSell;
         LPSwapThread.LPSwapDelegate lPSwapDelegate;
         BatchTransferTableDelegate batchTransferTableDelegate;
+        NSObject textFieldObserver;
 
         ChainAcquisitionThread acquisitionThreadBatchChainBalance;
         ChainAcquisitionThread acquisitionThreadBatchTokenBalance;
@@ -73,7 +74,6 @@ namespace Web3Tool.Win
         public WinLPAutoSwapController(SqliteConnection conn) : base("WinLPAutoSwap")
         {
             Conn = conn;
-            NSNotificationCenter.DefaultCenter.AddObserver( new NSString("NSTextFieldTextDidChangeNotification"),(notification)=>TextFieldDidChange(notification),TextFieldSellAmountA);
         }
 
         [Export("accountModelArray")]
@@ -103,6 +103,7 @@ namespace Web3Tool.Win
             this.ProgressIndicatorBatchTokenBalance.Hidden = true;
             this.ProgressIndicatorBatchTokenAllowance.Hidden = true;
             Window.WillClose += WindowWillClose;
+            textFieldObserver = NSNotificationCenter.DefaultCenter.AddObserver( new NSString("NSTextFieldTextDidChangeNotification"),(notification)=>TextFieldDidChange(notification),TextFieldSellAmountA);
             ComboBoxChain.DataSource = new ComboBoxDataSource(Conn, "Chain", "Name");
             AccountConn = Web3Tool.Sqlite.SqliteConnLoad.GetDatabaseConnection(DbFileType.Account);
             DexConn = Web3Tool.Sqlite.SqliteConnLoad.GetDatabaseConnection(DbFileType.Dex);
@@ -164,6 +165,7 @@ namespace Web3Tool.Win
 
         void WindowWillClose(object sender, EventArgs e)
         {
+            NSNotificationCenter.DefaultCenter.RemoveObserver(textFieldObserver);
         }
         /// <summary>
         /// 加载选中的链信息
