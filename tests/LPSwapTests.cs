@@ -342,6 +342,7 @@ namespace Web3Tool.Tests
             foreach (var row in Rows(filled))
             {
                 Assert.Equal("1", row["State"]);
+                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d", row["DealTime"]);
                 var receipt = new Web3(Rpc).Eth.Transactions.GetTransactionReceipt.SendRequestAsync(row["TranHash"]).Result;
                 Assert.Equal(1UL, (ulong)receipt.Status.Value);
                 Assert.Equal(row["Address"].ToLowerInvariant(), receipt.From.ToLowerInvariant());

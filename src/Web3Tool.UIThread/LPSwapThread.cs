@@ -155,9 +155,6 @@ namespace Web3Tool.UIThread
                                         //买入成功后执行卖出价格高位
                                         if (lPPutUp.State == (int)TransState.Success)
                                         {
-                                            lPPutUp.DealTime = lPPutUp.SwapEntity.DealTime;
-                                            lPPutUp.DealDateTime = lPPutUp.SwapEntity.DealDateTime;
-                                            lPPutUp.FirstPrice = this.lPEntity.TokenAPrice;
                                             if (lPPutUp.IsDelaySell || lPPutUp.IsIncreaseSell)
                                             {
                                                 startSwapSellSecondThread(lPPutUp);
@@ -265,7 +262,13 @@ namespace Web3Tool.UIThread
 
             }
 
-
+            //成交时间和首价在状态置为成功前记下,延时/涨幅卖出以此为起点
+            if (bidResult.State == (int)TransState.Success)
+            {
+                lPPutUp.DealTime = lPPutUp.SwapEntity.DealTime;
+                lPPutUp.DealDateTime = lPPutUp.SwapEntity.DealDateTime;
+                lPPutUp.FirstPrice = this.lPEntity.TokenAPrice;
+            }
             lPPutUp.State = bidResult.State;
 
 
