@@ -364,10 +364,9 @@ namespace Web3Tool.UIThread
                                     if (this.lPEntity.TokenAPrice >= lPPutUp.SellPrice)
                                     {
                                         lPPutUp.State = (int)TransState.Run;
-                                        this.swapExeSell(lPPutUp);
-
                                         lPPutUp.LoopSwapCount--;
                                         lPPutUp.LoopedSwapCount++;
+                                        this.swapExeSell(lPPutUp);
 
                                         if (lPPutUp.State != (int)TransState.Success)
                                         {
@@ -473,9 +472,9 @@ namespace Web3Tool.UIThread
                     if (lPPutUp.DealDateTime.AddSeconds((double)lPPutUp.DelaySellSecond) <= DateTime.Now)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
-                        swapExeSecondSell(lPPutUp);
                         lPPutUp.SecondLoopSwapCount--;
                         lPPutUp.SecondLoopedSwapCount++;
+                        swapExeSecondSell(lPPutUp);
                         if (lPPutUp.SecondState == (int)TransState.Success)
                         {
                             lPPutUp.SecondPrice = this.lPEntity.TokenAPrice;
@@ -491,9 +490,9 @@ namespace Web3Tool.UIThread
                     if (isellPrice <= lPEntity.TokenAPrice)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
-                        swapExeSecondSell(lPPutUp);
                         lPPutUp.SecondLoopSwapCount--;
                         lPPutUp.SecondLoopedSwapCount++;
+                        swapExeSecondSell(lPPutUp);
                         if (lPPutUp.SecondState == (int)TransState.Success)
                         {
                             lPPutUp.SecondDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -521,6 +520,7 @@ namespace Web3Tool.UIThread
 
             if (newState != (int)TransState.Success)
             {
+                lPPutUp.SecondState = newState;
                 if (lPPutUp.SecondLoopSwapCount > 0)
                 {
                     if (lPPutUp.State != (int)TransState.UserExit)
