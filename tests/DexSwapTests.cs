@@ -221,16 +221,19 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home.Path, Open, BothTraders, ViewPool, "set TextFieldBuyAmountB 0.02", "set TextFieldBuyRandomMin 0",
                 "set TextFieldBuyRandomMax 1", "set TextFieldBuyStartTime " + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss"),
                 "set CheckBoxBuyByAccount 1", "set TextFieldBuySlippage 5", "click ButtonPutUpBuyByCount_Action:",
-                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
+                "set TextFieldBuyPutUpCount 3", "click ButtonPutUpBuyByCount_Action:",
+                "set ComboBoxBuyTokenB BNB", "set TextFieldBuyPutUpCount 1", "click ButtonPutUpBuyByCount_Action:", "click ButtonPutUpBuyStart_Action:", "1001", "wait 30", "show", StopPool);
 
             Assert.Contains("挂单数量不能为0！", output);
             var rows = Orders(output);
-            Assert.Equal(3, rows.Count);
+            Assert.Equal(4, rows.Count);
             Assert.All(rows, r => Assert.Equal("1", r["State"]));
             Assert.NotEqual(rows[0]["Address"], rows[1]["Address"]);
             Assert.NotEqual(rows[1]["Address"], rows[2]["Address"]);
-            Assert.Equal(wbnb6 - 0.02m * rows.Count(r => r["Address"].ToLower() == Addr(6)), Token("wbnb", 6));
-            Assert.Equal(wbnb7 - 0.02m * rows.Count(r => r["Address"].ToLower() == Addr(7)), Token("wbnb", 7));
+            // The last order pays with the coin chosen in the token B box.
+            Assert.Equal(new[] { "0", "0", "0", "1" }, rows.Select(r => r["SwapType"]));
+            Assert.Equal(wbnb6 - 0.02m * rows.Take(3).Count(r => r["Address"].ToLower() == Addr(6)), Token("wbnb", 6));
+            Assert.Equal(wbnb7 - 0.02m * rows.Take(3).Count(r => r["Address"].ToLower() == Addr(7)), Token("wbnb", 7));
         }
 
         [Fact]
@@ -269,6 +272,7 @@ namespace Web3Tool.Tests
             var rows = Orders(output);
             Assert.Equal(new[] { Addr(6), Addr(7), Addr(7) }, rows.Select(r => r["Address"].ToLower()));
             Assert.Equal(new[] { "1", "-32", "1" }, rows.Select(r => r["State"]));
+            Assert.All(rows, r => Assert.Equal(decimal.Parse(r["AmountA"]) * decimal.Parse(r["PriceA"]), decimal.Parse(r["AmountB"])));
             Assert.Equal(new[] { "17", "True" }, new[] { rows[0]["OrderType"], rows[0]["IsAllSell"] });
             Assert.Equal(later, rows[2]["StartDealTime"]);
             Assert.True(DateTime.Parse(rows[2]["DealTime"]) >= DateTime.Parse(later));
@@ -289,7 +293,8 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home.Path, Open, BothTraders, ViewPool, "click ButtonBatchChainBalance_Action:",
                 "set TextFieldBuyAmountB 0.01", "set TextFieldBuyRandomMin 0", "set TextFieldBuyRandomMax 1", "set TextFieldBuySlippage 5",
                 "set TextFieldBuyStartTime " + DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss"), "click ButtonPutUpBuy_Action:",
-                "click ButtonPutUpBuyStart_Action:", "1001", "click ButtonAllPutUpDelete_Action:", "1001", "show",
+                "click ButtonPutUpBuyStart_Action:", "1001", "set TextFieldSellAmountA 1", "click ButtonPutUpSell_Action:",
+                "click ButtonPutUpBuyStart_Action:", "1001", "show", "click ButtonAllPutUpDelete_Action:", "1001", "show",
                 "set CheckBoxBuyNowTime 1", "click ButtonPutUpBuy_Action:", "click TableButtonCancel_Action: 2", "1001",
                 "click ButtonPutUpBuyStart_Action:", "1001", "wait 30",
                 "click ButtonBatchChainBalance_Action:", "click ButtonBatchTokenABalance_Action:", "click ButtonBatchTokenBAllowance_Action:", "wait 2", "show",
@@ -302,7 +307,9 @@ namespace Web3Tool.Tests
             Assert.Equal(2, output.Split(new[] { "2笔挂单开始交易？" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("哈希值为空!", output);
             var shows = output.Split(new[] { "> show" }, StringSplitOptions.None);
-            var rows = Orders(shows[2]);
+            // Stopping the running buy worker cancels its orders, not the sell orders.
+            Assert.Equal(new[] { "9", "9", "-1", "-1" }, Orders(shows[1]).Select(r => r["State"]));
+            var rows = Orders(shows[3]);
             Assert.Equal(new[] { "1", "9" }, rows.Select(r => r["State"]));
             Assert.Equal(wbnb7, Token("wbnb", 7));
             Assert.Equal(Coin(6), decimal.Parse(rows[0]["Balance"]));
@@ -312,9 +319,9 @@ namespace Web3Tool.Tests
                 Assert.Equal(Web3.Convert.FromWei(Allowance("wbnb", 6 + i)), decimal.Parse(rows[i]["TokenBAllowance"]));
             }
             Assert.Equal(Web3.Convert.ToWei(18000000000000000000m), Allowance("tokenB", 7));
-            Assert.Equal("18000000000000000000", Orders(shows[3])[1]["TokenAAllowance"]);
-            Assert.Equal(new[] { Token("wbnb", 6), Token("wbnb", 7) }, Orders(shows[3]).Select(r => decimal.Parse(r["TokenBBalance"])));
-            Assert.Equal(Web3.Convert.FromWei(Allowance("tokenB", 6)), decimal.Parse(Orders(shows[4])[0]["TokenAAllowance"]));
+            Assert.Equal("18000000000000000000", Orders(shows[4])[1]["TokenAAllowance"]);
+            Assert.Equal(new[] { Token("wbnb", 6), Token("wbnb", 7) }, Orders(shows[4]).Select(r => decimal.Parse(r["TokenBBalance"])));
+            Assert.Equal(Web3.Convert.FromWei(Allowance("tokenB", 6)), decimal.Parse(Orders(shows[5])[0]["TokenAAllowance"]));
         }
     }
 }

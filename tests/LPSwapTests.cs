@@ -342,6 +342,7 @@ namespace Web3Tool.Tests
             foreach (var row in Rows(filled))
             {
                 Assert.Equal("1", row["State"]);
+                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d", row["DealTime"]);
                 var receipt = new Web3(Rpc).Eth.Transactions.GetTransactionReceipt.SendRequestAsync(row["TranHash"]).Result;
                 Assert.Equal(1UL, (ulong)receipt.Status.Value);
                 Assert.Equal(row["Address"].ToLowerInvariant(), receipt.From.ToLowerInvariant());
@@ -421,6 +422,7 @@ namespace Web3Tool.Tests
             var waiting = Rows(shows[0]);
             Assert.Equal(new[] { "-1", "9", "-1", "-1" }, waiting.Select(r => r["State"]));
             Assert.Equal(new[] { "2", "2", "2", "2" }, waiting.Select(r => r["OrderType"]));
+            Assert.Equal(Dec(waiting[3]["AmountA"]) * Dec(waiting[3]["PriceA"]), Dec(waiting[3]["AmountB"]), 12);
             var done = Rows(shows[1]);
             Assert.Equal(new[] { "1", "9", "-1", "1", "1", "1" }, done.Select(r => r["State"]));
             Assert.Equal("0", done[1]["LoopedSwapCount"]);
@@ -446,7 +448,7 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(h, OpenWindowAndViewPool,
                 Buy("Trader4", "WBNB", "0.01", false, P(price / 2), 1), Sell("Trader5", "1", false, P(price * 2), 1),
                 "click ButtonPutUpBuyStart_Action:", "click ButtonPutUpSellStart_Action:", "wait 1", "show",
-                "click ButtonPutUpBuyStart_Action:", "1001", "show",
+                "click ButtonPutUpBuyStart_Action:", "1001", "show", "click ButtonPutUpSellStart_Action:", "1001",
                 Buy("Trader4", "WBNB", "0.01", true), Sell("Trader5", "1", true),
                 "click ButtonBuyAllCancel_Action:", "1001", "show",
                 "click ButtonSellAllCancel_Action:", "show",
@@ -455,8 +457,8 @@ namespace Web3Tool.Tests
             var shows = Shows(output);
 
             Assert.Equal(new[] { "-1", "-1" }, Rows(shows[0]).Select(r => r["State"]));
-            // Stopping the running buy worker cancels the orders.
-            Assert.Equal(new[] { "9", "9" }, Rows(shows[1]).Select(r => r["State"]));
+            // Stopping the running buy worker cancels its orders, not the sell worker's.
+            Assert.Equal(new[] { "9", "-1" }, Rows(shows[1]).Select(r => r["State"]));
             Assert.Equal(new[] { "9", "9", "9", "-1" }, Rows(shows[2]).Select(r => r["State"]));
             Assert.Equal(new[] { "9", "9", "9", "9" }, Rows(shows[3]).Select(r => r["State"]));
             // Started again, the workers find nothing to run.

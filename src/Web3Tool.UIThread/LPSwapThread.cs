@@ -155,9 +155,6 @@ namespace Web3Tool.UIThread
                                         //买入成功后执行卖出价格高位
                                         if (lPPutUp.State == (int)TransState.Success)
                                         {
-                                            lPPutUp.DealTime = lPPutUp.SwapEntity.DealTime;
-                                            lPPutUp.DealDateTime = lPPutUp.SwapEntity.DealDateTime;
-                                            lPPutUp.FirstPrice = this.lPEntity.TokenAPrice;
                                             if (lPPutUp.IsDelaySell || lPPutUp.IsIncreaseSell)
                                             {
                                                 startSwapSellSecondThread(lPPutUp);
@@ -265,7 +262,13 @@ namespace Web3Tool.UIThread
 
             }
 
-
+            //成交时间和首价在状态置为成功前记下,延时/涨幅卖出以此为起点
+            if (bidResult.State == (int)TransState.Success)
+            {
+                lPPutUp.DealTime = lPPutUp.SwapEntity.DealTime;
+                lPPutUp.DealDateTime = lPPutUp.SwapEntity.DealDateTime;
+                lPPutUp.FirstPrice = this.lPEntity.TokenAPrice;
+            }
             lPPutUp.State = bidResult.State;
 
 
@@ -361,10 +364,9 @@ namespace Web3Tool.UIThread
                                     if (this.lPEntity.TokenAPrice >= lPPutUp.SellPrice)
                                     {
                                         lPPutUp.State = (int)TransState.Run;
-                                        this.swapExeSell(lPPutUp);
-
                                         lPPutUp.LoopSwapCount--;
                                         lPPutUp.LoopedSwapCount++;
+                                        this.swapExeSell(lPPutUp);
 
                                         if (lPPutUp.State != (int)TransState.Success)
                                         {
@@ -470,9 +472,9 @@ namespace Web3Tool.UIThread
                     if (lPPutUp.DealDateTime.AddSeconds((double)lPPutUp.DelaySellSecond) <= DateTime.Now)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
-                        swapExeSecondSell(lPPutUp);
                         lPPutUp.SecondLoopSwapCount--;
                         lPPutUp.SecondLoopedSwapCount++;
+                        swapExeSecondSell(lPPutUp);
                         if (lPPutUp.SecondState == (int)TransState.Success)
                         {
                             lPPutUp.SecondPrice = this.lPEntity.TokenAPrice;
@@ -488,9 +490,9 @@ namespace Web3Tool.UIThread
                     if (isellPrice <= lPEntity.TokenAPrice)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
-                        swapExeSecondSell(lPPutUp);
                         lPPutUp.SecondLoopSwapCount--;
                         lPPutUp.SecondLoopedSwapCount++;
+                        swapExeSecondSell(lPPutUp);
                         if (lPPutUp.SecondState == (int)TransState.Success)
                         {
                             lPPutUp.SecondDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -518,6 +520,7 @@ namespace Web3Tool.UIThread
 
             if (newState != (int)TransState.Success)
             {
+                lPPutUp.SecondState = newState;
                 if (lPPutUp.SecondLoopSwapCount > 0)
                 {
                     if (lPPutUp.State != (int)TransState.UserExit)

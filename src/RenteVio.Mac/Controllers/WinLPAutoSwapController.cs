@@ -48,6 +48,7 @@ namespace Web3Tool.Win
         LPSwapThread lPSwapThreadSell;
         LPSwapThread.LPSwapDelegate lPSwapDelegate;
         BatchTransferTableDelegate batchTransferTableDelegate;
+        NSObject textFieldObserver;
 
         ChainAcquisitionThread acquisitionThreadBatchChainBalance;
         ChainAcquisitionThread acquisitionThreadBatchTokenBalance;
@@ -73,7 +74,6 @@ namespace Web3Tool.Win
         public WinLPAutoSwapController(SqliteConnection conn) : base("WinLPAutoSwap")
         {
             Conn = conn;
-            NSNotificationCenter.DefaultCenter.AddObserver( new NSString("NSTextFieldTextDidChangeNotification"),(notification)=>TextFieldDidChange(notification),TextFieldSellAmountA);
         }
 
         [Export("accountModelArray")]
@@ -103,6 +103,7 @@ namespace Web3Tool.Win
             this.ProgressIndicatorBatchTokenBalance.Hidden = true;
             this.ProgressIndicatorBatchTokenAllowance.Hidden = true;
             Window.WillClose += WindowWillClose;
+            textFieldObserver = NSNotificationCenter.DefaultCenter.AddObserver( new NSString("NSTextFieldTextDidChangeNotification"),(notification)=>TextFieldDidChange(notification),TextFieldSellAmountA);
             ComboBoxChain.DataSource = new ComboBoxDataSource(Conn, "Chain", "Name");
             AccountConn = Web3Tool.Sqlite.SqliteConnLoad.GetDatabaseConnection(DbFileType.Account);
             DexConn = Web3Tool.Sqlite.SqliteConnLoad.GetDatabaseConnection(DbFileType.Dex);
@@ -116,6 +117,46 @@ namespace Web3Tool.Win
                 string id = ChainDataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
+            ComboBoxDex.Changed += (object sender, EventArgs e) =>
+            {
+                string dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxDex.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxContractA.Changed += (object sender, EventArgs e) =>
+            {
+                string idA = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
+                LoadSelectedContractA(idA);
+            };
+            ComboBoxContractA.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idA = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
+                LoadSelectedContractA(idA);
+            };
+            ComboBoxContractB.Changed += (object sender, EventArgs e) =>
+            {
+                string idB = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
+                LoadSelectedContractB(idB);
+            };
+            ComboBoxContractB.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idB = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
+                LoadSelectedContractB(idB);
+            };
+            ComboBoxAccount.Changed += (object sender, EventArgs e) =>
+            {
+                string idA = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                LoadSelectedAccount(idA);
+            };
+            ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
+            {
+                string idA = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                LoadSelectedAccount(idA);
+            };
             ComboBoxChain.StringValue = ChainDataSource.ValueForIndex(0);
             Chain = new ChainModel(Conn, ChainDataSource.IDForIndex(0));
             LoadSelectedChain(Chain.Id);
@@ -124,6 +165,7 @@ namespace Web3Tool.Win
 
         void WindowWillClose(object sender, EventArgs e)
         {
+            NSNotificationCenter.DefaultCenter.RemoveObserver(textFieldObserver);
         }
         /// <summary>
         /// 加载选中的链信息
@@ -151,61 +193,21 @@ namespace Web3Tool.Win
                 thread.start();
 
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type","100000");
-                ComboBoxDex.Changed += (object sender, EventArgs e) =>
-                {
-                    string dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
-                    LoadSelectedDex(dexId);
-                };
-                ComboBoxDex.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
-                    LoadSelectedDex(dexId);
-                };
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
                 string tempId = DexDataSource.IDForIndex(0);
                 LoadSelectedDex(tempId);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContractA.Changed += (object sender, EventArgs e) =>
-                {
-                    string idA = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
-                    LoadSelectedContractA(idA);
-                };
-                ComboBoxContractA.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idA = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
-                    LoadSelectedContractA(idA);
-                };
                 ComboBoxContractA.StringValue = ContractADataSource.ValueForIndex(0);
                 LoadSelectedContractA(ContractADataSource.IDForIndex(0));
                 contractAModel = new ContractModel(Conn, ContractADataSource.IDForIndex(0));
 
                 ComboBoxContractB.DataSource = new ComboBoxDataSource(DexConn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContractB.Changed += (object sender, EventArgs e) =>
-                {
-                    string idB = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
-                    LoadSelectedContractB(idB);
-                };
-                ComboBoxContractB.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idB = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
-                    LoadSelectedContractB(idB);
-                };
                 ComboBoxContractB.StringValue = ContractBDataSource.ValueForIndex(0);
                 LoadSelectedContractB(ContractBDataSource.IDForIndex(0));
                 contractBModel = new ContractModel(DexConn, ContractBDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxAccount.Changed += (object sender, EventArgs e) =>
-                {
-                    string idA = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(idA);
-                };
-                ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    string idA = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(idA);
-                };
                 ComboBoxAccount.SelectItem(0);
                 string accountId = AccountDataSource.IDForIndex(0);
                 LoadSelectedAccount(accountId);
@@ -1322,7 +1324,8 @@ namespace Web3Tool.Win
                         lPPutUpEntityArrLock.EnterWriteLock();
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
-                            UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                            if (lPPutUp.IsBuy)
+                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadBuy.thread = null;
@@ -1501,7 +1504,7 @@ namespace Web3Tool.Win
                     lPPutUp.OrderType = CheckBoxSellMarketOrder.State == NSCellStateValue.On ? (int)LPOrderType.LPFastSell : (int)LPOrderType.LPStopLimit;
                     lPPutUp.PriceA = new NSDecimalNumber(TextFieldSellPriceA.DoubleValue);
                     lPPutUp.SellPrice = (decimal)TextFieldSellPriceA.DoubleValue;
-                    lPPutUp.AmountB = new NSDecimalNumber(amount);
+                    lPPutUp.AmountB = new NSDecimalNumber(TextFieldSellAmountB.StringValue);
                     lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
                     lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
                     lPPutUp.Sequence = (int)lPPutUpArray.Count + 1;

@@ -117,6 +117,46 @@ namespace Web3Tool.Win
 				var chainId = ChainDataSource.IDForIndex(ComboBoxChain.SelectedIndex);
 				LoadSelectedChain(chainId);
 			};
+            ComboBoxDex.Changed += (sender, e) =>
+            {
+                var dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxDex.SelectionChanged += (sender, e) =>
+            {
+                var dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
+                LoadSelectedDex(dexId);
+            };
+            ComboBoxContractA.Changed += (sender, e) =>
+            {
+                var contractId = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
+                LoadSelectedContractA(contractId);
+            };
+            ComboBoxContractA.SelectionChanged += (sender, e) =>
+            {
+                var contractId = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
+                LoadSelectedContractA(contractId);
+            };
+            ComboBoxContractB.Changed += (sender, e) =>
+            {
+                var contractId = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
+                LoadSelectedContractB(contractId);
+            };
+            ComboBoxContractB.SelectionChanged += (sender, e) =>
+            {
+                var contractId = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
+                LoadSelectedContractB(contractId);
+            };
+            ComboBoxAccount.Changed += (sender, e) =>
+            {
+                var accountId = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                LoadSelectedAccount(accountId);
+            };
+            ComboBoxAccount.SelectionChanged += (sender, e) =>
+            {
+                var accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                LoadSelectedAccount(accountId);
+            };
 			ComboBoxChain.StringValue = ChainDataSource.ValueForIndex (0);
 			Chain = new ChainModel (Conn, ChainDataSource.IDForIndex (0));
 			LoadSelectedChain (Chain.Id);
@@ -152,64 +192,24 @@ namespace Web3Tool.Win
 
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type", "100000");
 
-                ComboBoxDex.Changed += (sender, e) =>
-                {
-                    var dexId = DexDataSource.IDForValue(ComboBoxDex.StringValue);
-                    LoadSelectedDex(dexId);
-                };
-                ComboBoxDex.SelectionChanged += (sender, e) =>
-                {
-                    var dexId = DexDataSource.IDForIndex(ComboBoxDex.SelectedIndex);
-                    LoadSelectedDex(dexId);
-                };
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
                 var dexId1 = DexDataSource.IDForIndex(0);
                 LoadSelectedDex(dexId1);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxContractA.Changed += (sender, e) =>
-                {
-                    var contractId = ContractADataSource.IDForValue(ComboBoxContractA.StringValue);
-                    LoadSelectedContractA(contractId);
-                };
-                ComboBoxContractA.SelectionChanged += (sender, e) =>
-                {
-                    var contractId = ContractADataSource.IDForIndex(ComboBoxContractA.SelectedIndex);
-                    LoadSelectedContractA(contractId);
-                };
                 ComboBoxContractA.StringValue = ContractADataSource.ValueForIndex(0);
                 LoadSelectedContractA(ContractADataSource.IDForIndex(0));
                  contractAModel = new ContractModel(Conn, ContractADataSource.IDForIndex(0));
 
                 ComboBoxContractB.DataSource = new ComboBoxDataSource(DexConn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxContractB.Changed += (sender, e) =>
-                {
-                    var contractId = ContractBDataSource.IDForValue(ComboBoxContractB.StringValue);
-                    LoadSelectedContractB(contractId);
-                };
-                ComboBoxContractB.SelectionChanged += (sender, e) =>
-                {
-                    var contractId = ContractBDataSource.IDForIndex(ComboBoxContractB.SelectedIndex);
-                    LoadSelectedContractB(contractId);
-                };
                 ComboBoxContractB.StringValue = ContractBDataSource.ValueForIndex(0);
                 LoadSelectedContractB(ContractBDataSource.IDForIndex(0));
                 contractBModel = new ContractModel(DexConn, ContractBDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxAccount.Changed += (sender, e) =>
-                {
-                    var accountId = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(accountId);
-                };
-                ComboBoxAccount.SelectionChanged += (sender, e) =>
-                {
-                    var accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(accountId);
-                };
                 ComboBoxAccount.SelectItem(0);
                 var firstAccountId = AccountDataSource.IDForIndex(0);
                 LoadSelectedAccount(firstAccountId);
@@ -1501,6 +1501,7 @@ namespace Web3Tool.Win
 							intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 						}
 						amountB = (Decimal)intRandom;
+						amountA = priceA <= 0 ? 0 : amountB / priceA;
 					}
 					if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
 					{
@@ -1629,7 +1630,7 @@ namespace Web3Tool.Win
 				}
 			}
 			Boolean isChainTokenSwap = false;//是否平台币互换类型
-			String swapTokenBStr = "**!!";
+			String swapTokenBStr = ComboBoxBuyTokenB.GetItemObject(ComboBoxBuyTokenB.SelectedIndex).ToString();
             String chainTokenAddress = "";
 			if (swapTokenBStr == chainModel.Symbol)
 			{
@@ -1808,7 +1809,10 @@ namespace Web3Tool.Win
 						lPPutUpEntityArrLock.EnterWriteLock();
 						foreach (LPPutUpModel entity in lPPutUpArray)
 						{
-							UpdateLPPutUpState(entity.Sequence, 9);
+							if (entity.IsBuy)
+							{
+								UpdateLPPutUpState(entity.Sequence, 9);
+							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
 						lPSwapThreadBuy.thread = null;
@@ -2015,7 +2019,7 @@ namespace Web3Tool.Win
 					lPPutUp.Account.PrivateKey = accountModel.PrivateKey;
 					lPPutUp.BuyOrSell = "卖";
 					lPPutUp.PriceA = new NSDecimalNumber((Decimal)TextFieldSellPriceA.DoubleValue);
-					lPPutUp.AmountB = new NSDecimalNumber(amountA);
+					lPPutUp.AmountB = new NSDecimalNumber(amountA * priceA);
 					lPPutUp.AmountA = new NSDecimalNumber(TextFieldSellAmountA.StringValue);
 					lPPutUp.LoopSwapCount = TextFieldLoopSwapCount.IntValue;
 					lPPutUp.Sequence = (Int32)lPPutUpArray.Count + 1;
