@@ -60,7 +60,7 @@ namespace Web3Tool.Tests
         }
 
         // Runs the program with HOME (for Downloads) at home and WEB3TOOL_VERSION_URL set.
-        static string Run(string home, string versionUrl, params string[] lines)
+        static string Run(string home, string versionUrl, params object[] lines)
         {
             string oldHome = Environment.GetEnvironmentVariable("HOME");
             Environment.SetEnvironmentVariable("HOME", home);
@@ -84,17 +84,22 @@ namespace Web3Tool.Tests
             int port = FreePort();
             string home = ProgramRun.NewHome();
             string output;
-            using (Serve(port, "1.01"))
+            HttpListener again = null;
+            using (var server = Serve(port, "1.01"))
             {
+                // The first download finds the server stopped: an alert, and the button downloads once it is back.
                 output = Run(home, "http://127.0.0.1:" + port + "/version_9_dmg.json",
-                    "wait 3", "windows", "show", "front 0", "show", "front 1", "click ButtonUpdate_Action:", "wait 3", "windows");
+                    "wait 3", "windows", "show", "front 0", "show", "front 1", (Action)server.Stop, "click ButtonUpdate_Action:", "wait 3", "1000",
+                    (Action)(() => again = Serve(port, "1.01")), "click ButtonUpdate_Action:", "wait 3", "windows");
             }
+            again?.Stop();
 
             Assert.Contains("1: WinUpdateVersionController (WinUpdateVersion) front", output);
             Assert.Contains("TextFieldCurrentVersion: \"1.00\"", output);
             Assert.Contains("TextFieldNewVersion: \"1.01\"", output);
             Assert.Contains("TextFieldPackageSize: \"1 KB\"", output);
             Assert.Contains("updateVersionToolItem: \"有新版本\"", output);
+            Assert.Contains("下载失败，请检查网络或者联系运维人员！", output);
             string dest = Path.Combine(home, "Downloads", "RenteVio.dmg");
             Assert.Equal(File.ReadAllBytes(Path.Combine(StubsUpdate, "Web3Tool-1.01.dmg")), File.ReadAllBytes(dest));
             string[] lines = Lines(output);

@@ -68,7 +68,19 @@ namespace Web3Tool.Win {
 		{
 			string destFile = NSSearchPath.GetDirectories(NSSearchPathDirectory.DownloadsDirectory,
 			              NSSearchPathDomain.User, true)[0] + "/RenteVio.dmg";
-			download.DownloadFile (CoreFunType.versionEnt.Url, destFile);
+			if (!download.DownloadFile (CoreFunType.versionEnt.Url, destFile)) {
+				NSApplication.SharedApplication.InvokeOnMainThread (delegate {
+					ButtonUpdate.Enabled = true;
+					var msgbox = new NSAlert () {
+						AlertStyle = NSAlertStyle.Warning,
+						InformativeText = "下载失败，请检查网络或者联系运维人员！",
+						MessageText = "提示(rentevio.example)",
+					};
+					msgbox.AddButton ("确认");
+					msgbox.RunModal ();
+				});
+				return;
+			}
 			NSWorkspace.SharedWorkspace.OpenFile (destFile);
 
 			NSApplication.SharedApplication.InvokeOnMainThread (delegate {
@@ -185,6 +197,7 @@ namespace Web3Tool.Win {
 					//下载文件
 					download = new DownloadHelper();
 					download.ShowDownloadPercent += new Action<int> (this.Download_ShowDownloadPercent);
+					ButtonUpdate.Enabled = false;
 					var threadBgw = new System.Threading.Thread (this.Bgw_DoWork);
 					threadBgw.Start ();
 				} else {

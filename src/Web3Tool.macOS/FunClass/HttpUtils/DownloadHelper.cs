@@ -48,6 +48,10 @@ namespace Web3Tool.FunClass.HttpUtils
                     {
                         ShowDownloadPercent?.Invoke(100);
                     }
+                    if (totalBytes > 0 && readBytes < totalBytes)
+                    {
+                        return false;
+                    }
                 }
                 return true;
             }
