@@ -1,5 +1,6 @@
 using Foundation;
 using System;
+using System.Linq;
 using AppKit;
 using Mono.Data.Sqlite;
 using Web3Tool.DataModel;
@@ -86,8 +87,8 @@ namespace Web3Tool.Win
             //屏幕中心位置
             nfloat height = 360;
             nfloat width = 650;
-            nfloat y = rectScreen.Top + height / 2;
-            nfloat x = rectScreen.Left + width / 2;
+            nfloat y = rectScreen.Top + (rectScreen.Height - height) / 2;
+            nfloat x = rectScreen.Left + (rectScreen.Width - width) / 2;
             CoreGraphics.CGRect rect = new CoreGraphics.CGRect(x,
                                                    y,
                                                    width,
@@ -242,12 +243,13 @@ namespace Web3Tool.Win
         {
             ProgressIndicatorPing.Hidden = false;
             ProgressIndicatorPing.StartAnimation(this);
+            var chains = chainArray.Cast<ChainModel>().ToArray();
 
             new Thread(() =>
             {
-                for (nuint i = 0; i < chainArray.Count; i++)
+                for (int i = 0; i < chains.Length; i++)
                 {
-                    var chain = chainArray.GetItem<ChainModel>(i);
+                    var chain = chains[i];
                     NSApplication.SharedApplication.InvokeOnMainThread(() =>
                     {
                         WillChangeValue("chainModelArray");
@@ -287,7 +289,7 @@ namespace Web3Tool.Win
                     try
                     {
                         PingReply reply = pingSender.Send(ipOrUrl, 1000);
-                        string status = "正常";
+                        string status = "异常";
                         if (reply.Status == IPStatus.Success)
                         {
                             NSApplication.SharedApplication.InvokeOnMainThread(() =>
@@ -301,24 +303,24 @@ namespace Web3Tool.Win
                         {
                             if (reply.Status == IPStatus.TimedOut)
                             {
-                                NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                                var temp = DateTime.Now.Ticks;
+                                var result = EthWeb3Fun.getLatestBlockNumber(chain.RpcUrl);
+                                var tempLong = DateTime.Now.Ticks - temp;
+                                if (result.State == 1)
                                 {
-                                    var temp = DateTime.Now.Ticks;
-                                    var result = EthWeb3Fun.getLatestBlockNumber(chain.RpcUrl);
-                                    var tempLong = DateTime.Now.Ticks - temp;
-                                    if (result.State == 1)
-                                    {
-                                        status = (tempLong / 10000 / 3).ToString() + "ms";
-                                    }
-                                    else
-                                    {
-                                        status = "超时";
-                                    }
-                                    WillChangeValue("chainModelArray");
-                                    chain.Status = status;
-                                    DidChangeValue("chainModelArray");
-                                });
+                                    status = (tempLong / 10000 / 3).ToString() + "ms";
+                                }
+                                else
+                                {
+                                    status = "超时";
+                                }
                             }
+                            NSApplication.SharedApplication.InvokeOnMainThread(() =>
+                            {
+                                WillChangeValue("chainModelArray");
+                                chain.Status = status;
+                                DidChangeValue("chainModelArray");
+                            });
                         }
                     }
                     catch (Exception ex)
@@ -329,6 +331,10 @@ namespace Web3Tool.Win
                             chain.Status = "异常!" + ex.Message;
                             DidChangeValue("chainModelArray");
                         });
+                    }
+                    finally
+                    {
+                        pingSender.Dispose();
                     }
                 }
 
