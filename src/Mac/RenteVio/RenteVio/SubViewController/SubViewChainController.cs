@@ -130,7 +130,7 @@ namespace Web3Tool.SubView
         public void UpdateChainRpc(ChainModel chain, nuint index)
         {
             WillChangeValue("chainModelArray");
-            chainArray.GetItem<ChainModel>(index).RpcName = chain.Name;
+            chainArray.GetItem<ChainModel>(index).RpcName = chain.RpcName;
             chainArray.GetItem<ChainModel>(index).RpcUrl = chain.RpcUrl;
             DidChangeValue("chainModelArray");
         }
@@ -284,12 +284,13 @@ namespace Web3Tool.SubView
         partial void ButtonPing_Action(NSButton sender)
         {
             string id = sender.AlternateTitle;
+            ChainModel[] chains = this.chainArray.Cast<ChainModel>().ToArray();
 
             Thread m_thread = new Thread(new ThreadStart(delegate {
-                for (nuint i = 0; i < this.chainArray.Count; i++)
+                for (int i = 0; i < chains.Length; i++)
                 {
                     string status;
-                    ChainModel chain = this.chainArray.GetItem<ChainModel>(i);
+                    ChainModel chain = chains[i];
                     if (id == chain.Id)
                     {
                         NSApplication.SharedApplication.InvokeOnMainThread(() => {
@@ -320,11 +321,14 @@ namespace Web3Tool.SubView
                         {
                             rpcServer = rpcServer.Substring(0, maohaoIndex);
                         }
-                        status = "正常";
+                        status = "异常";
                         try
                         {
-                            Ping pingSender = new Ping();
-                            PingReply reply = pingSender.Send(rpcServer, 1000);
+                            PingReply reply;
+                            using (Ping pingSender = new Ping())
+                            {
+                                reply = pingSender.Send(rpcServer, 1000);
+                            }
                             if (reply.Status == IPStatus.Success)
                             {
                                 status = reply.RoundtripTime.ToString() + "ms";
