@@ -42,8 +42,8 @@ namespace Web3Tool.Win
             var rect_modal = NSScreen.MainScreen.Frame;
             var height_modal = 320;
             var width_modal = 550;
-            var top = rect_modal.Top + height_modal / 2;
-            var left = rect_modal.Left + width_modal / 2;
+            var top = rect_modal.Top + (rect_modal.Height - height_modal) / 2;
+            var left = rect_modal.Left + (rect_modal.Width - width_modal) / 2;
             var rect_modal_new = new CoreGraphics.CGRect(left, top, width_modal, height_modal);
             Window.SetFrame(rect_modal_new, true);
             Window.CollectionBehavior = NSWindowCollectionBehavior.FullScreenNone;

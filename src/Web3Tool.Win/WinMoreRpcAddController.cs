@@ -51,8 +51,8 @@ namespace Web3Tool.Win
             CGRect rect_modal = NSScreen.MainScreen.Frame;
             int height_modal = 180;
             int width_modal = 606;
-            nfloat top = rect_modal.Top + height_modal / 2;
-            nfloat left = rect_modal.Left + width_modal / 2;
+            nfloat top = rect_modal.Top + (rect_modal.Height - height_modal) / 2;
+            nfloat left = rect_modal.Left + (rect_modal.Width - width_modal) / 2;
             CGRect rect_modal_new = new CGRect(left, top, width_modal, height_modal);
             Window.SetFrame(rect_modal_new, true);
             Window.CollectionBehavior = NSWindowCollectionBehavior.FullScreenNone;
@@ -170,10 +170,14 @@ namespace Web3Tool.Win
                 {
                     domain = domain.Substring(0, idx_port);
                 }
-                string status = "正常";
+                string status = "异常";
                 try
                 {
-                    var result = new Ping().Send(domain, 1000);
+                    PingReply result;
+                    using (var ping = new Ping())
+                    {
+                        result = ping.Send(domain, 1000);
+                    }
                     if (result.Status == IPStatus.Success)
                     {
                         status = result.RoundtripTime + "ms";
