@@ -45,8 +45,8 @@ namespace Web3Tool.Base.lproj {
             CGRect r= NSScreen.MainScreen.Frame;
             nfloat h = r.Height;
             nfloat w = r.Width;
-            nfloat y = (r.Top + h / 2);
-            nfloat x = (r.Left + w / 2);
+            nfloat y = (r.Top + (r.Height - h) / 2);
+            nfloat x = (r.Left + (r.Width - w) / 2);
             CGRect mr = new CGRect(x, y, w, h);
             Window.SetFrame(mr, true);
 
