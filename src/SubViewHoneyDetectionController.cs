@@ -146,7 +146,9 @@ namespace Web3Tool.SubView
 
             string address = TextFieldContractAddress.StringValue;
 
+            WillChangeValue("tokenSecurityItemArray");
             tokenSecurityItemArray.RemoveAllObjects();
+            DidChangeValue("tokenSecurityItemArray");
 
             new Thread(() =>
             {
