@@ -215,13 +215,14 @@ namespace Web3Tool.SubView
                 int count = TextFieldCount.IntValue;
                 string name = TextFieldName.StringValue;
                 string remark = TextFieldRemark.StringValue;
+                int networkId = chain.NetworkId;
                 System.Threading.Thread m_thread = new System.Threading.Thread(new System.Threading.ThreadStart(delegate {
                     for (int i = 0; i < count; i++)
                     {
                         AccountModel account = EthWeb3Fun.createAccount();
                         account.Sequence = i + 1;
                         account.PrivateKey = AESHelper.AesEncrypt(account.PrivateKey, CoreFunType.userInfoEntity.Password);
-                        account.NetworkId = chain.NetworkId;
+                        account.NetworkId = networkId;
                         account.Name = name + (i + 1).ToString();
                         account.Remark = remark;
                         account.CreateTime = DateTime.Now.ToString();
