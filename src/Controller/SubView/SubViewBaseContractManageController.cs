@@ -116,40 +116,46 @@ namespace Web3Tool.SubView
                 }
 
                 Conn.Open();
-                using (var cmd = Conn.CreateCommand())
+                try
                 {
-                    cmd.CommandText = "SELECT * FROM [Contract] WHERE NETWORKID = @COL1 and type='1'";
-                    cmd.Parameters.AddWithValue("@COL1", chain!.NetworkId);
-                    using (SqliteDataReader reader = cmd.ExecuteReader())
+                    using (var cmd = Conn.CreateCommand())
                     {
-                        int index = 1;
-                        while (reader.Read())
+                        cmd.CommandText = "SELECT * FROM [Contract] WHERE NETWORKID = @COL1 and type='1'";
+                        cmd.Parameters.AddWithValue("@COL1", chain!.NetworkId);
+                        using (SqliteDataReader reader = cmd.ExecuteReader())
                         {
-                            ContractModel tContract = new ContractModel(reader["Id"].ToString()!, reader["Name"].ToString()!, reader["Address"].ToString()!, reader["ABI"].ToString()!, reader["TokenCode"].ToString()!, 1, reader["Remark"].ToString()!, reader["CreateTime"].ToString()!);
-
-                            int unitDecimal = Convert.ToInt32(reader["UnitDecimal"].ToString());
-                            tContract.UnitDecimal = unitDecimal;
-
-                            if (string.IsNullOrEmpty(contractModel.ABI))
+                            int index = 1;
+                            while (reader.Read())
                             {
-                                int type = 0;
-                                if (!string.IsNullOrEmpty(reader["Type"].ToString()))
-                                {
-                                    type = Convert.ToInt32(reader["Type"].ToString());
-                                }
-                                if (type == 1 && !string.IsNullOrEmpty(tContract!.ABI))
-                                {
-                                    contractModel.ABI = tContract!.ABI;
-                                }
-                            }
+                                ContractModel tContract = new ContractModel(reader["Id"].ToString()!, reader["Name"].ToString()!, reader["Address"].ToString()!, reader["ABI"].ToString()!, reader["TokenCode"].ToString()!, 1, reader["Remark"].ToString()!, reader["CreateTime"].ToString()!);
 
-                            tContract!.Sequence = index;
-                            index++;
-                            AddContract(tContract);
+                                int unitDecimal = Convert.ToInt32(reader["UnitDecimal"].ToString());
+                                tContract.UnitDecimal = unitDecimal;
+
+                                if (string.IsNullOrEmpty(contractModel.ABI))
+                                {
+                                    int type = 0;
+                                    if (!string.IsNullOrEmpty(reader["Type"].ToString()))
+                                    {
+                                        type = Convert.ToInt32(reader["Type"].ToString());
+                                    }
+                                    if (type == 1 && !string.IsNullOrEmpty(tContract!.ABI))
+                                    {
+                                        contractModel.ABI = tContract!.ABI;
+                                    }
+                                }
+
+                                tContract!.Sequence = index;
+                                index++;
+                                AddContract(tContract);
+                            }
                         }
                     }
                 }
-                Conn.Close();
+                finally
+                {
+                    Conn.Close();
+                }
 
                 var indexSet = NSIndexSet.FromIndex(0);
                 TableViewContract.SelectRows(indexSet, false);
@@ -157,41 +163,46 @@ namespace Web3Tool.SubView
 
                 DexConn!.Open();
 
-                using (var cmd = DexConn.CreateCommand())
+                try
                 {
-                    cmd.CommandText = "SELECT * FROM [Contract] WHERE NETWORKID = @COL1";
-                    cmd.Parameters.AddWithValue("@COL1", chain!.NetworkId);
-                    using (SqliteDataReader reader = cmd.ExecuteReader())
+                    using (var cmd = DexConn.CreateCommand())
                     {
-                        int index = 1;
-                        while (reader.Read())
+                        cmd.CommandText = "SELECT * FROM [Contract] WHERE NETWORKID = @COL1";
+                        cmd.Parameters.AddWithValue("@COL1", chain!.NetworkId);
+                        using (SqliteDataReader reader = cmd.ExecuteReader())
                         {
-                            ContractModel tContract = new ContractModel(reader["Id"].ToString()!, reader["Name"].ToString()!, reader["Address"].ToString()!, reader["ABI"].ToString()!, reader["TokenCode"].ToString()!, 1, reader["Remark"].ToString()!, reader["CreateTime"].ToString()!);
-
-                            int unitDecimal = Convert.ToInt32(reader["UnitDecimal"].ToString());
-                            tContract.UnitDecimal = unitDecimal;
-
-                            if (string.IsNullOrEmpty(contractModel.ABI))
+                            int index = 1;
+                            while (reader.Read())
                             {
-                                int type = 0;
-                                if (!string.IsNullOrEmpty(reader["Type"].ToString()))
-                                {
-                                    type = Convert.ToInt32(reader["Type"].ToString());
-                                }
-                                if (type == 1 && !string.IsNullOrEmpty(tContract!.ABI))
-                                {
-                                    contractModel.ABI = tContract!.ABI;
-                                }
-                            }
+                                ContractModel tContract = new ContractModel(reader["Id"].ToString()!, reader["Name"].ToString()!, reader["Address"].ToString()!, reader["ABI"].ToString()!, reader["TokenCode"].ToString()!, 1, reader["Remark"].ToString()!, reader["CreateTime"].ToString()!);
 
-                            tContract!.Sequence = index;
-                            index++;
-                            AddBaseContract(tContract);
+                                int unitDecimal = Convert.ToInt32(reader["UnitDecimal"].ToString());
+                                tContract.UnitDecimal = unitDecimal;
+
+                                if (string.IsNullOrEmpty(contractModel.ABI))
+                                {
+                                    int type = 0;
+                                    if (!string.IsNullOrEmpty(reader["Type"].ToString()))
+                                    {
+                                        type = Convert.ToInt32(reader["Type"].ToString());
+                                    }
+                                    if (type == 1 && !string.IsNullOrEmpty(tContract!.ABI))
+                                    {
+                                        contractModel.ABI = tContract!.ABI;
+                                    }
+                                }
+
+                                tContract!.Sequence = index;
+                                index++;
+                                AddBaseContract(tContract);
+                            }
                         }
                     }
                 }
-
-                DexConn!.Close();
+                finally
+                {
+                    DexConn!.Close();
+                }
             }
         }
 
