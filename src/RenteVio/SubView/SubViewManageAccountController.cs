@@ -250,6 +250,20 @@ namespace Web3Tool.SubView
 				LoadSelectedChain(chainId);
 			};
 
+			ComboBoxContract.Changed += (sender, e) =>
+			{
+				var contractId = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
+
+				LoadSelectedContract(contractId);
+			};
+
+			ComboBoxContract.SelectionChanged += (sender, e) =>
+			{
+				var contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
+
+				LoadSelectedContract(contractId);
+			};
+
 			ComboBoxChain.StringValue = DataSource.ValueForIndex(0);
 			Chain = new ChainModel(Conn, DataSource.IDForIndex(0));
 
@@ -282,20 +296,6 @@ namespace Web3Tool.SubView
 				Chain = new ChainModel(Conn, id);
 
 				ComboBoxContract.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-
-				ComboBoxContract.Changed += (sender, e) =>
-				{
-					var contractId = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
-
-					LoadSelectedContract(contractId);
-				};
-
-				ComboBoxContract.SelectionChanged += (sender, e) =>
-				{
-					var contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
-
-					LoadSelectedContract(contractId);
-				};
 
 				ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
 				LoadSelectedContract(ContractDataSource.IDForIndex(0));
