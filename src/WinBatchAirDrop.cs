@@ -456,7 +456,7 @@ namespace Web3Tool.Win
                             }
                         }
                     }
-                    else
+                    else if (!newResultModel.IsLast)
                     {
                         foreach (AccountModel accountModel in accountArray)
                         {

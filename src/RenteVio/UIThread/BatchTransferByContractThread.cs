@@ -307,7 +307,7 @@ namespace Web3Tool.UIThread
                                         {
                                             if (chainResult.State == -104)
                                             {
-                                                for (nuint j = 0; j < i+1; j++)
+                                                for (nuint j = startIndex; j < i+1; j++)
                                                 {
                                                     AccountModel tmpAccount = accountArray.GetItem<AccountModel>(j);
                                                     if (tmpAccount.IsChoice && tmpAccount.State != -1)
@@ -317,8 +317,8 @@ namespace Web3Tool.UIThread
                                                 }
                                                 count = 0;
                                                 maxCountOneTransaction = 60;
-                                                //重新跑所有的交易
-                                                i = 0;
+                                                //重新跑这一包的交易: i++后从startIndex开始(startIndex为0时减1回绕)
+                                                i = startIndex - 1;
                                                 continue;
                                             }
                                             else
@@ -501,8 +501,16 @@ namespace Web3Tool.UIThread
                                             Thread.Sleep(1000);
                                             chainResult.SetBidType(ChainAcquisitionType.EstimateSendEth);
                                             batchTransferByContractDelegate(BatchTransferType.BatchToSingle, chainResult);
-                                            chainResult = EthWeb3Fun.estimateSendEth(chainModel, fromAccount, multiContract, ethValue, path, amounts);
+                                            if (!string.IsNullOrEmpty(multiContract.Address))
+                                            {
+                                                chainResult = EthWeb3Fun.estimateSendEth(chainModel, fromAccount, multiContract, ethValue, path, amounts);
+                                            }
+                                            else
+                                            {
+                                                chainResult = EthWeb3Fun.estimateTransfer(chainModel, fromAccount, path[0], amounts[0]);
+                                            }
                                             estimateGas = chainResult.BigValue;
+                                            estimateGas += (estimateGas * 10 / 100);
                                             chainResult.SetBidType(ChainAcquisitionType.EstimateSendEth);
                                             batchTransferByContractDelegate(BatchTransferType.BatchToSingle, chainResult);
                                         }
@@ -614,7 +622,7 @@ namespace Web3Tool.UIThread
 
                                         chainResult.Id = fromAccount.Id;
                                         decimal amountOld = chainResult.DecimalValue;
-                                        if (amountOld <= 0)
+                                        if (amountOld == 0)
                                         {
                                             chainResult.State = -31;
                                             chainResult.BidType = 0;
@@ -714,9 +722,9 @@ namespace Web3Tool.UIThread
                             }
                             break;
                         default:
+                            isRun = false;
                             break;
                     }
-                    isRun = false;
                 }
             }
             catch (Exception)
@@ -832,6 +840,7 @@ namespace Web3Tool.UIThread
                 batchTransferByContractDelegate(BatchTransferType.BatchTransfer, chainResult);
             }
 
+            ChainResultModel rowResult = new ChainResultModel(chainResult) { TransHash = chainResult.TransHash, DecimalValue = chainResult.DecimalValue, CreateTime = chainResult.CreateTime };
             new Thread(() =>
             {
                 for (nuint j = startIndex; j <= endIndex; j++)
@@ -840,12 +849,12 @@ namespace Web3Tool.UIThread
                     //只转化选中的本地交易状态都为等待状态
                     if (account.IsChoice)
                     {
-                        chainResult.Id = account.Id;
+                        rowResult.Id = account.Id;
 
                         if (account.State == -2)
                         {
-                            chainResult.BidType = 0;
-                            batchTransferByContractDelegate(BatchTransferType.BatchTransfer, chainResult);
+                            rowResult.BidType = 0;
+                            batchTransferByContractDelegate(BatchTransferType.BatchTransfer, rowResult);
                         }
                     }
                 }
