@@ -27,6 +27,7 @@ namespace Web3Tool.Win
 
         private ChainModel chainModel;
         private AccountModel accountModel;
+        private bool isComboBoxActionAdded;
 		private ContractModel multiContract = new ContractModel();
 
 		private NSMutableArray chainArray = new NSMutableArray();
@@ -259,42 +260,50 @@ namespace Web3Tool.Win
                 cat.start();
 
                 ComboBoxContract.DataSource = new DataSource.ComboBoxDataSource(this.Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContract.Changed += (sender, e) =>
+                //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
+                if (!isComboBoxActionAdded)
                 {
-                    string contractId = this.ContractDataSource.IDForValue(ComboBoxContract.StringValue);
-                    LoadSelectedContract(contractId);
-
-                };
-
-                ComboBoxContract.SelectionChanged += (sender, e) =>
-                {
-                    string contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
-                    LoadSelectedContract(contractId);
-
-                    if (acquisitionThreadBatchTokenBalance != null)
+                    ComboBoxContract.Changed += (sender, e) =>
                     {
-                        acquisitionThreadBatchTokenBalance.thread.Abort();
-                        acquisitionThreadBatchTokenBalance = null;
-                        ProgressIndicatorBatchTokenBalance.Hidden = true;
-                        ProgressIndicatorBatchTokenBalance.StopAnimation(this);
-                    }
-                };
+                        string contractId = this.ContractDataSource.IDForValue(ComboBoxContract.StringValue);
+                        LoadSelectedContract(contractId);
+
+                    };
+
+                    ComboBoxContract.SelectionChanged += (sender, e) =>
+                    {
+                        string contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
+                        LoadSelectedContract(contractId);
+
+                        if (acquisitionThreadBatchTokenBalance != null)
+                        {
+                            acquisitionThreadBatchTokenBalance.thread.Abort();
+                            acquisitionThreadBatchTokenBalance = null;
+                            ProgressIndicatorBatchTokenBalance.Hidden = true;
+                            ProgressIndicatorBatchTokenBalance.StopAnimation(this);
+                        }
+                    };
+                }
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
                 this.contractModel = new ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new DataSource.ComboBoxDataSource(this.AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxAccount.Changed += (sender, e) =>
+                if (!isComboBoxActionAdded)
                 {
-                    string accountId = this.AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(accountId);
+                    ComboBoxAccount.Changed += (sender, e) =>
+                    {
+                        string accountId = this.AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                        LoadSelectedAccount(accountId);
 
-                };
+                    };
 
-                ComboBoxAccount.SelectionChanged += (sender, e) =>
-                {
-                    string accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(accountId);
-                };
+                    ComboBoxAccount.SelectionChanged += (sender, e) =>
+                    {
+                        string accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                        LoadSelectedAccount(accountId);
+                    };
+                    isComboBoxActionAdded = true;
+                }
 
                 ComboBoxAccount.SelectItem(0);
                 String accId = AccountDataSource.IDForIndex(0);
@@ -339,7 +348,7 @@ namespace Web3Tool.Win
                 cat.start();
 
                 //加载代币余额
-                if (!String.IsNullOrEmpty(accountModel.Address))
+                if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
                     ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
                                                                                 contractModel, accountModel.Address);
@@ -446,7 +455,7 @@ namespace Web3Tool.Win
                         {
                             foreach (AccountModel accountModel in accountArray)
                             {
-                                if (newResultModel.State == -1)
+                                if (newResultModel.Id == accountModel.Id && newResultModel.State == -1)
                                 {
                                     WillChangeValue("accountModelArray");
                                     accountModel.State = newResultModel.State;
@@ -993,7 +1002,7 @@ namespace Web3Tool.Win
 																	contractModel);
 			cat.start();
 
-			if (!String.IsNullOrEmpty(accountModel.Address))
+			if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
 			{
 				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																		 contractModel, accountModel.Address);

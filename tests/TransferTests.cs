@@ -74,6 +74,10 @@ namespace Web3Tool.Tests
 
         static string[] Confirm(string password) => new[] { "1001", "set SecureTextFieldPassword " + password, "click ButtonOk_Action:" };
 
+        // A chain with no accounts, listed before Local, so the windows open on it.
+        static readonly string[] EmptyChain = { "click ShowSubView_Action: 1", "set TextFieldNetworkName Empty", "set TextFieldNetworkId 97", "set TextFieldSymbol BNB",
+            "set TextFieldRpcName local", "set TextFieldRpcUrl " + Rpc, "set TextFieldChainExplorer http://127.0.0.1", "set TextFieldRemark empty", "click ButtonAddChain_Action:" };
+
         static Web3 Web3(int account) => new Web3(new Account(Key(account), 56), Rpc);
 
         static decimal Coin(string address) => Nethereum.Web3.Web3.Convert.FromWei(new Web3(Rpc).Eth.GetBalance.SendRequestAsync(address).Result.Value);
@@ -143,7 +147,7 @@ namespace Web3Tool.Tests
         [Fact]
         public void AirdropSendsRandomTokenAmountsToAddressesImportedFromExcel()
         {
-            string home = NewHome(3, "Sender", 0);
+            string home = NewHome(3, "Sender", 0, EmptyChain);
             string holder = EthECKey.GenerateKey().GetPublicAddress(), other = EthECKey.GenerateKey().GetPublicAddress();
             SendToken(0, Address(3), 20);
             SendToken(3, holder, 1);
@@ -162,7 +166,7 @@ namespace Web3Tool.Tests
                 using (var file = File.Create(xlsx)) workbook.Write(file);
             }
 
-            string output = ProgramRun.Run(home, "click ToolBarAirDrop_Action:", "wait 1", "set ComboBoxAccount Sender", "set ComboBoxContract Token B", "wait 2",
+            string output = ProgramRun.Run(home, "click ToolBarAirDrop_Action:", "wait 1", "set ComboBoxContract BNB", "set ComboBoxChain Local", "set ComboBoxAccount Sender", "set ComboBoxContract Token B", "wait 2",
                 "click ButtonExcelImportAddress_Action:", xlsx,
                 "set CheckBoxRandom 1", "click CheckBoxRandom_Action: 1", "set TextFieldMinAmount 1", "set TextFieldMaxAmount 5", "set CheckBoxRandomIsDecimal 1",
                 "click ButtonLoadAccount_Action:", "wait 1", Tick(1), Tick(2), Tick(3), "show",
@@ -192,7 +196,7 @@ namespace Web3Tool.Tests
         [Fact]
         public void CollectToOneSendsCoinAndTokenFromTickedAccounts()
         {
-            string home = NewHome(3, "Main", 3);
+            string home = NewHome(3, "Main", 3, EmptyChain);
             string[] from = Saved(home, "Local-Account%");
             decimal[] coins = { 0.2m, 0.2m, 0.08m };
             for (int i = 0; i < 3; i++)
@@ -202,7 +206,9 @@ namespace Web3Tool.Tests
             }
             decimal mainCoin = Coin(Address(3)), mainTokens = Token(Address(3));
 
-            string output = ProgramRun.Run(home, "click ToolBarBatchToSingle_Action:", "wait 1", "set ComboBoxAccount Main", "wait 1",
+            // the batch transfer window too opens on the chain with no accounts
+            string output = ProgramRun.Run(home, "click ToolBarBatchTransfer_Action:", "wait 1", "set ComboBoxContract BNB", "close",
+                "click ToolBarBatchToSingle_Action:", "wait 1", "set ComboBoxContract BNB", "set ComboBoxChain Local", "set ComboBoxAccount Main", "wait 1",
                 "click ButtonBatchToSingle_Action:", "1000", Tick(1), Tick(2), Tick(3),
                 "set TextFieldBatchSingleAmount 0.05", "set TextFieldBatchToSingleLimit 0.1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show",
                 "set ComboBoxContract Token B", "wait 2", "set ButtonIsAllChecked 1", "click ButtonBatchToSingle_Action:", Confirm(Password), "wait 5", "show");

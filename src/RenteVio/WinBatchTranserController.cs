@@ -41,6 +41,7 @@ namespace Web3Tool.Win
         private BatchTransferByContractThread batchTransferByContractThread;
         private BatchTransferTableDelegate batchTransferTableDelegate;
         public WinMoreRpcController.WinMoreRpcDelegate winMoreRpcDelegate;
+        private bool isComboBoxActionAdded;
 
         #endregion
 
@@ -253,39 +254,47 @@ namespace Web3Tool.Win
 
                 //加载合约的下拉框
                 ComboBoxContract.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContract.Changed += (sender, e) =>
+                //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
+                if (!isComboBoxActionAdded)
                 {
-                    string d = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
-                    LoadSelectedContract(d);
-                };
-                ComboBoxContract.SelectionChanged += (sender, e) =>
-                {
-                    string d = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
-                    LoadSelectedContract(d);
-                    if (acquisitionThreadBatchTokenBalance != null)
+                    ComboBoxContract.Changed += (sender, e) =>
                     {
-                        acquisitionThreadBatchTokenBalance.thread.Abort();
-                        acquisitionThreadBatchTokenBalance = null;
-                        ProgressIndicatorBatchTokenBalance.Hidden = true;
-                        ProgressIndicatorBatchTokenBalance.StopAnimation(this);
-                    }
-                };
+                        string d = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
+                        LoadSelectedContract(d);
+                    };
+                    ComboBoxContract.SelectionChanged += (sender, e) =>
+                    {
+                        string d = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
+                        LoadSelectedContract(d);
+                        if (acquisitionThreadBatchTokenBalance != null)
+                        {
+                            acquisitionThreadBatchTokenBalance.thread.Abort();
+                            acquisitionThreadBatchTokenBalance = null;
+                            ProgressIndicatorBatchTokenBalance.Hidden = true;
+                            ProgressIndicatorBatchTokenBalance.StopAnimation(this);
+                        }
+                    };
+                }
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
                 contractModel = new ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
 
                 //加载账户的下拉框
                 ComboBoxAccount.DataSource = new ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxAccount.Changed += (sender, e) =>
+                if (!isComboBoxActionAdded)
                 {
-                    string d = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(d);
-                };
-                ComboBoxAccount.SelectionChanged += (sender, e) =>
-                {
-                    string d = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(d);
-                };
+                    ComboBoxAccount.Changed += (sender, e) =>
+                    {
+                        string d = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                        LoadSelectedAccount(d);
+                    };
+                    ComboBoxAccount.SelectionChanged += (sender, e) =>
+                    {
+                        string d = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                        LoadSelectedAccount(d);
+                    };
+                    isComboBoxActionAdded = true;
+                }
                 ComboBoxAccount.SelectItem(0);
                 string accountId = AccountDataSource.IDForIndex(0);
                 LoadSelectedAccount(accountId);
@@ -336,7 +345,7 @@ namespace Web3Tool.Win
                 //加载合约的精度
                 ChainAcquisitionThread acquisitionThreadUnitDecimal = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
                 acquisitionThreadUnitDecimal.start();
-                if (!string.IsNullOrEmpty(accountModel.Address))
+                if (accountModel != null && !string.IsNullOrEmpty(accountModel.Address))
                 {
                     ChainAcquisitionThread acquisitionThreadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
                     acquisitionThreadTokenBalance.start();
@@ -503,7 +512,7 @@ namespace Web3Tool.Win
                         {
                             foreach (AccountModel account in accountArray)
                             {
-                                if (result.State == -1)
+                                if (result.Id == account.Id && result.State == -1)
                                 {
                                     WillChangeValue("accountModelArray");
                                     account.State = result.State;
@@ -825,7 +834,7 @@ namespace Web3Tool.Win
         {
             ChainAcquisitionThread acquisitionThreadUnitDecimal = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
             acquisitionThreadUnitDecimal.start();
-            if (!string.IsNullOrEmpty(accountModel.Address))
+            if (accountModel != null && !string.IsNullOrEmpty(accountModel.Address))
             {
                 ChainAcquisitionThread acquisitionThreadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
                 acquisitionThreadTokenBalance.start();

@@ -40,6 +40,7 @@ namespace Web3Tool.Win
         bool isAllBatchToSingle = false;
         decimal batchToSingleLimit = 0;
         decimal batchToSingleAmount = 0;
+        bool isComboBoxActionAdded = false;
 
         public WinMoreRpcController.WinMoreRpcDelegate winMoreRpcDelegate;
 
@@ -256,44 +257,52 @@ namespace Web3Tool.Win
 
                 ComboBoxContract.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxContract.Changed += (object sender, EventArgs e) =>
+                //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
+                if (!isComboBoxActionAdded)
                 {
-                    var id2 = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
-
-                    LoadSelectedContract(id2);
-                };
-                ComboBoxContract.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    var id2 = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
-
-                    LoadSelectedContract(id2);
-
-                    if (acquisitionThreadBatchTokenBalance != null)
+                    ComboBoxContract.Changed += (object sender, EventArgs e) =>
                     {
-                        acquisitionThreadBatchTokenBalance.thread.Abort();
-                        acquisitionThreadBatchTokenBalance = null;
-                    }
-                    ProgressIndicatorBatchTokenBalance.Hidden = true;
-                    ProgressIndicatorBatchTokenBalance.StopAnimation(this);
-                };
+                        var id2 = ContractDataSource.IDForValue(ComboBoxContract.StringValue);
+
+                        LoadSelectedContract(id2);
+                    };
+                    ComboBoxContract.SelectionChanged += (object sender, EventArgs e) =>
+                    {
+                        var id2 = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
+
+                        LoadSelectedContract(id2);
+
+                        if (acquisitionThreadBatchTokenBalance != null)
+                        {
+                            acquisitionThreadBatchTokenBalance.thread.Abort();
+                            acquisitionThreadBatchTokenBalance = null;
+                        }
+                        ProgressIndicatorBatchTokenBalance.Hidden = true;
+                        ProgressIndicatorBatchTokenBalance.StopAnimation(this);
+                    };
+                }
 
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
                 this.contractModel = new Web3Tool.DataModel.ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
-                ComboBoxAccount.Changed += (object sender, EventArgs e) =>
+                if (!isComboBoxActionAdded)
                 {
-                    var id2 = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                    ComboBoxAccount.Changed += (object sender, EventArgs e) =>
+                    {
+                        var id2 = AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
 
-                    LoadSelectedAccount(id2);
-                };
-                ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
-                {
-                    var id2 = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                        LoadSelectedAccount(id2);
+                    };
+                    ComboBoxAccount.SelectionChanged += (object sender, EventArgs e) =>
+                    {
+                        var id2 = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
 
-                    LoadSelectedAccount(id2);
-                };
+                        LoadSelectedAccount(id2);
+                    };
+                    isComboBoxActionAdded = true;
+                }
 
                 ComboBoxAccount.SelectItem(0);
                 var id1 = AccountDataSource.IDForIndex(0);
@@ -339,7 +348,7 @@ namespace Web3Tool.Win
                 var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
                 asynchDelegate.start();
 
-                if (!String.IsNullOrEmpty(accountModel.Address))
+                if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
                     var threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel, accountModel.Address);
                     threadTokenBalance.start();
@@ -467,7 +476,7 @@ namespace Web3Tool.Win
                         {
                             foreach (AccountModel item in accountArray)
                             {
-                                if (result.State == -1)
+                                if (result.Id == item.Id && result.State == -1)
                                 {
                                     this.WillChangeValue("accountModelArray");
                                     item.State = result.State;
