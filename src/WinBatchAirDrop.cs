@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Data;
+using System.Linq;
 using System.Threading;
 using Foundation;
 using AppKit;
@@ -494,12 +495,14 @@ namespace Web3Tool.Win
                 if (accountArray.Count > 0)
                 {
                     airDropTotalAmount = new NSDecimalNumber((Decimal)0);
+                    //后台线程只遍历当前账户的副本, 主线程可以同时更改列表
+                    AccountModel[] accounts = accountArray.OfType<AccountModel>().ToArray();
                     Thread thread = new Thread(
                        new ThreadStart(delegate {
                            try
                                {
                                    Random rdn = new Random();
-                                   foreach (AccountModel account in accountArray)
+                                   foreach (AccountModel account in accounts)
                                    {
                                        double rdnDou = rdn.NextDouble();
                                        Thread.Sleep(10);
@@ -514,15 +517,8 @@ namespace Web3Tool.Win
                                            amount = rdn.Next(Convert.ToInt32(minimum), Convert.ToInt32(maximum));
                                        }
                                        account.Amount = (Decimal)amount;
-                                       if (account.IsChoice)
-                                       {
-                                           airDropTotalAmount = airDropTotalAmount.Add(new NSDecimalNumber(amount));
-                                           airDropTotalCount++;
-
-                                       }
                                        NSApplication.SharedApplication.InvokeOnMainThread(delegate
                                        {
-                                           this.TextFieldTotalAmount.StringValue = airDropTotalAmount.StringValue;
                                            WillChangeValue("accountModelArray");
                                            account.TransferAmount = new NSDecimalNumber(amount);
                                            DidChangeValue("accountModelArray");
@@ -533,6 +529,22 @@ namespace Web3Tool.Win
                                catch (Exception)
                                {
                                }
+                           //数量生成后在主线程按选中的账户合计, 生成期间的勾选也按新数量计入
+                           NSApplication.SharedApplication.InvokeOnMainThread(delegate
+                           {
+                               airDropTotalAmount = new NSDecimalNumber((Decimal)0);
+                               airDropTotalCount = 0;
+                               foreach (AccountModel account in accountArray)
+                               {
+                                   if (account.IsChoice)
+                                   {
+                                       airDropTotalAmount = airDropTotalAmount.Add(account.TransferAmount);
+                                       airDropTotalCount++;
+                                   }
+                               }
+                               this.TextFieldTotalAmount.StringValue = airDropTotalAmount.StringValue;
+                               this.TextFieldTotalCount.StringValue = airDropTotalCount.ToString();
+                           });
 
                         }));
                                 

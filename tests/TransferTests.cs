@@ -169,7 +169,7 @@ namespace Web3Tool.Tests
             string output = ProgramRun.Run(home, "click ToolBarAirDrop_Action:", "wait 1", "set ComboBoxContract BNB", "set ComboBoxChain Local", "set ComboBoxAccount Sender", "set ComboBoxContract Token B", "wait 2",
                 "click ButtonExcelImportAddress_Action:", xlsx,
                 "set CheckBoxRandom 1", "click CheckBoxRandom_Action: 1", "set TextFieldMinAmount 1", "set TextFieldMaxAmount 5", "set CheckBoxRandomIsDecimal 1",
-                "click ButtonLoadAccount_Action:", "wait 1", Tick(1), Tick(2), Tick(3), "show",
+                "click ButtonLoadAccount_Action:", Tick(1), Tick(2), Tick(3), "wait 1", "show",
                 "set CheckBoxIsHolder 1", "click ButtonAirDrop_Action:", Confirm(Password), "wait 5", "show",
                 "set CheckBoxIsHolder 0", "set CheckBoxIsZero 1", "click ButtonAirDrop_Action:", Confirm(Password), "wait 2", "show");
 
