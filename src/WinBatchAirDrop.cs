@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Data;
+using System.Linq;
 using System.Threading;
 using Foundation;
 using AppKit;
@@ -27,6 +28,7 @@ namespace Web3Tool.Win
 
         private ChainModel chainModel;
         private AccountModel accountModel;
+        private bool isComboBoxActionAdded;
 		private ContractModel multiContract = new ContractModel();
 
 		private NSMutableArray chainArray = new NSMutableArray();
@@ -259,42 +261,50 @@ namespace Web3Tool.Win
                 cat.start();
 
                 ComboBoxContract.DataSource = new DataSource.ComboBoxDataSource(this.Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxContract.Changed += (sender, e) =>
+                //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
+                if (!isComboBoxActionAdded)
                 {
-                    string contractId = this.ContractDataSource.IDForValue(ComboBoxContract.StringValue);
-                    LoadSelectedContract(contractId);
-
-                };
-
-                ComboBoxContract.SelectionChanged += (sender, e) =>
-                {
-                    string contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
-                    LoadSelectedContract(contractId);
-
-                    if (acquisitionThreadBatchTokenBalance != null)
+                    ComboBoxContract.Changed += (sender, e) =>
                     {
-                        acquisitionThreadBatchTokenBalance.thread.Abort();
-                        acquisitionThreadBatchTokenBalance = null;
-                        ProgressIndicatorBatchTokenBalance.Hidden = true;
-                        ProgressIndicatorBatchTokenBalance.StopAnimation(this);
-                    }
-                };
+                        string contractId = this.ContractDataSource.IDForValue(ComboBoxContract.StringValue);
+                        LoadSelectedContract(contractId);
+
+                    };
+
+                    ComboBoxContract.SelectionChanged += (sender, e) =>
+                    {
+                        string contractId = ContractDataSource.IDForIndex(ComboBoxContract.SelectedIndex);
+                        LoadSelectedContract(contractId);
+
+                        if (acquisitionThreadBatchTokenBalance != null)
+                        {
+                            acquisitionThreadBatchTokenBalance.thread.Abort();
+                            acquisitionThreadBatchTokenBalance = null;
+                            ProgressIndicatorBatchTokenBalance.Hidden = true;
+                            ProgressIndicatorBatchTokenBalance.StopAnimation(this);
+                        }
+                    };
+                }
                 ComboBoxContract.StringValue = ContractDataSource.ValueForIndex(0);
                 this.contractModel = new ContractModel(Conn, ContractDataSource.IDForIndex(0));
 
                 ComboBoxAccount.DataSource = new DataSource.ComboBoxDataSource(this.AccountConn, "Account", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
-                ComboBoxAccount.Changed += (sender, e) =>
+                if (!isComboBoxActionAdded)
                 {
-                    string accountId = this.AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
-                    LoadSelectedAccount(accountId);
+                    ComboBoxAccount.Changed += (sender, e) =>
+                    {
+                        string accountId = this.AccountDataSource.IDForValue(ComboBoxAccount.StringValue);
+                        LoadSelectedAccount(accountId);
 
-                };
+                    };
 
-                ComboBoxAccount.SelectionChanged += (sender, e) =>
-                {
-                    string accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
-                    LoadSelectedAccount(accountId);
-                };
+                    ComboBoxAccount.SelectionChanged += (sender, e) =>
+                    {
+                        string accountId = AccountDataSource.IDForIndex(ComboBoxAccount.SelectedIndex);
+                        LoadSelectedAccount(accountId);
+                    };
+                    isComboBoxActionAdded = true;
+                }
 
                 ComboBoxAccount.SelectItem(0);
                 String accId = AccountDataSource.IDForIndex(0);
@@ -339,7 +349,7 @@ namespace Web3Tool.Win
                 cat.start();
 
                 //加载代币余额
-                if (!String.IsNullOrEmpty(accountModel.Address))
+                if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
                     ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
                                                                                 contractModel, accountModel.Address);
@@ -446,7 +456,7 @@ namespace Web3Tool.Win
                         {
                             foreach (AccountModel accountModel in accountArray)
                             {
-                                if (newResultModel.State == -1)
+                                if (newResultModel.Id == accountModel.Id && newResultModel.State == -1)
                                 {
                                     WillChangeValue("accountModelArray");
                                     accountModel.State = newResultModel.State;
@@ -456,7 +466,7 @@ namespace Web3Tool.Win
                             }
                         }
                     }
-                    else
+                    else if (!newResultModel.IsLast)
                     {
                         foreach (AccountModel accountModel in accountArray)
                         {
@@ -485,12 +495,14 @@ namespace Web3Tool.Win
                 if (accountArray.Count > 0)
                 {
                     airDropTotalAmount = new NSDecimalNumber((Decimal)0);
+                    //后台线程只遍历当前账户的副本, 主线程可以同时更改列表
+                    AccountModel[] accounts = accountArray.OfType<AccountModel>().ToArray();
                     Thread thread = new Thread(
                        new ThreadStart(delegate {
                            try
                                {
                                    Random rdn = new Random();
-                                   foreach (AccountModel account in accountArray)
+                                   foreach (AccountModel account in accounts)
                                    {
                                        double rdnDou = rdn.NextDouble();
                                        Thread.Sleep(10);
@@ -505,15 +517,8 @@ namespace Web3Tool.Win
                                            amount = rdn.Next(Convert.ToInt32(minimum), Convert.ToInt32(maximum));
                                        }
                                        account.Amount = (Decimal)amount;
-                                       if (account.IsChoice)
-                                       {
-                                           airDropTotalAmount = airDropTotalAmount.Add(new NSDecimalNumber(amount));
-                                           airDropTotalCount++;
-
-                                       }
                                        NSApplication.SharedApplication.InvokeOnMainThread(delegate
                                        {
-                                           this.TextFieldTotalAmount.StringValue = airDropTotalAmount.StringValue;
                                            WillChangeValue("accountModelArray");
                                            account.TransferAmount = new NSDecimalNumber(amount);
                                            DidChangeValue("accountModelArray");
@@ -524,6 +529,22 @@ namespace Web3Tool.Win
                                catch (Exception)
                                {
                                }
+                           //数量生成后在主线程按选中的账户合计, 生成期间的勾选也按新数量计入
+                           NSApplication.SharedApplication.InvokeOnMainThread(delegate
+                           {
+                               airDropTotalAmount = new NSDecimalNumber((Decimal)0);
+                               airDropTotalCount = 0;
+                               foreach (AccountModel account in accountArray)
+                               {
+                                   if (account.IsChoice)
+                                   {
+                                       airDropTotalAmount = airDropTotalAmount.Add(account.TransferAmount);
+                                       airDropTotalCount++;
+                                   }
+                               }
+                               this.TextFieldTotalAmount.StringValue = airDropTotalAmount.StringValue;
+                               this.TextFieldTotalCount.StringValue = airDropTotalCount.ToString();
+                           });
 
                         }));
                                 
@@ -993,7 +1014,7 @@ namespace Web3Tool.Win
 																	contractModel);
 			cat.start();
 
-			if (!String.IsNullOrEmpty(accountModel.Address))
+			if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
 			{
 				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																		 contractModel, accountModel.Address);
