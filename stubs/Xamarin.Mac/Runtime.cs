@@ -30,13 +30,17 @@ namespace AppKit
 
         // Runs the main loop on the calling thread: Delegate.DidFinishLaunching, then commands from Console.In
         // until `quit`, the end of input or Terminate; then Delegate.WillTerminate. As AppKit's, it never returns:
-        // the process ends with the main loop, its other threads with it.
+        // the process ends with the main loop, its other threads with it, at once as AppKit's exit does
+        // (Mono's Environment.Exit can wait forever for a thread that is inside a static constructor).
         public static void Main(string[] args)
         {
             StandIn.RunMain(SharedApplication);
             Console.Out.Flush();
-            Environment.Exit(0);
+            _exit(0);
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern void _exit(int status);
 
         // Runs one command line as the main loop would (see StandIn.Execute for the commands).
         public static void RunCommand(string line) => StandIn.Execute(line);
