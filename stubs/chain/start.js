@@ -27,7 +27,7 @@ const CHAIN_ID = 56;
 const MNEMONIC = "myth like bonus scare over problem client lizard pioneer submit female collect";
 const ACCOUNTS = 10;
 const BALANCE_ETH = 1000;
-// Addresses from src/RenteVio/MyClassLibrary/CoreFunUtils.cs, chain 56.
+// Addresses from src/FunClass/CoreFunUtils.cs, chain 56.
 const WBNB_ADDRESS = "0xbb4CdB9CBd36B01bD1cBaEBF2De08d9173bc095c"; // ChainTokenAddress(56)
 const MULTISEND_ADDRESS = "0xf84DA3f3f7F91384e2CedD425363e71972B62d9C"; // GetMultiSendAddress(56)
 const TOKEN_SUPPLY = 10n ** 9n * 10n ** 18n; // 1,000,000,000 tokens of 18 decimals
