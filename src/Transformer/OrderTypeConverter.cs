@@ -14,8 +14,8 @@ namespace Web3Tool.Transformer {
             if (value == null) {
                 value = new NSString("");
             } else {
-                var ordertypes = Convert.ToInt32(value.ToString());
-                switch (ordertypes)
+                var orderType = Convert.ToInt32(value.ToString());
+                switch (orderType)
                 {
                     case 1:
                         newOrderType = "市价委托";
