@@ -10,7 +10,7 @@ namespace Web3Tool.DataModel
         private string address;
         private string symbol;
         private int unitDecimal = -1;
-        private string aBI;
+        private string abi;
         private NSDecimalNumber totalSupply=new NSDecimalNumber(-1);
         private int networkId;
         private int type;
@@ -71,8 +71,8 @@ namespace Web3Tool.DataModel
         [Export("ABI")]
         public string ABI
         {
-            get { return aBI; }
-            set { aBI = value; }
+            get { return abi; }
+            set { abi = value; }
         }
         public int Type
         {

@@ -14,7 +14,7 @@ namespace Web3Tool.DataModel
 	{
 		string address;
 		int networkId;
-		string aBI;
+		string abi;
 		string factory;
 		string type;
 
@@ -198,11 +198,11 @@ namespace Web3Tool.DataModel
         {
             get
             {
-                return aBI;
+                return abi;
             }
             set
             {
-                aBI = value;
+                abi = value;
             }
         }
 
