@@ -85,7 +85,6 @@ namespace Web3Tool.DataModel
 						{
 							this.Id = (string)rdr["Id"];
 							this.Name = (string)rdr["Name"];
-							rdr["RpcName"].ToString();
 							this.RpcName = rdr["RpcName"].ToString();
 							this.NetworkId = Convert.ToInt32((string)rdr["NetworkId"]);
 							this.RpcUrl = (string)rdr["Url"];

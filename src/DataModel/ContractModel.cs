@@ -151,7 +151,6 @@ namespace Web3Tool.DataModel
                         this.CreateTime = sr["CreateTime"].ToString();
                         this.Symbol = (string)sr["TokenCode"];
                         this.NetworkId = Convert.ToInt32(sr["NetworkId"].ToString());
-                        sr["ABI"].ToString();
                         this.ABI = sr["ABI"].ToString();
 
                     }
