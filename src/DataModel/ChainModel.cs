@@ -155,9 +155,8 @@ namespace Web3Tool.DataModel
 
 			string sql1 = "insert into MoreChain(id,parentId,name,url,networkid,chainexplorer,remark,createtime,tokencode,apiurl) values('" + SqlText(id) + "','" + SqlText(ParentId) + "','" + SqlText(this.RpcName) + "','" + SqlText(this.RpcUrl) + "','" + NetworkId.ToString() + "','" + SqlText(this.ChainExplorer) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','" + SqlText(this.Symbol) + "','" + SqlText(ApiUrl) + "')";
             string contractId = Guid.NewGuid().ToString();
-            string code = Symbol;
             CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-			string sql2 = "insert into Contract(id,name,address,networkid,unitDecimal,remark,createtime,abi,type,tokenCode) values('" + SqlText(contractId) + "','" + SqlText(code) + "','','" + NetworkId.ToString() + "','18','" + SqlText(Remark) + "','" + SqlText(CreateTime) + "','','10000','" + SqlText(Symbol) + "')";
+			string sql2 = "insert into Contract(id,name,address,networkid,unitDecimal,remark,createtime,abi,type,tokenCode) values('" + SqlText(contractId) + "','" + SqlText(Symbol) + "','','" + NetworkId.ToString() + "','18','" + SqlText(Remark) + "','" + SqlText(CreateTime) + "','','10000','" + SqlText(Symbol) + "')";
 
 			return SqliteHelper.ExecuteNonQuery(conn, sql, sql1, sql2);
 		}

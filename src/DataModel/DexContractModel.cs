@@ -97,7 +97,6 @@ namespace Web3Tool.DataModel
         public int Create(SqliteConnection conn,string lpABI,string factoryABI)
         {
             Id = Guid.NewGuid().ToString();
-            string factory = Factory;
             CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
             string sql = "insert into LPContract(id,name,address,networkid,abi,remark,createtime,type) values('" + SqlText(this.Id) + "','" + SqlText(this.Name) + "','" + SqlText(Address) + "','" + NetworkId.ToString() + "','" + SqlText(ABI) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','100000')";
@@ -108,7 +107,7 @@ namespace Web3Tool.DataModel
             string sql2 = "insert into LPContract(id,name,address,networkid,abi,remark,createtime,contractAddress,type) values('" + SqlText(id) + "','" + SqlText(Name) + "_LP','" + SqlText(Factory) + "','" + NetworkId.ToString() + "','" + SqlText(lpABI) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','" + SqlText(Address) + "','1')";
 
             string kid = Guid.NewGuid().ToString();
-            string sql3 = "insert into LPContract(id,name,address,networkid,abi,remark,createtime,contractAddress,type) values('" + SqlText(kid) + "','" + SqlText(Name) + "_Factory','" + SqlText(factory) + "','" + NetworkId.ToString() + "','" + SqlText(factoryABI) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','" + SqlText(Address) + "','2')";
+            string sql3 = "insert into LPContract(id,name,address,networkid,abi,remark,createtime,contractAddress,type) values('" + SqlText(kid) + "','" + SqlText(Name) + "_Factory','" + SqlText(Factory) + "','" + NetworkId.ToString() + "','" + SqlText(factoryABI) + "','" + SqlText(this.Remark) + "','" + SqlText(this.CreateTime) + "','" + SqlText(Address) + "','2')";
 
             return SqliteHelper.ExecuteNonQuery(conn, sql, sql2, sql3);
         }
