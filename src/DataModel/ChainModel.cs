@@ -252,8 +252,8 @@ namespace Web3Tool.DataModel
                     while (rdr.Read())
                     {
                         string id = (string)rdr[0];
-                        ChainModel subordinate = new ChainModel(conn, id);
-                        chainArray.Add(subordinate);
+                        ChainModel chain = new ChainModel(conn, id);
+                        chainArray.Add(chain);
                     }
                 }
             }
