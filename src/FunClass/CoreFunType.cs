@@ -21,7 +21,7 @@ namespace Web3Tool.FunClass
         public static VersionModel versionEnt;
         public static string versionUrl; //版本文件地址(WEB3TOOL_VERSION_URL), 为空时用代码里的地址
 
-        public static decimal appoveMax = 18000000000000000000m;
+        public static decimal approveMax = 18000000000000000000m;
         public static BigInteger gWeiUnit = 1000000000;
         public const int swapExactTokensForTokens = 0; //LPPutUpModel.SwapType: 代币换代币
         public const int swapExactEthForTokens = 1; //LPPutUpModel.SwapType: 平台币换代币

@@ -129,7 +129,7 @@ namespace Web3Tool.UIThread
                         runBatch(account => EthWeb3Fun.getAllowance(contractModel, rpcUrl, account.Address, spender));
                         break;
                     case ChainAcquisitionType.Approve:
-                        runBatch(account => EthWeb3Fun.tokenApprove(chainModel, contractModel, account, CoreFunType.appoveMax, spender));
+                        runBatch(account => EthWeb3Fun.tokenApprove(chainModel, contractModel, account, CoreFunType.approveMax, spender));
                         break;
                 }
             }

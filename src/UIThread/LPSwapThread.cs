@@ -679,7 +679,7 @@ namespace Web3Tool.UIThread
 
                                                     if (tokenBAllowance < lPPutUp.SwapEntity.AmountIn)
                                                     {
-                                                        bidResult = Web3Ext.EthWeb3Fun.tokenApprove(chainModel, contractBModel, fromAccount, CoreFunType.appoveMax, contractRouter.Address);
+                                                        bidResult = Web3Ext.EthWeb3Fun.tokenApprove(chainModel, contractBModel, fromAccount, CoreFunType.approveMax, contractRouter.Address);
                                                         this.lPSwapDelegate.Invoke(lPSwapType, bidResult, lPPutUp);
                                                         if (bidResult.State == (int)TransState.Success)
                                                         {
@@ -861,7 +861,7 @@ namespace Web3Tool.UIThread
                                                         //Allowance授权
                                                         bidResult.SetBidType(ChainAcquisitionType.Approve);
                                                         this.lPSwapDelegate.Invoke(lPSwapType, bidResult, lPPutUp);
-                                                        bidResult = Web3Ext.EthWeb3Fun.tokenApprove(chainModel, contractAModel, fromAccount, CoreFunType.appoveMax, contractRouter.Address);
+                                                        bidResult = Web3Ext.EthWeb3Fun.tokenApprove(chainModel, contractAModel, fromAccount, CoreFunType.approveMax, contractRouter.Address);
                                                         this.lPSwapDelegate.Invoke(lPSwapType, bidResult, lPPutUp);
                                                         if (bidResult.State == (int)TransState.Success)
                                                         {
