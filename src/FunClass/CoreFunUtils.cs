@@ -255,7 +255,7 @@ namespace Web3Tool.FunClass
 
             try
             {
-                byte[] toEncryptArray = Convert.FromBase64String(str);
+                byte[] toDecryptArray = Convert.FromBase64String(str);
                 var rm = new RijndaelManaged()
                 {
                     Key = Encoding.UTF8.GetBytes(key),
@@ -263,7 +263,7 @@ namespace Web3Tool.FunClass
                     Padding = PaddingMode.PKCS7
                 };
                 ICryptoTransform cTransform = rm.CreateDecryptor();
-                byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
                 modelResult.State = 1;
                 modelResult.StrValue = Encoding.UTF8.GetString(resultArray);
                 return modelResult;
