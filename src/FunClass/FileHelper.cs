@@ -25,10 +25,10 @@ namespace Web3Tool.FunClass
         public static void WriterSerialize(string fileName, object ob)
         {
 
-            using (FileStream fileStream1 = new FileStream(fileName, FileMode.Create))
+            using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
             {
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
-                binaryFormatter.Serialize(fileStream1, ob);
+                binaryFormatter.Serialize(fileStream, ob);
             }
 
 
@@ -47,12 +47,12 @@ namespace Web3Tool.FunClass
         public static object ReadSerialize(string fileName)
         {
 
-            using (FileStream fileStream1 = new FileStream(fileName, FileMode.Open))
+            using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
             {
-                if (fileStream1.Length > 0)
+                if (fileStream.Length > 0)
                 {
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
-                    object ob = binaryFormatter.Deserialize(fileStream1);
+                    object ob = binaryFormatter.Deserialize(fileStream);
                     return ob;
                 }
             }
@@ -216,20 +216,20 @@ namespace Web3Tool.FunClass
                 //  copy
                 foreach (FileInfo f in files)
                 {
-                    string foldPath = f.FullName;
-                    string toPath = foldPath.Replace(sourceDire, destDire);
+                    string filePath = f.FullName;
+                    string toPath = filePath.Replace(sourceDire, destDire);
                     if (backupsDire != null)
                     {
                         if (File.Exists(toPath))
                         {
                             //先备份原文件
                             Directory.CreateDirectory(backupsDire);
-                            string toPath1 = toPath.Replace(destDire, backupsDire);
-                            File.Copy(toPath, toPath1, true);
+                            string backupPath = toPath.Replace(destDire, backupsDire);
+                            File.Copy(toPath, backupPath, true);
                         }
 
                     }
-                    File.Copy(foldPath, toPath, true);//直接覆盖
+                    File.Copy(filePath, toPath, true);//直接覆盖
 
                 }
 
@@ -239,14 +239,14 @@ namespace Web3Tool.FunClass
                 {
                     string path = d.FullName;
                     string toPath = path.Replace(sourceDire, destDire);
-                    string toPath2 = null;
+                    string backupPath = null;
                     if (backupsDire != null)
                     {
-                        toPath2 = path.Replace(sourceDire, backupsDire);
+                        backupPath = path.Replace(sourceDire, backupsDire);
                     }
 
                     Directory.CreateDirectory(toPath);
-                    CopyDireToDire(path, toPath, toPath2);
+                    CopyDireToDire(path, toPath, backupPath);
                 }
 
             }
