@@ -105,7 +105,7 @@ namespace Web3Tool.Win
         [Action("ButtonOk_Action:")]
         private void ButtonOk_Action(NSButton sender)
         {
-            string passwordFirst = MD5Helper.Encrypt(this.SecureTextFieldPassword.StringValue,32);
+            string md5 = MD5Helper.Encrypt(this.SecureTextFieldPassword.StringValue,32);
 			if (string.IsNullOrEmpty(CoreFunType.userInfoEntity.Password)) 
             {
 				NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "提示" };
@@ -116,7 +116,7 @@ namespace Web3Tool.Win
 				return;
 			}
 			
-			if (CoreFunType.userInfoEntity.Password == passwordFirst)
+			if (CoreFunType.userInfoEntity.Password == md5)
 			{
 				passwordAffirmOk(true, affirmOperType);
 				this.CloseWindow();
