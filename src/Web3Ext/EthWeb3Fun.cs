@@ -11,11 +11,8 @@ using Nethereum.Util;
 using Nethereum.Contracts;
 using Nethereum.JsonRpc.Client;
 using Nethereum.RPC.Eth.DTOs;
-using Nethereum.Hex.HexTypes;
 using Web3Tool.DataModel;
 using Web3Tool.FunClass;
-using Nethereum.Util;
-using Nethereum.JsonRpc.Client;
 namespace Web3Tool.Web3Ext
 {
     public class EthWeb3Fun
