@@ -469,7 +469,7 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
 
-                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
 
@@ -607,7 +607,7 @@ namespace Web3Tool.Web3Ext
 
                 var approveTotalAmount = Web3.Convert.ToWei(amount, ercContract.UnitDecimal);
 
-                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
 
@@ -1011,7 +1011,7 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(acc, chain.RpcUrl);
                 var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
                 voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
 
@@ -1071,7 +1071,7 @@ namespace Web3Tool.Web3Ext
 
                 var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
                 var resultSend = estimateSendErc20(web3, voteContract, accountModel, ercContract,multiContract, payableAmount, path, amounts, gp);
@@ -1427,7 +1427,7 @@ namespace Web3Tool.Web3Ext
 
                 var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
                 resultEnt = estimateTransferContract(web3, voteContract, contract, fromAccount, toAccountEnt, gp);
                 return resultEnt;
             }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Numerics;
 using Web3Tool.DataModel;
 using Web3Tool.Enum;
+using Web3Tool.FunClass;
 
 namespace Web3Tool.Web3Ext
 {
@@ -178,7 +179,7 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
                 //计算滑点，得出滑点的数量
                 BigInteger amountOutMin = 0;
                 if (swapEntity.Slippage < 90)
@@ -280,7 +281,7 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
 
                 var contractMessage = new FunctionHelper.SwapExactTokensForTokens
@@ -338,7 +339,7 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
 
 
 
@@ -463,7 +464,7 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
                 var contractMessage = new FunctionHelper.SwapExactETHForTokens
                 {
@@ -526,7 +527,7 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
 
                 //计算滑点，得出滑点的数量
@@ -629,7 +630,7 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
                 var contractMessage = new FunctionHelper.SwapExactTokensForTokensSupportingFeeOnTransferTokens
                 {
