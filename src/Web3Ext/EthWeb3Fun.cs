@@ -585,7 +585,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        //Step1,批准额度
+        //批准额度
         public static ChainResultModel tokenApprove(ChainModel chainModel, ContractModel ercContract, AccountModel accountModel, decimal amount, string spender)
         {
 
