@@ -162,10 +162,10 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(rpcUrl);
                 resultEnt.Address = contractEntity.Address;
                 var contract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
-                var amountFunc = contract.GetFunction("symbol");
-                var amountTask = amountFunc.CallAsync<string>();
-                amountTask.Wait();
-                resultEnt.Symbol = amountTask.Result;
+                var symbolFunc = contract.GetFunction("symbol");
+                var symbolTask = symbolFunc.CallAsync<string>();
+                symbolTask.Wait();
+                resultEnt.Symbol = symbolTask.Result;
 
                 var nameFunc = contract.GetFunction("name");
                 var nameTask = nameFunc.CallAsync<string>();
@@ -181,12 +181,12 @@ namespace Web3Tool.Web3Ext
                 try
                 {
                     var function = contract.GetFunction("decimals");
-                    var approveTaskStandard = function.CallAsync<int>();
+                    var decimalsTask = function.CallAsync<int>();
 
-                    approveTaskStandard.Wait();
+                    decimalsTask.Wait();
 
                     resultEnt.State = 1;
-                    resultEnt.IntValue = approveTaskStandard.Result;
+                    resultEnt.IntValue = decimalsTask.Result;
                 }
                 catch (Exception ex)
                 {
@@ -254,10 +254,10 @@ namespace Web3Tool.Web3Ext
                 var contract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
 
                 var func = contract.GetFunction("decimals");
-                var approveTask = func.CallAsync<int>();
-                approveTask.Wait();
+                var decimalsTask = func.CallAsync<int>();
+                decimalsTask.Wait();
                 result.State = 1;
-                result.IntValue = approveTask.Result;
+                result.IntValue = decimalsTask.Result;
 
             }
             catch (RpcResponseException ex)
@@ -292,14 +292,14 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(rpcUrl);
 
                 var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
-                var funcPackId = voteContract.GetFunction("packCount");
+                var packCountFunc = voteContract.GetFunction("packCount");
 
 
-                var approveTask = funcPackId.CallAsync<BigInteger>();
-                approveTask.Wait();
+                var packCountTask = packCountFunc.CallAsync<BigInteger>();
+                packCountTask.Wait();
                 result.State = 1;
 
-                result.IntValue = (int)approveTask.Result;
+                result.IntValue = (int)packCountTask.Result;
 
 
                 return result;
@@ -333,10 +333,10 @@ namespace Web3Tool.Web3Ext
                 var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
                 var func = voteContract.GetFunction("balanceOf");
 
-                var approveTask = func.CallAsync<BigInteger>(address);
-                approveTask.Wait();
+                var balanceTask = func.CallAsync<BigInteger>(address);
+                balanceTask.Wait();
 
-                resultEnt.DecimalValue = Web3.Convert.FromWei(approveTask.Result, contract.UnitDecimal);
+                resultEnt.DecimalValue = Web3.Convert.FromWei(balanceTask.Result, contract.UnitDecimal);
 
 
                 resultEnt.State = 1;
@@ -383,10 +383,10 @@ namespace Web3Tool.Web3Ext
                 var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
                 var func = contractObj.GetFunction("factory");
 
-                var approveTask = func.CallAsync<string>();
-                approveTask.Wait();
+                var factoryTask = func.CallAsync<string>();
+                factoryTask.Wait();
 
-                resultEnt.Address = approveTask.Result;
+                resultEnt.Address = factoryTask.Result;
 
 
                 return resultEnt;
@@ -493,13 +493,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(task.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(task.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -552,9 +552,9 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
 
-                HexBigInteger count = new HexBigInteger(amount);
+                HexBigInteger value = new HexBigInteger(amount);
 
-                CallInput callEntity = new CallInput("", to, count);
+                CallInput callEntity = new CallInput("", to, value);
                 callEntity.From = accountModel.Address;
                 var task = web3.Eth.TransactionManager.EstimateGasAsync(callEntity);
                 task.Wait();
@@ -611,12 +611,12 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var gasPriceResult = estimateApprove(web3, ercContract, gP, approveTotalAmount, accountModel.Address, spender);
-                BigInteger estimateApproveGas = gasPriceResult.BigValue;
+                var estimateResult = estimateApprove(web3, ercContract, gP, approveTotalAmount, accountModel.Address, spender);
+                BigInteger estimateApproveGas = estimateResult.BigValue;
 
-                if (gasPriceResult.State != 1)
+                if (estimateResult.State != 1)
                 {
-                    return gasPriceResult;
+                    return estimateResult;
                 }
 
 
@@ -689,7 +689,7 @@ namespace Web3Tool.Web3Ext
             try
             {
 
-                FunctionHelper.ApproveFunction apply = new FunctionHelper.ApproveFunction
+                FunctionHelper.ApproveFunction approveMessage = new FunctionHelper.ApproveFunction
                 {
                     FromAddress = owner,
                     
@@ -698,7 +698,7 @@ namespace Web3Tool.Web3Ext
                     TokenAmount = amount
                 };
 
-                var task = web3.Eth.GetContractTransactionHandler<FunctionHelper.ApproveFunction>().EstimateGasAsync(contractEntity.Address, apply);
+                var task = web3.Eth.GetContractTransactionHandler<FunctionHelper.ApproveFunction>().EstimateGasAsync(contractEntity.Address, approveMessage);
 
                 task.Wait();
 
@@ -822,13 +822,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -890,10 +890,10 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var approveTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
 
 
-                approveTask.Wait();
+                sendEthTask.Wait();
 
 
                 int i = 0;
@@ -902,18 +902,18 @@ namespace Web3Tool.Web3Ext
 
 
 
-                resultEnt.TransHash = approveTask.Result;
+                resultEnt.TransHash = sendEthTask.Result;
                 resultEnt.CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(approveTask.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -965,8 +965,8 @@ namespace Web3Tool.Web3Ext
                 };
 
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendEthHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
+                var task = sendEthHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
 
                 task.Wait();
 
@@ -1025,8 +1025,8 @@ namespace Web3Tool.Web3Ext
                 };
 
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendEthHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
+                var task = sendEthHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
 
 
                 task.Wait();
@@ -1106,12 +1106,12 @@ namespace Web3Tool.Web3Ext
 
                 BigInteger percentNumber = (estimateGasErc20 - ((estimateGasErc20 * 30) / 100));
 
-                BigInteger ink = percentNumber * gp;
+                BigInteger sendValue = percentNumber * gp;
 
                 TransactionInput transactionEntity = new TransactionInput();
                 transactionEntity.Gas = new HexBigInteger(estimateGasErc20);
                 transactionEntity.GasPrice = new HexBigInteger(gp);
-                transactionEntity.Value = new HexBigInteger(ink);
+                transactionEntity.Value = new HexBigInteger(sendValue);
                 transactionEntity.From = accountModel.Address;
                 transactionEntity.To = multiContract.Address;
 
@@ -1130,13 +1130,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendErc20Task.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendErc20Task.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -1180,7 +1180,7 @@ namespace Web3Tool.Web3Ext
                 BigInteger gp = gasPrice;
                 voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
 
-                FunctionHelper.SendErc20Function sendEthFunction = new FunctionHelper.SendErc20Function
+                FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
                     To = path,
@@ -1191,8 +1191,8 @@ namespace Web3Tool.Web3Ext
                     
                 };
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendErc20Handler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
+                var task = sendErc20Handler.EstimateGasAsync(multiContract.Address, sendErc20Function);
 
                 task.Wait();
 
@@ -1240,7 +1240,7 @@ namespace Web3Tool.Web3Ext
                 
                 voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
 
-                FunctionHelper.SendErc20Function sendEthFunction = new FunctionHelper.SendErc20Function
+                FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
                     To = path,
@@ -1250,8 +1250,8 @@ namespace Web3Tool.Web3Ext
                     AmountToSend = Web3.Convert.ToWei(0)
                 };
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendErc20Handler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
+                var task = sendErc20Handler.EstimateGasAsync(multiContract.Address, sendErc20Function);
                 task.Wait();
                 resultEnt.State = 1;
                 resultEnt.BigValue = task.Result.Value;
@@ -1521,7 +1521,7 @@ namespace Web3Tool.Web3Ext
         public static BigInteger estimateTransferFromContract(Web3 web3, Contract voteContract, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger countEth, BigInteger gPrice)
         {
 
-            FunctionHelper.TransferFromFunction transfromMessage = new FunctionHelper.TransferFromFunction
+            FunctionHelper.TransferFromFunction transferFromMessage = new FunctionHelper.TransferFromFunction
             {
                 FromAddress = fromAccount.Address,
                 Sender = fromAccount.Address,
@@ -1531,7 +1531,7 @@ namespace Web3Tool.Web3Ext
             };
 
             var transferFromHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.TransferFromFunction>();
-            var task = transferFromHandler.EstimateGasAsync(contractEntity.Address, transfromMessage);
+            var task = transferFromHandler.EstimateGasAsync(contractEntity.Address, transferFromMessage);
 
             task.Wait();
 
