@@ -291,8 +291,8 @@ namespace Web3Tool.Web3Ext
             {
                 var web3 = new Web3(rpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
-                var packCountFunc = voteContract.GetFunction("packCount");
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var packCountFunc = contractObj.GetFunction("packCount");
 
 
                 var packCountTask = packCountFunc.CallAsync<BigInteger>();
@@ -330,8 +330,8 @@ namespace Web3Tool.Web3Ext
                     return resultEnt;
                 }
 
-                var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
-                var func = voteContract.GetFunction("balanceOf");
+                var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
+                var func = contractObj.GetFunction("balanceOf");
 
                 var balanceTask = func.CallAsync<BigInteger>(address);
                 balanceTask.Wait();
@@ -739,7 +739,7 @@ namespace Web3Tool.Web3Ext
 
                 var acc = new Account(accountModel.PrivateKeyDecode, chainModel.NetworkId);
                 var web3 = new Web3(acc, chainModel.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
@@ -748,7 +748,7 @@ namespace Web3Tool.Web3Ext
                 if (gasLimit <= 0)
                 {
 
-                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, voteContract, accountModel, multiContract, payableAmount, path, amounts, gp);
+                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, contractObj, accountModel, multiContract, payableAmount, path, amounts, gp);
 
                     estimateGasEth = resultGasEthEnt.BigValue;
 
@@ -807,7 +807,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendEthTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
 
                 sendEthTask.Wait();
                 int i = 0;
@@ -876,7 +876,7 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(accountModel.PrivateKeyDecode, chainModel.NetworkId);
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
@@ -890,7 +890,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendEthTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
 
 
                 sendEthTask.Wait();
@@ -945,7 +945,7 @@ namespace Web3Tool.Web3Ext
                 return resultEnt;
             }
         }
-        public static ChainResultModel estimateSendEth(Web3 web3, Contract voteContract, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendEth(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
         {
             var resultEnt = new ChainResultModel();
             resultEnt.SetBidType(Enum.ChainAcquisitionType.SendEth);
@@ -953,7 +953,7 @@ namespace Web3Tool.Web3Ext
             {
 
                 BigInteger gp = gasPrice;
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
@@ -1009,11 +1009,11 @@ namespace Web3Tool.Web3Ext
 
                 var acc = new Account(accountModel.PrivateKeyDecode, chain.NetworkId);
                 var web3 = new Web3(acc, chain.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
@@ -1069,12 +1069,12 @@ namespace Web3Tool.Web3Ext
 
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
-                var resultSend = estimateSendErc20(web3, voteContract, accountModel, ercContract,multiContract, payableAmount, path, amounts, gp);
+                var resultSend = estimateSendErc20(web3, contractObj, accountModel, ercContract,multiContract, payableAmount, path, amounts, gp);
 
                 BigInteger estimateGasErc20 = resultSend.BigValue;
 
@@ -1117,7 +1117,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendErc20Task = voteContract.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, path, amounts);
+                var sendErc20Task = contractObj.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, path, amounts);
                 sendErc20Task.Wait();
 
 
@@ -1168,7 +1168,7 @@ namespace Web3Tool.Web3Ext
             }
         }
 
-        public static ChainResultModel estimateSendErc20(Web3 web3, Contract voteContract, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendErc20(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
         {
 
 
@@ -1178,7 +1178,7 @@ namespace Web3Tool.Web3Ext
             {
 
                 BigInteger gp = gasPrice;
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
@@ -1234,11 +1234,11 @@ namespace Web3Tool.Web3Ext
             {
 
                 var web3 = new Web3(chain.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
                 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
                 
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
@@ -1328,7 +1328,7 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(fromAccount.PrivateKeyDecode, new BigInteger(chain.NetworkId));
                 var web3 = new Web3(acc, chain.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
+                var contractObj = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
                 var amount = Web3.Convert.ToWei(toAccountEnt.Amount, contractEntity.UnitDecimal);
 
 
@@ -1338,7 +1338,7 @@ namespace Web3Tool.Web3Ext
 
                 if (estimateGas <= 0)
                 {
-                    resultEnt = estimateTransferContract(web3, voteContract, contractEntity, fromAccount, toAccountEnt, gp);
+                    resultEnt = estimateTransferContract(web3, contractObj, contractEntity, fromAccount, toAccountEnt, gp);
                     if (resultEnt.State == 1)
                     {
                         estimateGas = resultEnt.BigValue;
@@ -1361,7 +1361,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var task = voteContract.GetFunction("transfer").SendTransactionAsync(transactionEntity, toAccountEnt.Address, amount);
+                var task = contractObj.GetFunction("transfer").SendTransactionAsync(transactionEntity, toAccountEnt.Address, amount);
                 task.Wait();
 
                 resultEnt.TransHash = task.Result;
@@ -1425,10 +1425,10 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(fromAccount.PrivateKeyDecode, new BigInteger(chain.NetworkId));
                 var web3 = new Web3(acc, chain.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
+                var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
-                resultEnt = estimateTransferContract(web3, voteContract, contract, fromAccount, toAccountEnt, gp);
+                resultEnt = estimateTransferContract(web3, contractObj, contract, fromAccount, toAccountEnt, gp);
                 return resultEnt;
             }
             catch (Exception ex)
@@ -1448,7 +1448,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateTransferContract(Web3 web3, Contract voteContract, ContractModel contract, AccountModel fromAccount, AccountModel toAccountEnt, BigInteger gPrice)
+        public static ChainResultModel estimateTransferContract(Web3 web3, Contract contractObj, ContractModel contract, AccountModel fromAccount, AccountModel toAccountEnt, BigInteger gPrice)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1506,7 +1506,7 @@ namespace Web3Tool.Web3Ext
 
             var web3 = new Web3(chain.RpcUrl);
 
-            var voteContract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
+            var contractObj = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
             var amount = Web3.Convert.ToWei(toAccountEnt.Amount, contractEntity.UnitDecimal);
 
 
@@ -1514,11 +1514,11 @@ namespace Web3Tool.Web3Ext
             BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
 
-            return estimateTransferFromContract(web3, voteContract, fromAccount, contractEntity, toAccountEnt, amount, gp);
+            return estimateTransferFromContract(web3, contractObj, fromAccount, contractEntity, toAccountEnt, amount, gp);
 
         }
 
-        public static BigInteger estimateTransferFromContract(Web3 web3, Contract voteContract, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger countEth, BigInteger gPrice)
+        public static BigInteger estimateTransferFromContract(Web3 web3, Contract contractObj, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger countEth, BigInteger gPrice)
         {
 
             FunctionHelper.TransferFromFunction transferFromMessage = new FunctionHelper.TransferFromFunction
