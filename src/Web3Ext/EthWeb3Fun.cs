@@ -728,7 +728,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel sendEth(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, decimal gasValue, string[] path, BigInteger[] amounts, long nonce, BigInteger gasLimit)
+        public static ChainResultModel sendEth(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, decimal gasValue, string[] toAddresses, BigInteger[] amounts, long nonce, BigInteger gasLimit)
         {
 
             var resultEnt = new ChainResultModel();
@@ -748,7 +748,7 @@ namespace Web3Tool.Web3Ext
                 if (gasLimit <= 0)
                 {
 
-                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, contractObj, accountModel, multiContract, payableAmount, path, amounts, gp);
+                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, contractObj, accountModel, multiContract, payableAmount, toAddresses, amounts, gp);
 
                     estimateGasEth = resultGasEthEnt.BigValue;
 
@@ -807,7 +807,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, toAddresses, amounts);
 
                 sendEthTask.Wait();
                 int i = 0;
@@ -865,7 +865,7 @@ namespace Web3Tool.Web3Ext
         //批量向单一账户转账
 
         public static ChainResultModel sendEthBatchToSingle(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, 
-            ContractModel multiContract, decimal payableAmount, decimal balance, string[] path, BigInteger[] amounts,  BigInteger gasLimit)
+            ContractModel multiContract, decimal payableAmount, decimal balance, string[] toAddresses, BigInteger[] amounts,  BigInteger gasLimit)
         {
 
             var resultEnt = new ChainResultModel();
@@ -890,7 +890,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, toAddresses, amounts);
 
 
                 sendEthTask.Wait();
@@ -945,7 +945,7 @@ namespace Web3Tool.Web3Ext
                 return resultEnt;
             }
         }
-        public static ChainResultModel estimateSendEth(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendEth(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, BigInteger gasPrice)
         {
             var resultEnt = new ChainResultModel();
             resultEnt.SetBidType(Enum.ChainAcquisitionType.SendEth);
@@ -958,7 +958,7 @@ namespace Web3Tool.Web3Ext
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     GasPrice = gp,
                     AmountToSend = Web3.Convert.ToWei(payableAmount)
@@ -999,7 +999,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateSendEth(ChainModel chain, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts)
+        public static ChainResultModel estimateSendEth(ChainModel chain, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1018,7 +1018,7 @@ namespace Web3Tool.Web3Ext
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     GasPrice = gp,
                     AmountToSend = Web3.Convert.ToWei(payableAmount)
@@ -1056,7 +1056,7 @@ namespace Web3Tool.Web3Ext
 
         //ERC20
 
-        public static ChainResultModel sendErc20(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, long nonce)
+        public static ChainResultModel sendErc20(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, long nonce)
         {
 
 
@@ -1074,7 +1074,7 @@ namespace Web3Tool.Web3Ext
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
-                var resultSend = estimateSendErc20(web3, contractObj, accountModel, ercContract,multiContract, payableAmount, path, amounts, gp);
+                var resultSend = estimateSendErc20(web3, contractObj, accountModel, ercContract,multiContract, payableAmount, toAddresses, amounts, gp);
 
                 BigInteger estimateGasErc20 = resultSend.BigValue;
 
@@ -1117,7 +1117,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendErc20Task = contractObj.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, path, amounts);
+                var sendErc20Task = contractObj.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, toAddresses, amounts);
                 sendErc20Task.Wait();
 
 
@@ -1168,7 +1168,7 @@ namespace Web3Tool.Web3Ext
             }
         }
 
-        public static ChainResultModel estimateSendErc20(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendErc20(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, BigInteger gasPrice)
         {
 
 
@@ -1183,7 +1183,7 @@ namespace Web3Tool.Web3Ext
                 FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     TokenAddress = ercContract.Address,
                     GasPrice = gp,
@@ -1225,7 +1225,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateSendErc20(ChainModel chain, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, string[] path, BigInteger[] amounts)
+        public static ChainResultModel estimateSendErc20(ChainModel chain, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, string[] toAddresses, BigInteger[] amounts)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1243,7 +1243,7 @@ namespace Web3Tool.Web3Ext
                 FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     TokenAddress = ercContract.Address,
                     GasPrice = gp,
