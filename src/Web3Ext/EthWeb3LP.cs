@@ -31,17 +31,17 @@ namespace Web3Tool.Web3Ext
             {
                 Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(rpcUrl);
                 var contractHandler = web3.Eth.GetContract(contractFactory.ABI, contractFactory.Address);
-                var check = contractHandler.GetFunction("getPair").CallAsync<string>(aAddress, bAddress);
-                check.Wait();
-                if (check.Result == "0x0000000000000000000000000000000000000000")
+                var pairTask = contractHandler.GetFunction("getPair").CallAsync<string>(aAddress, bAddress);
+                pairTask.Wait();
+                if (pairTask.Result == "0x0000000000000000000000000000000000000000")
                 {
                     result.State = 0;
-                    result.Address = check.Result;
+                    result.Address = pairTask.Result;
                     return result;
                 }
 
                 result.State = 1;
-                result.Address = check.Result;
+                result.Address = pairTask.Result;
                 return result;
             }
             catch (System.Exception x)
@@ -91,9 +91,9 @@ namespace Web3Tool.Web3Ext
                 
                 if (contractA.Token0 == -1)
                 {
-                    var check = contractHandler.GetFunction("token0").CallAsync<string>();
-                    check.Wait();
-                    var token0 = check.Result;
+                    var token0Task = contractHandler.GetFunction("token0").CallAsync<string>();
+                    token0Task.Wait();
+                    var token0 = token0Task.Result;
                     if (string.IsNullOrEmpty(token0))
                         return result;
 
@@ -106,31 +106,31 @@ namespace Web3Tool.Web3Ext
                         contractA.Token0 = 1;//0,1
                     }
 
-                    var check2 = contractHandler.GetFunction("token1").CallAsync<string>();
-                    check2.Wait();
-                    var token1 = check2.Result;
+                    var token1Task = contractHandler.GetFunction("token1").CallAsync<string>();
+                    token1Task.Wait();
+                    var token1 = token1Task.Result;
                 }
 
                 result.CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 
-                var check3 = contractHandler.GetFunction("getReserves").CallDecodingToDefaultAsync();
-                check3.Wait();
-                if (((BigInteger)check3.Result[0].Result) > 0)
+                var reservesTask = contractHandler.GetFunction("getReserves").CallDecodingToDefaultAsync();
+                reservesTask.Wait();
+                if (((BigInteger)reservesTask.Result[0].Result) > 0)
                 {
-                    decimal aprice, bprice;
+                    decimal reserve0, reserve1;
                     if (contractA.Token0 == 0)
                     {
-                        aprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[0].Result, contractA.UnitDecimal);
-                        bprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[1].Result, contractB.UnitDecimal);
-                        result.TokenAReserves = aprice;
-                        result.TokenBReserves = bprice;
+                        reserve0 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[0].Result, contractA.UnitDecimal);
+                        reserve1 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[1].Result, contractB.UnitDecimal);
+                        result.TokenAReserves = reserve0;
+                        result.TokenBReserves = reserve1;
                     }
                     else
                     {
-                        aprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[0].Result, contractB.UnitDecimal);
-                        bprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[1].Result, contractA.UnitDecimal);
-                        result.TokenAReserves = bprice;
-                        result.TokenBReserves = aprice;
+                        reserve0 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[0].Result, contractB.UnitDecimal);
+                        reserve1 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[1].Result, contractA.UnitDecimal);
+                        result.TokenAReserves = reserve1;
+                        result.TokenBReserves = reserve0;
                     }
                     
                 }
@@ -185,10 +185,10 @@ namespace Web3Tool.Web3Ext
                 if (swapEntity.Slippage < 90)
                 {
                     Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                    check1.Wait();
+                    var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                    amountsOutTask.Wait();
                     Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                    List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                     decimal slipprice = 0;
                     if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                     {
@@ -345,10 +345,10 @@ namespace Web3Tool.Web3Ext
 
                 //计算滑点，得出滑点的数量
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                check1.Wait();
+                var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                amountsOutTask.Wait();
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                 decimal slipprice = 0;
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
@@ -531,9 +531,9 @@ namespace Web3Tool.Web3Ext
 
 
                 //计算滑点，得出滑点的数量
-                var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                check1.Wait();
-                List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                amountsOutTask.Wait();
+                List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                 decimal slipprice = 0;
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
