@@ -65,8 +65,8 @@ namespace Web3Tool.Web3Ext
             ChainResultModel result = getLPReserves(rpcUrl, lPContract, contractA, contractB);
             if (result.TokenAReserves > 0 && result.TokenBReserves > 0)
             {
-                result.TokenAPrice = Convert.ToDecimal(result.TokenBReserves / result.TokenAReserves);
-                result.TokenBPrice = Convert.ToDecimal(result.TokenAReserves / result.TokenBReserves);
+                result.TokenAPrice = result.TokenBReserves / result.TokenAReserves;
+                result.TokenBPrice = result.TokenAReserves / result.TokenBReserves;
             }
 
             return result;
@@ -165,7 +165,7 @@ namespace Web3Tool.Web3Ext
             try
             {
 
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -192,14 +192,14 @@ namespace Web3Tool.Web3Ext
                     decimal slipprice = 0;
                     if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                     {
-                        swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                        slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                        swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                        slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                         amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                     }
                     else
                     {
                         swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                        slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                        slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                         amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                     }
                 }
@@ -291,7 +291,7 @@ namespace Web3Tool.Web3Ext
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
                 var estimate = web3.Eth.GetContractTransactionHandler<FunctionHelper.SwapExactTokensForTokens>().EstimateGasAsync(routerContract.Address, contractMessage);
@@ -325,7 +325,7 @@ namespace Web3Tool.Web3Ext
 
             try
             {
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -353,15 +353,15 @@ namespace Web3Tool.Web3Ext
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                 {//A可以置换到B，那么最小兑换应该是换到B的情况
-                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                 }
                 else
                 {
                     swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                 }
                 //计算gaslimit
@@ -471,7 +471,7 @@ namespace Web3Tool.Web3Ext
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
                 contractMessage.AmountToSend = amountIn;
@@ -513,7 +513,7 @@ namespace Web3Tool.Web3Ext
             {
 
 
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -538,14 +538,14 @@ namespace Web3Tool.Web3Ext
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                 {
-                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                 }
                 else
                 {
                     swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                 }
                 //计算gaslimit
@@ -639,7 +639,7 @@ namespace Web3Tool.Web3Ext
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
 
