@@ -74,7 +74,7 @@ namespace Web3Tool.DataModel
                         this.State = -32;
                         this.errorMessage = "余额/Gas费不足";
                     }
-                    if (this.errorMessage.ToString().IndexOf("underpriced") >= 0)
+                    if (this.errorMessage.IndexOf("underpriced") >= 0)
                     {
                         this.State = -103;
                         this.errorMessage = "GasPrice设置过低";
