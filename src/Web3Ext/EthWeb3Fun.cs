@@ -1518,7 +1518,7 @@ namespace Web3Tool.Web3Ext
 
         }
 
-        public static BigInteger estimateTransferFromContract(Web3 web3, Contract contractObj, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger countEth, BigInteger gPrice)
+        public static BigInteger estimateTransferFromContract(Web3 web3, Contract contractObj, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger amount, BigInteger gPrice)
         {
 
             FunctionHelper.TransferFromFunction transferFromMessage = new FunctionHelper.TransferFromFunction
@@ -1526,7 +1526,7 @@ namespace Web3Tool.Web3Ext
                 FromAddress = fromAccount.Address,
                 Sender = fromAccount.Address,
                 Recipient = toAccountEnt.Address,
-                Amount = countEth,
+                Amount = amount,
                 GasPrice = gPrice
             };
 
