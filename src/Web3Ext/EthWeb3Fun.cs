@@ -11,11 +11,8 @@ using Nethereum.Util;
 using Nethereum.Contracts;
 using Nethereum.JsonRpc.Client;
 using Nethereum.RPC.Eth.DTOs;
-using Nethereum.Hex.HexTypes;
 using Web3Tool.DataModel;
 using Web3Tool.FunClass;
-using Nethereum.Util;
-using Nethereum.JsonRpc.Client;
 namespace Web3Tool.Web3Ext
 {
     public class EthWeb3Fun
@@ -165,10 +162,10 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(rpcUrl);
                 resultEnt.Address = contractEntity.Address;
                 var contract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
-                var amountFunc = contract.GetFunction("symbol");
-                var amountTask = amountFunc.CallAsync<string>();
-                amountTask.Wait();
-                resultEnt.Symbol = amountTask.Result;
+                var symbolFunc = contract.GetFunction("symbol");
+                var symbolTask = symbolFunc.CallAsync<string>();
+                symbolTask.Wait();
+                resultEnt.Symbol = symbolTask.Result;
 
                 var nameFunc = contract.GetFunction("name");
                 var nameTask = nameFunc.CallAsync<string>();
@@ -184,12 +181,12 @@ namespace Web3Tool.Web3Ext
                 try
                 {
                     var function = contract.GetFunction("decimals");
-                    var approveTaskStandard = function.CallAsync<int>();
+                    var decimalsTask = function.CallAsync<int>();
 
-                    approveTaskStandard.Wait();
+                    decimalsTask.Wait();
 
                     resultEnt.State = 1;
-                    resultEnt.IntValue = approveTaskStandard.Result;
+                    resultEnt.IntValue = decimalsTask.Result;
                 }
                 catch (Exception ex)
                 {
@@ -257,10 +254,10 @@ namespace Web3Tool.Web3Ext
                 var contract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
 
                 var func = contract.GetFunction("decimals");
-                var approveTask = func.CallAsync<int>();
-                approveTask.Wait();
+                var decimalsTask = func.CallAsync<int>();
+                decimalsTask.Wait();
                 result.State = 1;
-                result.IntValue = approveTask.Result;
+                result.IntValue = decimalsTask.Result;
 
             }
             catch (RpcResponseException ex)
@@ -294,15 +291,15 @@ namespace Web3Tool.Web3Ext
             {
                 var web3 = new Web3(rpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
-                var funcPackId = voteContract.GetFunction("packCount");
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var packCountFunc = contractObj.GetFunction("packCount");
 
 
-                var approveTask = funcPackId.CallAsync<BigInteger>();
-                approveTask.Wait();
+                var packCountTask = packCountFunc.CallAsync<BigInteger>();
+                packCountTask.Wait();
                 result.State = 1;
 
-                result.IntValue = (int)approveTask.Result;
+                result.IntValue = (int)packCountTask.Result;
 
 
                 return result;
@@ -333,13 +330,13 @@ namespace Web3Tool.Web3Ext
                     return resultEnt;
                 }
 
-                var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
-                var func = voteContract.GetFunction("balanceOf");
+                var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
+                var func = contractObj.GetFunction("balanceOf");
 
-                var approveTask = func.CallAsync<BigInteger>(address);
-                approveTask.Wait();
+                var balanceTask = func.CallAsync<BigInteger>(address);
+                balanceTask.Wait();
 
-                resultEnt.DecimalValue = Web3.Convert.FromWei(approveTask.Result, contract.UnitDecimal);
+                resultEnt.DecimalValue = Web3.Convert.FromWei(balanceTask.Result, contract.UnitDecimal);
 
 
                 resultEnt.State = 1;
@@ -386,10 +383,10 @@ namespace Web3Tool.Web3Ext
                 var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
                 var func = contractObj.GetFunction("factory");
 
-                var approveTask = func.CallAsync<string>();
-                approveTask.Wait();
+                var factoryTask = func.CallAsync<string>();
+                factoryTask.Wait();
 
-                resultEnt.Address = approveTask.Result;
+                resultEnt.Address = factoryTask.Result;
 
 
                 return resultEnt;
@@ -472,7 +469,7 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
 
-                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
 
@@ -496,13 +493,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(task.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(task.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -555,9 +552,9 @@ namespace Web3Tool.Web3Ext
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
 
-                HexBigInteger count = new HexBigInteger(amount);
+                HexBigInteger value = new HexBigInteger(amount);
 
-                CallInput callEntity = new CallInput("", to, count);
+                CallInput callEntity = new CallInput("", to, value);
                 callEntity.From = accountModel.Address;
                 var task = web3.Eth.TransactionManager.EstimateGasAsync(callEntity);
                 task.Wait();
@@ -588,7 +585,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        //Step1,批准额度
+        //批准额度
         public static ChainResultModel tokenApprove(ChainModel chainModel, ContractModel ercContract, AccountModel accountModel, decimal amount, string spender)
         {
 
@@ -610,16 +607,16 @@ namespace Web3Tool.Web3Ext
 
                 var approveTotalAmount = Web3.Convert.ToWei(amount, ercContract.UnitDecimal);
 
-                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gP = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
 
-                var gasPriceResult = estimateApprove(web3, ercContract, gP, approveTotalAmount, accountModel.Address, spender);
-                BigInteger estimateApproveGas = gasPriceResult.BigValue;
+                var estimateResult = estimateApprove(web3, ercContract, gP, approveTotalAmount, accountModel.Address, spender);
+                BigInteger estimateApproveGas = estimateResult.BigValue;
 
-                if (gasPriceResult.State != 1)
+                if (estimateResult.State != 1)
                 {
-                    return gasPriceResult;
+                    return estimateResult;
                 }
 
 
@@ -692,7 +689,7 @@ namespace Web3Tool.Web3Ext
             try
             {
 
-                FunctionHelper.ApproveFunction apply = new FunctionHelper.ApproveFunction
+                FunctionHelper.ApproveFunction approveMessage = new FunctionHelper.ApproveFunction
                 {
                     FromAddress = owner,
                     
@@ -701,7 +698,7 @@ namespace Web3Tool.Web3Ext
                     TokenAmount = amount
                 };
 
-                var task = web3.Eth.GetContractTransactionHandler<FunctionHelper.ApproveFunction>().EstimateGasAsync(contractEntity.Address, apply);
+                var task = web3.Eth.GetContractTransactionHandler<FunctionHelper.ApproveFunction>().EstimateGasAsync(contractEntity.Address, approveMessage);
 
                 task.Wait();
 
@@ -731,7 +728,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel sendEth(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, decimal gasValue, string[] path, BigInteger[] amounts, long nonce, BigInteger gasLimit)
+        public static ChainResultModel sendEth(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, decimal gasValue, string[] toAddresses, BigInteger[] amounts, long nonce, BigInteger gasLimit)
         {
 
             var resultEnt = new ChainResultModel();
@@ -742,7 +739,7 @@ namespace Web3Tool.Web3Ext
 
                 var acc = new Account(accountModel.PrivateKeyDecode, chainModel.NetworkId);
                 var web3 = new Web3(acc, chainModel.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
@@ -751,7 +748,7 @@ namespace Web3Tool.Web3Ext
                 if (gasLimit <= 0)
                 {
 
-                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, voteContract, accountModel, multiContract, payableAmount, path, amounts, gp);
+                    ChainResultModel resultGasEthEnt = estimateSendEth(web3, contractObj, accountModel, multiContract, payableAmount, toAddresses, amounts, gp);
 
                     estimateGasEth = resultGasEthEnt.BigValue;
 
@@ -810,7 +807,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var sendEthTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, toAddresses, amounts);
 
                 sendEthTask.Wait();
                 int i = 0;
@@ -825,13 +822,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -868,7 +865,7 @@ namespace Web3Tool.Web3Ext
         //批量向单一账户转账
 
         public static ChainResultModel sendEthBatchToSingle(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, 
-            ContractModel multiContract, decimal payableAmount, decimal balance, string[] path, BigInteger[] amounts,  BigInteger gasLimit)
+            ContractModel multiContract, decimal payableAmount, decimal balance, string[] toAddresses, BigInteger[] amounts,  BigInteger gasLimit)
         {
 
             var resultEnt = new ChainResultModel();
@@ -879,7 +876,7 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(accountModel.PrivateKeyDecode, chainModel.NetworkId);
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
@@ -893,10 +890,10 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var approveTask = voteContract.GetFunction("sendEth").SendTransactionAsync(transactionEntity, path, amounts);
+                var sendEthTask = contractObj.GetFunction("sendEth").SendTransactionAsync(transactionEntity, toAddresses, amounts);
 
 
-                approveTask.Wait();
+                sendEthTask.Wait();
 
 
                 int i = 0;
@@ -905,18 +902,18 @@ namespace Web3Tool.Web3Ext
 
 
 
-                resultEnt.TransHash = approveTask.Result;
+                resultEnt.TransHash = sendEthTask.Result;
                 resultEnt.CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(approveTask.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendEthTask.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -948,7 +945,7 @@ namespace Web3Tool.Web3Ext
                 return resultEnt;
             }
         }
-        public static ChainResultModel estimateSendEth(Web3 web3, Contract voteContract, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendEth(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, BigInteger gasPrice)
         {
             var resultEnt = new ChainResultModel();
             resultEnt.SetBidType(Enum.ChainAcquisitionType.SendEth);
@@ -956,20 +953,20 @@ namespace Web3Tool.Web3Ext
             {
 
                 BigInteger gp = gasPrice;
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     GasPrice = gp,
                     AmountToSend = Web3.Convert.ToWei(payableAmount)
                 };
 
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendEthHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
+                var task = sendEthHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
 
                 task.Wait();
 
@@ -1002,7 +999,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateSendEth(ChainModel chain, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts)
+        public static ChainResultModel estimateSendEth(ChainModel chain, AccountModel accountModel, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1012,24 +1009,24 @@ namespace Web3Tool.Web3Ext
 
                 var acc = new Account(accountModel.PrivateKeyDecode, chain.NetworkId);
                 var web3 = new Web3(acc, chain.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
                 FunctionHelper.SendEthFunction sendEthFunction = new FunctionHelper.SendEthFunction
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     GasPrice = gp,
                     AmountToSend = Web3.Convert.ToWei(payableAmount)
                 };
 
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendEthHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendEthFunction>();
+                var task = sendEthHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
 
 
                 task.Wait();
@@ -1059,7 +1056,7 @@ namespace Web3Tool.Web3Ext
 
         //ERC20
 
-        public static ChainResultModel sendErc20(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, long nonce)
+        public static ChainResultModel sendErc20(ChainModel chainModel, AccountModel accountModel, ContractModel ercContract, ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, long nonce)
         {
 
 
@@ -1072,12 +1069,12 @@ namespace Web3Tool.Web3Ext
 
                 var web3 = new Web3(acc, chainModel.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, 1000000000);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chainModel.GasPrice, CoreFunType.gWeiUnit);
 
 
-                var resultSend = estimateSendErc20(web3, voteContract, accountModel, ercContract,multiContract, payableAmount, path, amounts, gp);
+                var resultSend = estimateSendErc20(web3, contractObj, accountModel, ercContract,multiContract, payableAmount, toAddresses, amounts, gp);
 
                 BigInteger estimateGasErc20 = resultSend.BigValue;
 
@@ -1109,18 +1106,18 @@ namespace Web3Tool.Web3Ext
 
                 BigInteger percentNumber = (estimateGasErc20 - ((estimateGasErc20 * 30) / 100));
 
-                BigInteger ink = percentNumber * gp;
+                BigInteger sendValue = percentNumber * gp;
 
                 TransactionInput transactionEntity = new TransactionInput();
                 transactionEntity.Gas = new HexBigInteger(estimateGasErc20);
                 transactionEntity.GasPrice = new HexBigInteger(gp);
-                transactionEntity.Value = new HexBigInteger(ink);
+                transactionEntity.Value = new HexBigInteger(sendValue);
                 transactionEntity.From = accountModel.Address;
                 transactionEntity.To = multiContract.Address;
 
 
 
-                var sendErc20Task = voteContract.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, path, amounts);
+                var sendErc20Task = contractObj.GetFunction("sendErc20").SendTransactionAsync(transactionEntity, ercContract.Address, toAddresses, amounts);
                 sendErc20Task.Wait();
 
 
@@ -1133,13 +1130,13 @@ namespace Web3Tool.Web3Ext
                 while (true)
                 {
 
-                    var receiptApproveTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendErc20Task.Result);
-                    receiptApproveTask.Wait();
+                    var receiptTask = web3.Eth.Transactions.GetTransactionReceipt.SendRequestAsync(sendErc20Task.Result);
+                    receiptTask.Wait();
 
-                    if (receiptApproveTask.Result != null)
+                    if (receiptTask.Result != null)
                     {
 
-                        resultEnt.State = (int)receiptApproveTask.Result.Status.ToUlong();
+                        resultEnt.State = (int)receiptTask.Result.Status.ToUlong();
                         break;
                     }
 
@@ -1171,7 +1168,7 @@ namespace Web3Tool.Web3Ext
             }
         }
 
-        public static ChainResultModel estimateSendErc20(Web3 web3, Contract voteContract, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] path, BigInteger[] amounts, BigInteger gasPrice)
+        public static ChainResultModel estimateSendErc20(Web3 web3, Contract contractObj, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, decimal payableAmount, string[] toAddresses, BigInteger[] amounts, BigInteger gasPrice)
         {
 
 
@@ -1181,12 +1178,12 @@ namespace Web3Tool.Web3Ext
             {
 
                 BigInteger gp = gasPrice;
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
-                FunctionHelper.SendErc20Function sendEthFunction = new FunctionHelper.SendErc20Function
+                FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     TokenAddress = ercContract.Address,
                     GasPrice = gp,
@@ -1194,8 +1191,8 @@ namespace Web3Tool.Web3Ext
                     
                 };
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendErc20Handler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
+                var task = sendErc20Handler.EstimateGasAsync(multiContract.Address, sendErc20Function);
 
                 task.Wait();
 
@@ -1228,7 +1225,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateSendErc20(ChainModel chain, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, string[] path, BigInteger[] amounts)
+        public static ChainResultModel estimateSendErc20(ChainModel chain, AccountModel accountModel, ContractModel ercContract,ContractModel multiContract, string[] toAddresses, BigInteger[] amounts)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1237,24 +1234,24 @@ namespace Web3Tool.Web3Ext
             {
 
                 var web3 = new Web3(chain.RpcUrl);
-                var voteContract = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
+                var contractObj = web3.Eth.GetContract(multiContract.ABI, multiContract.Address);
                 
                 BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
                 
-                voteContract.Eth.TransactionManager.DefaultGasPrice = gp;
+                contractObj.Eth.TransactionManager.DefaultGasPrice = gp;
 
-                FunctionHelper.SendErc20Function sendEthFunction = new FunctionHelper.SendErc20Function
+                FunctionHelper.SendErc20Function sendErc20Function = new FunctionHelper.SendErc20Function
                 {
                     FromAddress = accountModel.Address,
-                    To = path,
+                    To = toAddresses,
                     Values = amounts,
                     TokenAddress = ercContract.Address,
                     GasPrice = gp,
                     AmountToSend = Web3.Convert.ToWei(0)
                 };
 
-                var approveHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
-                var task = approveHandler.EstimateGasAsync(multiContract.Address, sendEthFunction);
+                var sendErc20Handler = web3.Eth.GetContractTransactionHandler<FunctionHelper.SendErc20Function>();
+                var task = sendErc20Handler.EstimateGasAsync(multiContract.Address, sendErc20Function);
                 task.Wait();
                 resultEnt.State = 1;
                 resultEnt.BigValue = task.Result.Value;
@@ -1331,7 +1328,7 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(fromAccount.PrivateKeyDecode, new BigInteger(chain.NetworkId));
                 var web3 = new Web3(acc, chain.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
+                var contractObj = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
                 var amount = Web3.Convert.ToWei(toAccountEnt.Amount, contractEntity.UnitDecimal);
 
 
@@ -1341,7 +1338,7 @@ namespace Web3Tool.Web3Ext
 
                 if (estimateGas <= 0)
                 {
-                    resultEnt = estimateTransferContract(web3, voteContract, contractEntity, fromAccount, toAccountEnt, gp);
+                    resultEnt = estimateTransferContract(web3, contractObj, contractEntity, fromAccount, toAccountEnt, gp);
                     if (resultEnt.State == 1)
                     {
                         estimateGas = resultEnt.BigValue;
@@ -1364,7 +1361,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-                var task = voteContract.GetFunction("transfer").SendTransactionAsync(transactionEntity, toAccountEnt.Address, amount);
+                var task = contractObj.GetFunction("transfer").SendTransactionAsync(transactionEntity, toAccountEnt.Address, amount);
                 task.Wait();
 
                 resultEnt.TransHash = task.Result;
@@ -1428,10 +1425,10 @@ namespace Web3Tool.Web3Ext
                 var acc = new Account(fromAccount.PrivateKeyDecode, new BigInteger(chain.NetworkId));
                 var web3 = new Web3(acc, chain.RpcUrl);
 
-                var voteContract = web3.Eth.GetContract(contract.ABI, contract.Address);
+                var contractObj = web3.Eth.GetContract(contract.ABI, contract.Address);
 
-                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
-                resultEnt = estimateTransferContract(web3, voteContract, contract, fromAccount, toAccountEnt, gp);
+                BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
+                resultEnt = estimateTransferContract(web3, contractObj, contract, fromAccount, toAccountEnt, gp);
                 return resultEnt;
             }
             catch (Exception ex)
@@ -1451,7 +1448,7 @@ namespace Web3Tool.Web3Ext
 
 
 
-        public static ChainResultModel estimateTransferContract(Web3 web3, Contract voteContract, ContractModel contract, AccountModel fromAccount, AccountModel toAccountEnt, BigInteger gPrice)
+        public static ChainResultModel estimateTransferContract(Web3 web3, Contract contractObj, ContractModel contract, AccountModel fromAccount, AccountModel toAccountEnt, BigInteger gPrice)
         {
 
             var resultEnt = new ChainResultModel();
@@ -1509,7 +1506,7 @@ namespace Web3Tool.Web3Ext
 
             var web3 = new Web3(chain.RpcUrl);
 
-            var voteContract = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
+            var contractObj = web3.Eth.GetContract(contractEntity.ABI, contractEntity.Address);
             var amount = Web3.Convert.ToWei(toAccountEnt.Amount, contractEntity.UnitDecimal);
 
 
@@ -1517,24 +1514,24 @@ namespace Web3Tool.Web3Ext
             BigInteger gp = Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
 
-            return estimateTransferFromContract(web3, voteContract, fromAccount, contractEntity, toAccountEnt, amount, gp);
+            return estimateTransferFromContract(web3, contractObj, fromAccount, contractEntity, toAccountEnt, amount, gp);
 
         }
 
-        public static BigInteger estimateTransferFromContract(Web3 web3, Contract voteContract, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger countEth, BigInteger gPrice)
+        public static BigInteger estimateTransferFromContract(Web3 web3, Contract contractObj, AccountModel fromAccount, ContractModel contractEntity, AccountModel toAccountEnt, BigInteger amount, BigInteger gPrice)
         {
 
-            FunctionHelper.TransferFromFunction transfromMessage = new FunctionHelper.TransferFromFunction
+            FunctionHelper.TransferFromFunction transferFromMessage = new FunctionHelper.TransferFromFunction
             {
                 FromAddress = fromAccount.Address,
                 Sender = fromAccount.Address,
                 Recipient = toAccountEnt.Address,
-                Amount = countEth,
+                Amount = amount,
                 GasPrice = gPrice
             };
 
             var transferFromHandler = web3.Eth.GetContractTransactionHandler<FunctionHelper.TransferFromFunction>();
-            var task = transferFromHandler.EstimateGasAsync(contractEntity.Address, transfromMessage);
+            var task = transferFromHandler.EstimateGasAsync(contractEntity.Address, transferFromMessage);
 
             task.Wait();
 

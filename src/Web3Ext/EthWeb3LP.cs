@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Numerics;
 using Web3Tool.DataModel;
 using Web3Tool.Enum;
+using Web3Tool.FunClass;
 
 namespace Web3Tool.Web3Ext
 {
@@ -30,17 +31,17 @@ namespace Web3Tool.Web3Ext
             {
                 Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(rpcUrl);
                 var contractHandler = web3.Eth.GetContract(contractFactory.ABI, contractFactory.Address);
-                var check = contractHandler.GetFunction("getPair").CallAsync<string>(aAddress, bAddress);
-                check.Wait();
-                if (check.Result == "0x0000000000000000000000000000000000000000")
+                var pairTask = contractHandler.GetFunction("getPair").CallAsync<string>(aAddress, bAddress);
+                pairTask.Wait();
+                if (pairTask.Result == "0x0000000000000000000000000000000000000000")
                 {
                     result.State = 0;
-                    result.Address = check.Result;
+                    result.Address = pairTask.Result;
                     return result;
                 }
 
                 result.State = 1;
-                result.Address = check.Result;
+                result.Address = pairTask.Result;
                 return result;
             }
             catch (System.Exception x)
@@ -64,8 +65,8 @@ namespace Web3Tool.Web3Ext
             ChainResultModel result = getLPReserves(rpcUrl, lPContract, contractA, contractB);
             if (result.TokenAReserves > 0 && result.TokenBReserves > 0)
             {
-                result.TokenAPrice = Convert.ToDecimal(result.TokenBReserves / result.TokenAReserves);
-                result.TokenBPrice = Convert.ToDecimal(result.TokenAReserves / result.TokenBReserves);
+                result.TokenAPrice = result.TokenBReserves / result.TokenAReserves;
+                result.TokenBPrice = result.TokenAReserves / result.TokenBReserves;
             }
 
             return result;
@@ -90,9 +91,9 @@ namespace Web3Tool.Web3Ext
                 
                 if (contractA.Token0 == -1)
                 {
-                    var check = contractHandler.GetFunction("token0").CallAsync<string>();
-                    check.Wait();
-                    var token0 = check.Result;
+                    var token0Task = contractHandler.GetFunction("token0").CallAsync<string>();
+                    token0Task.Wait();
+                    var token0 = token0Task.Result;
                     if (string.IsNullOrEmpty(token0))
                         return result;
 
@@ -105,31 +106,31 @@ namespace Web3Tool.Web3Ext
                         contractA.Token0 = 1;//0,1
                     }
 
-                    var check2 = contractHandler.GetFunction("token1").CallAsync<string>();
-                    check2.Wait();
-                    var token1 = check2.Result;
+                    var token1Task = contractHandler.GetFunction("token1").CallAsync<string>();
+                    token1Task.Wait();
+                    var token1 = token1Task.Result;
                 }
 
                 result.CreateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 
-                var check3 = contractHandler.GetFunction("getReserves").CallDecodingToDefaultAsync();
-                check3.Wait();
-                if (((BigInteger)check3.Result[0].Result) > 0)
+                var reservesTask = contractHandler.GetFunction("getReserves").CallDecodingToDefaultAsync();
+                reservesTask.Wait();
+                if (((BigInteger)reservesTask.Result[0].Result) > 0)
                 {
-                    decimal aprice, bprice;
+                    decimal reserve0, reserve1;
                     if (contractA.Token0 == 0)
                     {
-                        aprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[0].Result, contractA.UnitDecimal);
-                        bprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[1].Result, contractB.UnitDecimal);
-                        result.TokenAReserves = aprice;
-                        result.TokenBReserves = bprice;
+                        reserve0 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[0].Result, contractA.UnitDecimal);
+                        reserve1 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[1].Result, contractB.UnitDecimal);
+                        result.TokenAReserves = reserve0;
+                        result.TokenBReserves = reserve1;
                     }
                     else
                     {
-                        aprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[0].Result, contractB.UnitDecimal);
-                        bprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)check3.Result[1].Result, contractA.UnitDecimal);
-                        result.TokenAReserves = bprice;
-                        result.TokenBReserves = aprice;
+                        reserve0 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[0].Result, contractB.UnitDecimal);
+                        reserve1 = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)reservesTask.Result[1].Result, contractA.UnitDecimal);
+                        result.TokenAReserves = reserve1;
+                        result.TokenBReserves = reserve0;
                     }
                     
                 }
@@ -164,7 +165,7 @@ namespace Web3Tool.Web3Ext
             try
             {
 
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -178,27 +179,27 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
                 //计算滑点，得出滑点的数量
                 BigInteger amountOutMin = 0;
                 if (swapEntity.Slippage < 90)
                 {
                     Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                    check1.Wait();
+                    var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                    amountsOutTask.Wait();
                     Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                    List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                     decimal slipprice = 0;
                     if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                     {
-                        swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                        slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                        swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                        slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                         amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                     }
                     else
                     {
                         swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                        slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                        slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                         amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                     }
                 }
@@ -280,7 +281,7 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
 
                 var contractMessage = new FunctionHelper.SwapExactTokensForTokens
@@ -290,7 +291,7 @@ namespace Web3Tool.Web3Ext
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
                 var estimate = web3.Eth.GetContractTransactionHandler<FunctionHelper.SwapExactTokensForTokens>().EstimateGasAsync(routerContract.Address, contractMessage);
@@ -324,7 +325,7 @@ namespace Web3Tool.Web3Ext
 
             try
             {
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -338,29 +339,29 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
 
 
 
                 //计算滑点，得出滑点的数量
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                check1.Wait();
+                var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                amountsOutTask.Wait();
                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                 decimal slipprice = 0;
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                 {//A可以置换到B，那么最小兑换应该是换到B的情况
-                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                 }
                 else
                 {
                     swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                 }
                 //计算gaslimit
@@ -463,14 +464,14 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
                 var contractMessage = new FunctionHelper.SwapExactETHForTokens
                 {
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
                 contractMessage.AmountToSend = amountIn;
@@ -512,7 +513,7 @@ namespace Web3Tool.Web3Ext
             {
 
 
-                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, (BigInteger?)chain.NetworkId), chain.RpcUrl);
+                Nethereum.Web3.Web3 web3 = new Nethereum.Web3.Web3(new Nethereum.Web3.Accounts.Account(accountEntity.PrivateKeyDecode, chain.NetworkId), chain.RpcUrl);
 
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
 
@@ -526,25 +527,25 @@ namespace Web3Tool.Web3Ext
                     amountIn = Nethereum.Web3.Web3.Convert.ToWei(swapEntity.AmountIn, contractB.UnitDecimal);
                 }
 
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(chain.GasPrice, CoreFunType.gWeiUnit);
 
 
                 //计算滑点，得出滑点的数量
-                var check1 = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
-                check1.Wait();
-                List<BigInteger> list = (List<BigInteger>)check1.Result[0].Result;
+                var amountsOutTask = contractHandler.GetFunction("getAmountsOut").CallDecodingToDefaultAsync(amountIn, swapEntity.Path);
+                amountsOutTask.Wait();
+                List<BigInteger> list = (List<BigInteger>)amountsOutTask.Result[0].Result;
                 decimal slipprice = 0;
                 BigInteger amountOutMin = 0;
                 if (contractA.Symbol.ToUpper() == swapEntity.TokenCode.ToUpper())
                 {
-                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractB.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal);
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractB.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractB.UnitDecimal);
                 }
                 else
                 {
                     swapEntity.AmountOut = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal);
-                    slipprice = Nethereum.Web3.Web3.Convert.FromWei((BigInteger)list[1], contractA.UnitDecimal) * (decimal)(1 - ((double)swapEntity.Slippage / 100));
+                    slipprice = Nethereum.Web3.Web3.Convert.FromWei(list[1], contractA.UnitDecimal) * (decimal)(1 - (swapEntity.Slippage / 100));
                     amountOutMin = Nethereum.Web3.Web3.Convert.ToWei(slipprice, contractA.UnitDecimal);
                 }
                 //计算gaslimit
@@ -629,7 +630,7 @@ namespace Web3Tool.Web3Ext
             try
             {
                 var contractHandler = web3.Eth.GetContract(routerContract.ABI, routerContract.Address);
-                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, 1000000000);
+                BigInteger gasPrice = Nethereum.Web3.Web3.Convert.ToWeiFromUnit(swapEntity.GasPrice, CoreFunType.gWeiUnit);
                 contractHandler.Eth.TransactionManager.DefaultGasPrice = gasPrice;
                 var contractMessage = new FunctionHelper.SwapExactTokensForTokensSupportingFeeOnTransferTokens
                 {
@@ -638,7 +639,7 @@ namespace Web3Tool.Web3Ext
                     AmountOutMin = amountOutMin,
                     Path = swapEntity.Path,
                     To = swapEntity.To,
-                    Deadline = (BigInteger)swapEntity.Deadline,
+                    Deadline = swapEntity.Deadline,
 
                 };
 
