@@ -383,7 +383,7 @@ namespace Web3Tool.SubView
             alert.AddButton("取消");
             alert.AddButton("确认");
             var response = alert.RunModal();
-            if (response != 1001)
+            if (response != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }

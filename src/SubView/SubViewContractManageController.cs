@@ -289,7 +289,7 @@ namespace Web3Tool.SubView
             _NSAlert.AddButton("确认");
 
             int result = (int)_NSAlert.RunModal();
-            if (result != 1001) return;
+            if (result != (int)NSAlertButtonReturn.Second) return;
 
 
 
@@ -470,7 +470,7 @@ namespace Web3Tool.SubView
             _NSAlert.AddButton("确认");
 
             int result = (int)_NSAlert.RunModal();
-            if (result != 1001) return;
+            if (result != (int)NSAlertButtonReturn.Second) return;
             this.WillChangeValue("contractModelArray");
             contractArray.RemoveObject((nint)index);
             this.DidChangeValue("contractModelArray");

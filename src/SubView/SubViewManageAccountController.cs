@@ -517,7 +517,7 @@ namespace Web3Tool.SubView
 				alert.AddButton("确认");
 				var returnValue = alert.RunModal();
 
-				if (returnValue == 1001)
+				if (returnValue == (int)NSAlertButtonReturn.Second)
 				{
 					//执行删除操作
 					foreach (AccountModel _model in selectModel)
@@ -657,7 +657,7 @@ namespace Web3Tool.SubView
 			var returnValue = alert.RunModal();
 
 			//执行删除操作
-			if (returnValue == 1001)
+			if (returnValue == (int)NSAlertButtonReturn.Second)
 			{
 				if (accountModel.Delete(AccountConn) > 0)
 				{

@@ -182,7 +182,7 @@ namespace Web3Tool.Win
                     {
                         status = result.RoundtripTime + "ms";
                     }
-                    else if ((int)result.Status == 11010) {
+                    else if (result.Status == IPStatus.TimedOut) {
                         //获取时间（毫秒）
                         var tick = DateTime.Now.Ticks;
                         Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
