@@ -226,7 +226,7 @@ namespace Web3Tool.SubView
         {
             get
             {
-                return (NSArray)contractArray;
+                return contractArray;
             }
         }
 
@@ -235,7 +235,7 @@ namespace Web3Tool.SubView
         {
             get
             {
-                return (NSArray)baseContractArray;
+                return baseContractArray;
             }
         }
 
@@ -335,7 +335,7 @@ namespace Web3Tool.SubView
             {
                 for (nuint index = 0; index < baseContractArray.Count; index++)
                 {
-                    ContractModel dexData = (ContractModel)baseContractArray.GetItem<ContractModel>(index);
+                    ContractModel dexData = baseContractArray.GetItem<ContractModel>(index);
                     if (uuid == dexData.Id)
                     {
                         WillChangeValue("baseContractModelArray");

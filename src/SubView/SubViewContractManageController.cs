@@ -131,7 +131,7 @@ namespace Web3Tool.SubView
 
 
 
-                if (contractArray.Count > (nuint)0)
+                if (contractArray.Count > 0)
                 {
                     this.WillChangeValue("contractModelArray");
                     contractArray.RemoveAllObjects();

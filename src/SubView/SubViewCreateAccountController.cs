@@ -195,11 +195,11 @@ namespace Web3Tool.SubView
             this.ComboBoxChain.DataSource = new ComboBoxDataSource(Conn, "Chain", "Name");
 
             ComboBoxChain.Changed += (sender, e) => {
-                string id = ((ComboBoxDataSource)DataSource).IDForValue(ComboBoxChain.StringValue);
+                string id = DataSource.IDForValue(ComboBoxChain.StringValue);
                 LoadSelectedChain(id);
             };
             ComboBoxChain.SelectionChanged += (sender, e) => {
-                string id = ((ComboBoxDataSource)this.DataSource).IDForIndex(ComboBoxChain.SelectedIndex);
+                string id = this.DataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
             ComboBoxChain.StringValue = this.DataSource.ValueForIndex(0);

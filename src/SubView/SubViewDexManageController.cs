@@ -158,7 +158,7 @@ namespace Web3Tool.SubView
         {
             get
             {
-                return (NSArray)dexArray;
+                return dexArray;
             }
         }
 
@@ -324,7 +324,7 @@ namespace Web3Tool.SubView
             DexContractModel fileData;
             for (nuint index = 0; index < dexArray.Count; index++)
             {
-                fileData = (DexContractModel)dexArray.GetItem<DexContractModel>(index);
+                fileData = dexArray.GetItem<DexContractModel>(index);
                 if (uuid == fileData.Id)
                 {
                     deleteIndex = index;
@@ -332,7 +332,7 @@ namespace Web3Tool.SubView
                 }
             }
 
-            fileData = (DexContractModel)dexArray.GetItem<DexContractModel>(deleteIndex);
+            fileData = dexArray.GetItem<DexContractModel>(deleteIndex);
 
             NSAlert alert = new NSAlert()
             {

@@ -136,11 +136,11 @@ namespace Web3Tool.SubView
             };
             ComboBoxChain.SelectionChanged += (object sender, EventArgs e) =>
             {
-                var id = DataSource.IDForIndex((int)ComboBoxChain.SelectedIndex);
+                var id = DataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
 
-            ComboBoxChain.StringValue = DataSource.ValueForIndex((int)0);
+            ComboBoxChain.StringValue = DataSource.ValueForIndex(0);
 
             Chain = new ChainModel(Conn, DataSource.IDForIndex(0));
         }
@@ -192,7 +192,7 @@ namespace Web3Tool.SubView
                 openDlg.CanChooseDirectories = false;
                 var opendlg = openDlg.RunModal();
 
-                if ((int)opendlg == 1)
+                if (opendlg == 1)
                 {
                     using (FileStream fs = new FileStream(openDlg.Url.Path, FileMode.Open, FileAccess.Read))
                     {
