@@ -147,17 +147,17 @@ namespace Web3Tool.SubView
         // Methods exposed to Key-Value observing
         // Adder
         [Export("insertObject:inChainModelArrayAtIndex:")]
-        public void InsertPerson(ChainModel person, nint index)
+        public void InsertChain(ChainModel chain, nint index)
         {
-            // Insert the person to the specified index.
+            // Insert the chain to the specified index.
             WillChangeValue("chainModelArray");
-            chainArray.Insert(person, index);
+            chainArray.Insert(chain, index);
             DidChangeValue("chainModelArray");
         }
 
         // Remover
         [Export("removeObjectFromChainModelArrayAtIndex:")]
-        public void RemovePerson(nint index)
+        public void RemoveChainAt(nint index)
         {
             WillChangeValue("chainModelArray");
             chainArray.RemoveObject(index);
@@ -166,7 +166,7 @@ namespace Web3Tool.SubView
 
         // More
         [Export("setChainModelArray:")]
-        public void SetPeople(NSMutableArray array)
+        public void SetChainArray(NSMutableArray array)
         {
             WillChangeValue("chainModelArray");
             chainArray = array;
@@ -337,11 +337,11 @@ namespace Web3Tool.SubView
                             {
                                 long timer1 = DateTime.Now.Ticks;
                                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                var aa = EthWeb3Fun.gasPrice(chain.RpcUrl);
+                                var gasPriceResult = EthWeb3Fun.gasPrice(chain.RpcUrl);
                                 Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                                 long timer2 = DateTime.Now.Ticks;
                                 long networkTimer2 = (timer2 - timer1);
-                                if (aa.State == 1)
+                                if (gasPriceResult.State == 1)
                                 {
                                     status = (networkTimer2 / 10000 / 3).ToString() + "ms";
                                 }
