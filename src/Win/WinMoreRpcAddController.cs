@@ -110,13 +110,13 @@ namespace Web3Tool.Win
 
         partial void ButtonOk_Action(NSButton sender)
         {
-            ChainModel upId = new ChainModel();
-            upId.Name = TextFieldRpcName.StringValue;
-            upId.RpcName = TextFieldRpcName.StringValue;
-            upId.RpcUrl = TextFieldRpcUrl.StringValue;
-            upId.NetworkId = this.chainModel.NetworkId;
-            upId.Id = this.chainModel.Id;            
-            winMoreRpcAddDelegate(upId, this.isUpdate);
+            ChainModel rpcChain = new ChainModel();
+            rpcChain.Name = TextFieldRpcName.StringValue;
+            rpcChain.RpcName = TextFieldRpcName.StringValue;
+            rpcChain.RpcUrl = TextFieldRpcUrl.StringValue;
+            rpcChain.NetworkId = this.chainModel.NetworkId;
+            rpcChain.Id = this.chainModel.Id;            
+            winMoreRpcAddDelegate(rpcChain, this.isUpdate);
             CloseSheet();
         }
 
@@ -188,10 +188,10 @@ namespace Web3Tool.Win
                         Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                         var gasPriceResult = EthWeb3Fun.gasPrice(rpc);
                         Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                        var ping2 = (DateTime.Now.Ticks - tick);
+                        var elapsedTicks = (DateTime.Now.Ticks - tick);
                         if (gasPriceResult.State == 1)
                         {
-                            status = (ping2 / 10000 / 3) + "ms";
+                            status = (elapsedTicks / 10000 / 3) + "ms";
                         }
                         else
                         {

@@ -129,10 +129,10 @@ namespace Web3Tool.Win
         }
 
         [Export("addChain:")]
-        public void AddChain(ChainModel person)
+        public void AddChain(ChainModel chain)
         {
             WillChangeValue("chainModelArray");
-            chainArray.Add(person);
+            chainArray.Add(chain);
             DidChangeValue("chainModelArray");
         }
 
@@ -303,12 +303,12 @@ namespace Web3Tool.Win
                         {
                             if (reply.Status == IPStatus.TimedOut)
                             {
-                                var temp = DateTime.Now.Ticks;
+                                var startTicks = DateTime.Now.Ticks;
                                 var result = EthWeb3Fun.getLatestBlockNumber(chain.RpcUrl);
-                                var tempLong = DateTime.Now.Ticks - temp;
+                                var elapsedTicks = DateTime.Now.Ticks - startTicks;
                                 if (result.State == 1)
                                 {
-                                    status = (tempLong / 10000 / 3).ToString() + "ms";
+                                    status = (elapsedTicks / 10000 / 3).ToString() + "ms";
                                 }
                                 else
                                 {
