@@ -294,10 +294,10 @@ namespace Web3Tool.SubView
 
 
 
-            rows.EnumerateIndexes((nuint arg1, ref bool arg2) =>
+            rows.EnumerateIndexes((nuint index, ref bool stop) =>
             {
-                contractArray.GetItem<ContractModel>(arg1).Delete(Conn);
-                Console.WriteLine($"当前索引为 {arg1}");
+                contractArray.GetItem<ContractModel>(index).Delete(Conn);
+                Console.WriteLine($"当前索引为 {index}");
 
             });
 
@@ -448,8 +448,8 @@ namespace Web3Tool.SubView
             nuint index = 0;
             for (nuint j = 0; j < contractArray.Count; j++)
             {
-                ContractModel _rpcModel = contractArray.GetItem<ContractModel>(j);
-                if (Id == _rpcModel.Id)
+                ContractModel contract = contractArray.GetItem<ContractModel>(j);
+                if (Id == contract.Id)
                 {
                     index = j;
                     break;

@@ -226,8 +226,8 @@ namespace Web3Tool.SubView
 
             dexContractModel.Address = address;
 
-            UIThread.ChainAcquisitionThread tp = new UIThread.ChainAcquisitionThread(Enum.ChainAcquisitionType.DexFactory, chainModel!.RpcUrl, chainAcquisitionDelegate, dexContractModel);
-            tp.start();
+            UIThread.ChainAcquisitionThread chainAcquisitionThread = new UIThread.ChainAcquisitionThread(Enum.ChainAcquisitionType.DexFactory, chainModel!.RpcUrl, chainAcquisitionDelegate, dexContractModel);
+            chainAcquisitionThread.start();
         }
 
         /// <summary>
@@ -305,11 +305,11 @@ namespace Web3Tool.SubView
         [Action("TableButtonCopyAddress_Action:")]
         void TableButtonCopyAddress_Action(NSButton sender)
         {
-            string copyUuid = sender.AlternateTitle;
+            string address = sender.AlternateTitle;
 
             NSPasteboard pasteboard = NSPasteboard.GeneralPasteboard;
             pasteboard.ClearContents();
-            NSString[] writeItem = { new NSString(copyUuid) };
+            NSString[] writeItem = { new NSString(address) };
             INSPasteboardWriting[] intemArray = writeItem;
             pasteboard.WriteObjects(intemArray);
 
@@ -321,23 +321,23 @@ namespace Web3Tool.SubView
             string uuid = sender.AlternateTitle;
 
             nuint deleteIndex = 0;
-            DexContractModel fileData;
+            DexContractModel dex;
             for (nuint index = 0; index < dexArray.Count; index++)
             {
-                fileData = dexArray.GetItem<DexContractModel>(index);
-                if (uuid == fileData.Id)
+                dex = dexArray.GetItem<DexContractModel>(index);
+                if (uuid == dex.Id)
                 {
                     deleteIndex = index;
                     break;
                 }
             }
 
-            fileData = dexArray.GetItem<DexContractModel>(deleteIndex);
+            dex = dexArray.GetItem<DexContractModel>(deleteIndex);
 
             NSAlert alert = new NSAlert()
             {
                 AlertStyle = NSAlertStyle.Warning,
-                InformativeText = "您确定要删除吗？" + fileData.Name,
+                InformativeText = "您确定要删除吗？" + dex.Name,
                 MessageText = "提示"
             };
 
@@ -352,7 +352,7 @@ namespace Web3Tool.SubView
             dexArray.RemoveObject((int)deleteIndex);
             DidChangeValue("dexModelArray");
 
-            fileData.Delete(DexConn);
+            dex.Delete(DexConn);
         }
 
         #endregion
