@@ -459,8 +459,8 @@ namespace Web3Tool.SubView
         [Action("TableButtonCopyPrivateKey_Action:")]
         void TableButtonCopyPrivateKey_Action(NSButton sender)
         {
-            var address = sender.AlternateTitle.ToString();
-            if (string.IsNullOrEmpty(address))
+            var accountId = sender.AlternateTitle.ToString();
+            if (string.IsNullOrEmpty(accountId))
             {
                 NSAlert alert = new NSAlert()
                 {
@@ -472,9 +472,9 @@ namespace Web3Tool.SubView
                 alert.RunModal();
                 return;
             }
-            accountModel = new AccountModel(AccountConn, address);
-            Win.WinPasswordAffirmController winPasswordPasswordAffirmController = new Win.WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.ViewPrivateKey);
-            winPasswordPasswordAffirmController.ShowWindowSheet(null, View.Window);
+            accountModel = new AccountModel(AccountConn, accountId);
+            Win.WinPasswordAffirmController winPasswordAffirmController = new Win.WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.ViewPrivateKey);
+            winPasswordAffirmController.ShowWindowSheet(null, View.Window);
         }
 
         #endregion
