@@ -55,12 +55,12 @@ namespace Web3Tool.Win {
 		}
 
 
-		void Download_ShowDownloadPercent (int obj)
+		void Download_ShowDownloadPercent (int percent)
 		{
-			Console.WriteLine (obj.ToString ());
+			Console.WriteLine (percent.ToString ());
 			NSApplication.SharedApplication.InvokeOnMainThread (delegate {
-				ProgressIndicatorUpdate.DoubleValue = obj;
-				ButtonUpdatePercentage.Title = obj.ToString() + "%";
+				ProgressIndicatorUpdate.DoubleValue = percent;
+				ButtonUpdatePercentage.Title = percent.ToString() + "%";
 			});
 		}
 
@@ -98,8 +98,8 @@ namespace Web3Tool.Win {
 		/// </summary>
 		public void ShowWindowSheet(NSWindow sender)
 		{
-			NSWindow modalSession = this.Window;
-			NSApp.BeginSheet(modalSession, sender);
+			NSWindow window = this.Window;
+			NSApp.BeginSheet(window, sender);
 		}
 
 		/// <summary>
