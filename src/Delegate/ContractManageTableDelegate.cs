@@ -38,7 +38,6 @@ namespace Web3Tool.Delegate
             {
                 NSCell cell = tableColumn.DataCell;
                 ContractModel con = this.contractArray.GetItem<ContractModel>((nuint)row);
-                _ = cell.StringValue;
                 cell.StringValue = "kkkkk";
             }
             return result;

@@ -42,7 +42,6 @@ namespace Web3Tool.Delegate
                 {
                     rv.BackgroundColor = NSColor.SystemGreen;
                 }
-                _ = cell.StringValue;
                 cell.StringValue = "kkkkk";
             }
             return result;

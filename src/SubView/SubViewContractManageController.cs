@@ -437,8 +437,7 @@ namespace Web3Tool.SubView
             var Address = sender.AlternateTitle;
             NSPasteboard pasteboard = AppKit.NSPasteboard.GeneralPasteboard;
             pasteboard.ClearContents();
-            NSString[] nstrings = { new NSString(Address), };
-            INSPasteboardWriting[] objects = nstrings;
+            INSPasteboardWriting[] objects = { new NSString(Address), };
             pasteboard.WriteObjects(objects);
         }
 

@@ -309,9 +309,8 @@ namespace Web3Tool.SubView
 
             NSPasteboard pasteboard = NSPasteboard.GeneralPasteboard;
             pasteboard.ClearContents();
-            NSString[] writeItem = { new NSString(address) };
-            INSPasteboardWriting[] intemArray = writeItem;
-            pasteboard.WriteObjects(intemArray);
+            INSPasteboardWriting[] items = { new NSString(address) };
+            pasteboard.WriteObjects(items);
 
         }
 

@@ -190,9 +190,8 @@ namespace Web3Tool.SubView
                 NSOpenPanel openDlg = new NSOpenPanel();
                 openDlg.CanChooseFiles = true;
                 openDlg.CanChooseDirectories = false;
-                var opendlg = openDlg.RunModal();
 
-                if (opendlg == 1)
+                if (openDlg.RunModal() == 1)
                 {
                     using (FileStream fs = new FileStream(openDlg.Url.Path, FileMode.Open, FileAccess.Read))
                     {
