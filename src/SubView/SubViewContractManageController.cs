@@ -131,7 +131,7 @@ namespace Web3Tool.SubView
 
 
 
-                if (contractArray.Count > (nuint)0)
+                if (contractArray.Count > 0)
                 {
                     this.WillChangeValue("contractModelArray");
                     contractArray.RemoveAllObjects();
@@ -289,15 +289,15 @@ namespace Web3Tool.SubView
             _NSAlert.AddButton("确认");
 
             int result = (int)_NSAlert.RunModal();
-            if (result != 1001) return;
+            if (result != (int)NSAlertButtonReturn.Second) return;
 
 
 
 
-            rows.EnumerateIndexes((nuint arg1, ref bool arg2) =>
+            rows.EnumerateIndexes((nuint index, ref bool stop) =>
             {
-                contractArray.GetItem<ContractModel>(arg1).Delete(Conn);
-                Console.WriteLine($"当前索引为 {arg1}");
+                contractArray.GetItem<ContractModel>(index).Delete(Conn);
+                Console.WriteLine($"当前索引为 {index}");
 
             });
 
@@ -437,8 +437,7 @@ namespace Web3Tool.SubView
             var Address = sender.AlternateTitle;
             NSPasteboard pasteboard = AppKit.NSPasteboard.GeneralPasteboard;
             pasteboard.ClearContents();
-            NSString[] nstrings = { new NSString(Address), };
-            INSPasteboardWriting[] objects = nstrings;
+            INSPasteboardWriting[] objects = { new NSString(Address), };
             pasteboard.WriteObjects(objects);
         }
 
@@ -448,8 +447,8 @@ namespace Web3Tool.SubView
             nuint index = 0;
             for (nuint j = 0; j < contractArray.Count; j++)
             {
-                ContractModel _rpcModel = contractArray.GetItem<ContractModel>(j);
-                if (Id == _rpcModel.Id)
+                ContractModel contract = contractArray.GetItem<ContractModel>(j);
+                if (Id == contract.Id)
                 {
                     index = j;
                     break;
@@ -470,7 +469,7 @@ namespace Web3Tool.SubView
             _NSAlert.AddButton("确认");
 
             int result = (int)_NSAlert.RunModal();
-            if (result != 1001) return;
+            if (result != (int)NSAlertButtonReturn.Second) return;
             this.WillChangeValue("contractModelArray");
             contractArray.RemoveObject((nint)index);
             this.DidChangeValue("contractModelArray");

@@ -195,11 +195,11 @@ namespace Web3Tool.SubView
             this.ComboBoxChain.DataSource = new ComboBoxDataSource(Conn, "Chain", "Name");
 
             ComboBoxChain.Changed += (sender, e) => {
-                string id = ((ComboBoxDataSource)DataSource).IDForValue(ComboBoxChain.StringValue);
+                string id = DataSource.IDForValue(ComboBoxChain.StringValue);
                 LoadSelectedChain(id);
             };
             ComboBoxChain.SelectionChanged += (sender, e) => {
-                string id = ((ComboBoxDataSource)this.DataSource).IDForIndex(ComboBoxChain.SelectedIndex);
+                string id = this.DataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
             ComboBoxChain.StringValue = this.DataSource.ValueForIndex(0);
@@ -303,7 +303,7 @@ namespace Web3Tool.SubView
             alert.AddButton("取消");
             alert.AddButton("确认");
             var response = alert.RunModal();
-            if (response != 1001)
+            if (response != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }

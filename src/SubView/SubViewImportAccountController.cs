@@ -136,11 +136,11 @@ namespace Web3Tool.SubView
             };
             ComboBoxChain.SelectionChanged += (object sender, EventArgs e) =>
             {
-                var id = DataSource.IDForIndex((int)ComboBoxChain.SelectedIndex);
+                var id = DataSource.IDForIndex(ComboBoxChain.SelectedIndex);
                 LoadSelectedChain(id);
             };
 
-            ComboBoxChain.StringValue = DataSource.ValueForIndex((int)0);
+            ComboBoxChain.StringValue = DataSource.ValueForIndex(0);
 
             Chain = new ChainModel(Conn, DataSource.IDForIndex(0));
         }
@@ -190,9 +190,8 @@ namespace Web3Tool.SubView
                 NSOpenPanel openDlg = new NSOpenPanel();
                 openDlg.CanChooseFiles = true;
                 openDlg.CanChooseDirectories = false;
-                var opendlg = openDlg.RunModal();
 
-                if ((int)opendlg == 1)
+                if (openDlg.RunModal() == 1)
                 {
                     using (FileStream fs = new FileStream(openDlg.Url.Path, FileMode.Open, FileAccess.Read))
                     {
@@ -459,8 +458,8 @@ namespace Web3Tool.SubView
         [Action("TableButtonCopyPrivateKey_Action:")]
         void TableButtonCopyPrivateKey_Action(NSButton sender)
         {
-            var address = sender.AlternateTitle.ToString();
-            if (string.IsNullOrEmpty(address))
+            var accountId = sender.AlternateTitle.ToString();
+            if (string.IsNullOrEmpty(accountId))
             {
                 NSAlert alert = new NSAlert()
                 {
@@ -472,9 +471,9 @@ namespace Web3Tool.SubView
                 alert.RunModal();
                 return;
             }
-            accountModel = new AccountModel(AccountConn, address);
-            Win.WinPasswordAffirmController winPasswordPasswordAffirmController = new Win.WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.ViewPrivateKey);
-            winPasswordPasswordAffirmController.ShowWindowSheet(null, View.Window);
+            accountModel = new AccountModel(AccountConn, accountId);
+            Win.WinPasswordAffirmController winPasswordAffirmController = new Win.WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.ViewPrivateKey);
+            winPasswordAffirmController.ShowWindowSheet(null, View.Window);
         }
 
         #endregion
