@@ -1080,7 +1080,7 @@ namespace Web3Tool.Win
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "挂单运行中是否全部取消吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			if (lPSwapThreadSell != null)
 			{
@@ -1294,7 +1294,7 @@ namespace Web3Tool.Win
 			if (lPInfoThread != null)
 			{
 				alert.InformativeText = "您确定要停止吗？";
-				if (alert.RunModal() != 1001)
+				if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 					return;
 				lPInfoThread.thread.Abort();
 				lPInfoThread = null;
@@ -1803,7 +1803,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadBuy.thread.Abort();
 						lPPutUpEntityArrLock.EnterWriteLock();
@@ -1852,7 +1852,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadBuy.thread = null;//清空缓存，以便重新加载
 						lPSwapThreadBuy.start();
@@ -1876,7 +1876,7 @@ namespace Web3Tool.Win
 					alert1.AddButton("取消");
 					alert1.AddButton("确认");
 					alert1.InformativeText = lPSwapThreadBuy.lPBuyPutUpEntityArr.Count.ToString() + "笔挂单开始交易？";
-					if (alert1.RunModal() != 1001)
+					if (alert1.RunModal() != (int)NSAlertButtonReturn.Second)
 						return;
 					lPSwapThreadBuy.start();
 				}
@@ -2050,7 +2050,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadSell.thread.Abort();//可以注销，供再次利用
 						lPPutUpEntityArrLock.EnterWriteLock();
@@ -2114,7 +2114,7 @@ namespace Web3Tool.Win
 					alert1.AddButton("取消");
 					alert1.AddButton("确认");
 					alert1.InformativeText = lPSwapThreadSell.lPSellPutUpEntityArr.Count.ToString() + "笔挂单开始交易？";
-					if (alert1.RunModal() != 1001)
+					if (alert1.RunModal() != (int)NSAlertButtonReturn.Second)
 						return;
 					lPSwapThreadSell.start();
 				}
@@ -2166,7 +2166,7 @@ namespace Web3Tool.Win
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要取消吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			//取消
 			lPPutUpEntityArrLock.EnterWriteLock();
@@ -2187,7 +2187,7 @@ namespace Web3Tool.Win
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
@@ -2209,7 +2209,7 @@ namespace Web3Tool.Win
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();

@@ -807,7 +807,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1019,7 +1019,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "您确定要全部取消删除吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1090,7 +1090,7 @@ namespace Web3Tool.Win
             if (lPInfoThread != null)
             {
                 nSAlert.InformativeText = "您确定要停止吗？";
-                if (nSAlert.RunModal() != 1001)
+                if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                 {
                     return;
                 }
@@ -1316,7 +1316,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1537,7 +1537,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1634,7 +1634,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1705,7 +1705,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "您确定要取消吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1734,7 +1734,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("确认");
 
             nSAlert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1765,7 +1765,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("确认");
 
             nSAlert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
