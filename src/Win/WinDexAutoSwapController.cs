@@ -1427,13 +1427,13 @@ namespace Web3Tool.Win
 					}
 				}
 				Int32 gasLimit = 0;
-				if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 				{
 					gasLimit = TextFieldBuyEstimate.IntValue;//加载穿透数量
 				}
 				chainModel.GasPrice = (Decimal)TextFieldBuyGasPrice.DoubleValue;
 				DateTime putUpStartTime = DateTime.Now;
-				if (CheckBoxBuyNowTime.State != (NSCellStateValue)1)
+				if (CheckBoxBuyNowTime.State != NSCellStateValue.On)
                 {
 					String dateStr = TextFieldBuyStartTime.StringValue;
 					string format = "yyyy-MM-dd HH:mm:ss";
@@ -1470,7 +1470,7 @@ namespace Web3Tool.Win
 					lPPutUp.Account = new AccountModel();
 					lPPutUp.Account.Address = accountModel.Address;
 
-					if (CheckBoxBuyByAccount.State == (NSCellStateValue)1)
+					if (CheckBoxBuyByAccount.State == NSCellStateValue.On)
 					{
 						lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					}
@@ -1479,7 +1479,7 @@ namespace Web3Tool.Win
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 					}
-					if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
+					if (CheckBoxIsBuyAll.State == NSCellStateValue.On)
 					{
 						lPPutUp.IsAllBuy = true;
 						lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
@@ -1490,9 +1490,9 @@ namespace Web3Tool.Win
 					double doubleA = random.NextDouble();
 					System.Threading.Thread.Sleep(10);
 					Double intRandom = 0;
-					if (CheckBoxBuyIsRandom.State == (NSCellStateValue)1)
+					if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 					{
-						if (CheckBoxBuyRandomIsDecimal.State == (NSCellStateValue)1)
+						if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 						{
 							intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
 						}
@@ -1503,12 +1503,12 @@ namespace Web3Tool.Win
 						amountB = (Decimal)intRandom;
 						amountA = priceA <= 0 ? 0 : amountB / priceA;
 					}
-					if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+					if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
 					lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
-					if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
+					if (CheckBoxBuyMaxSlippage.State == NSCellStateValue.On)
 					{
 						lPPutUp.Slippage = 100;
 						lPPutUp.SwapEntity.Slippage = 100;
@@ -1607,12 +1607,12 @@ namespace Web3Tool.Win
 				return;
 			}
 			Int32 gasLimit = 0;
-			if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+			if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 			{
 				gasLimit = TextFieldBuyEstimate.IntValue;//加载穿透数量
 			}
 			DateTime putUpStartTime = DateTime.Now;
-			if (CheckBoxBuyNowTime.State != (NSCellStateValue)1)
+			if (CheckBoxBuyNowTime.State != NSCellStateValue.On)
 			{
 				String dateStr = TextFieldBuyStartTime.StringValue;
 				String format = "yyyy-MM-dd HH:mm:ss";
@@ -1702,7 +1702,7 @@ namespace Web3Tool.Win
 				lPPutUp.Account = accountModelNew;
 				lPPutUp.Account.Address = accountModelNew.Address;
 
-				if (CheckBoxBuyByAccount.State == (NSCellStateValue)1)
+				if (CheckBoxBuyByAccount.State == NSCellStateValue.On)
 				{
 					lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				}
@@ -1711,7 +1711,7 @@ namespace Web3Tool.Win
 					lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 					putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 				}
-				if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
+				if (CheckBoxIsBuyAll.State == NSCellStateValue.On)
 				{
 					lPPutUp.IsAllBuy = true;
 					lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
@@ -1722,9 +1722,9 @@ namespace Web3Tool.Win
 				double doubleA = random.NextDouble();
 				System.Threading.Thread.Sleep(10);
 				Double intRandom = 0;
-				if (CheckBoxBuyIsRandom.State == (NSCellStateValue)1)
+				if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 				{
-					if (CheckBoxBuyRandomIsDecimal.State == (NSCellStateValue)1)
+					if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 					{
 						intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
 					}
@@ -1734,12 +1734,12 @@ namespace Web3Tool.Win
 					}
 					amountB = (Decimal)intRandom;
 				}
-				if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 				{
 					lPPutUp.SwapEntity.IsEstimateLimit = true;
 				}
 				lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
-				if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
+				if (CheckBoxBuyMaxSlippage.State == NSCellStateValue.On)
 				{
 					lPPutUp.Slippage = 100;
 					lPPutUp.SwapEntity.Slippage = 100;
@@ -1934,13 +1934,13 @@ namespace Web3Tool.Win
 					}
 				}
 				Int32 gasLimit = 0;
-				if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxSellIsEstimate.State == NSCellStateValue.On)
 				{
 					gasLimit = TextFieldSellEstimate.IntValue;//加载穿透数量
 				}
 				chainModel.GasPrice = (Decimal)TextFieldSellGasPrice.DoubleValue;
 				DateTime putUpStartTime = DateTime.Now;
-				if (CheckBoxSellNowTime.State != (NSCellStateValue)1)
+				if (CheckBoxSellNowTime.State != NSCellStateValue.On)
 				{
 					String dateStr = TextFieldSellStartTime.StringValue;
 					String format = "yyyy-MM-dd HH:mm:ss";
@@ -1966,7 +1966,7 @@ namespace Web3Tool.Win
 					lPPutUp.Address = accountModel.Address;
 					lPPutUp.Account = new AccountModel();
 					lPPutUp.Account.Address = accountModel.Address;
-					if (CheckBoxSellByAccount.State == (NSCellStateValue)1)
+					if (CheckBoxSellByAccount.State == NSCellStateValue.On)
 					{
 						lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					}
@@ -1975,17 +1975,17 @@ namespace Web3Tool.Win
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 					}
-					if (CheckBoxIsSellAll.State == (NSCellStateValue)1)
+					if (CheckBoxIsSellAll.State == NSCellStateValue.On)
 					{
 						lPPutUp.IsAllSell = true;
 						lPPutUp.OrderType = (int)LPOrderType.LPOpenBookSell;
 					}
-					if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
+					if (CheckBoxSellIsEstimate.State == NSCellStateValue.On)
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
 					lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
-					if (CheckBoxSellMaxSlippage.State == (NSCellStateValue)1)
+					if (CheckBoxSellMaxSlippage.State == NSCellStateValue.On)
 					{
 						lPPutUp.Slippage = 100;
 						lPPutUp.SwapEntity.Slippage = 100;
