@@ -1811,7 +1811,7 @@ namespace Web3Tool.Win
 						{
 							if (entity.IsBuy)
 							{
-								UpdateLPPutUpState(entity.Sequence, 9);
+								UpdateLPPutUpState(entity.Sequence, (int)TransState.UserExit);
 							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
@@ -1833,7 +1833,7 @@ namespace Web3Tool.Win
 						Boolean canSwap = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadBuy.lPBuyPutUpEntityArr)
                         {
-							if (lPPutUp.State == -1)
+							if (lPPutUp.State == (int)TransState.Ready)
 								canSwap = true;
 						}
 						if (!canSwap)
@@ -2058,7 +2058,7 @@ namespace Web3Tool.Win
 						{
 							if (!entity.IsBuy)
 							{
-								UpdateLPPutUpState(entity.Sequence, 9);
+								UpdateLPPutUpState(entity.Sequence, (int)TransState.UserExit);
 							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
@@ -2079,7 +2079,7 @@ namespace Web3Tool.Win
 						Boolean canSwap = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadSell.lPSellPutUpEntityArr)
                         {
-							if (lPPutUp.State == -1)
+							if (lPPutUp.State == (int)TransState.Ready)
 								canSwap = true;
 						}
 						if (!canSwap)
@@ -2170,7 +2170,7 @@ namespace Web3Tool.Win
 				return;
 			//取消
 			lPPutUpEntityArrLock.EnterWriteLock();
-			UpdateLPPutUpState(tagId, 9);
+			UpdateLPPutUpState(tagId, (int)TransState.UserExit);
 			lPPutUpEntityArrLock.ExitWriteLock();
 		}
 

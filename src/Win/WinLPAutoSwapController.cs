@@ -1034,7 +1034,7 @@ namespace Web3Tool.Win
             foreach (LPPutUpModel lPPutUp in lPPutUpArray)
             {
                 if(lPPutUp.IsBuy)
-                    UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                    UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
             }
             lPPutUpEntityArrLock.ExitWriteLock();
         }
@@ -1325,7 +1325,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadBuy.thread = null;
@@ -1347,7 +1347,7 @@ namespace Web3Tool.Win
                         bool hasState = false;
                         foreach(LPPutUpModel lPPutUp in lPSwapThreadBuy.lPBuyPutUpEntityArr)
                         {
-                            if(lPPutUp.State == -1)
+                            if(lPPutUp.State == (int)TransState.Ready)
                             {
                                 hasState = true;
                                 break;
@@ -1546,7 +1546,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (!lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadSell.thread = null;
@@ -1568,7 +1568,7 @@ namespace Web3Tool.Win
                         bool hasState = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadSell.lPSellPutUpEntityArr)
                         {
-                            if (lPPutUp.State == -1)
+                            if (lPPutUp.State == (int)TransState.Ready)
                             {
                                 hasState = true;
                                 break;
@@ -1643,7 +1643,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (!lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadSell.thread = null;
@@ -1653,7 +1653,7 @@ namespace Web3Tool.Win
             foreach(LPPutUpModel lPPutUp in lPPutUpArray)
             {
                 if (!lPPutUp.IsBuy)
-                    UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                    UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
             }
         }
         /// <summary>
@@ -1710,7 +1710,7 @@ namespace Web3Tool.Win
                 return;
             }
             lPPutUpEntityArrLock.EnterWriteLock();
-            UpdateLPPutUpState(index, 9);
+            UpdateLPPutUpState(index, (int)TransState.UserExit);
             lPPutUpEntityArrLock.ExitWriteLock();
         }
         /// <summary>
