@@ -1525,14 +1525,14 @@ namespace Web3Tool.Win
 					}
 					if (isChainTokenSwap)
 					{
-						lPPutUp.SwapType = 1;
+						lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 						//Path特殊处理
 						lPPutUp.SwapEntity.Path[0] = chainTokenAddress;
 						lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 					}
 					else
 					{
-						lPPutUp.SwapType = 0;
+						lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 						lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 					}
@@ -1756,14 +1756,14 @@ namespace Web3Tool.Win
 				}
 				if (isChainTokenSwap)
 				{
-					lPPutUp.SwapType = 1;
+					lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 					//Path特殊处理
 					lPPutUp.SwapEntity.Path[0] = chainTokenAddress;
 					lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 				}
 				else
 				{
-					lPPutUp.SwapType = 0;
+					lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 					lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 					lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 				}
@@ -2002,14 +2002,14 @@ namespace Web3Tool.Win
 					}
 					if (isChainTokenSwap)
 					{
-						lPPutUp.SwapType = 1;
+						lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 						//特殊处理
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = chainTokenAddress;
 					}
 					else
 					{
-						lPPutUp.SwapType = 0;
+						lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
 					}

@@ -1263,13 +1263,13 @@ namespace Web3Tool.Win
                     }
                     if (isPlatformCurrency)
                     {
-                        lPPutUp.SwapType = 1;
+                        lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
                         lPPutUp.SwapEntity.Path[0] = tokenBAddress;
                         lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
                     }
                     else
                     {
-                        lPPutUp.SwapType = 0;
+                        lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
                     }
@@ -1486,13 +1486,13 @@ namespace Web3Tool.Win
                     }
                     if (isPlatformCurrency)
                     {
-                        lPPutUp.SwapType = 1;
+                        lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = tokenBAddress;
                     }
                     else
                     {
-                        lPPutUp.SwapType = 0;
+                        lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
                     }
