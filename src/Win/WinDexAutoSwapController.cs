@@ -1692,9 +1692,9 @@ namespace Web3Tool.Win
                     {
 						iindex = rndNumberIndex;
 					}
-					accountModelNew.Address = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex)).Address;
-					accountModelNew.Name = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint) rndNumberIndex)).Name;
-					accountModelNew.PrivateKey = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex)).PrivateKey;
+					accountModelNew.Address = marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex).Address;
+					accountModelNew.Name = marketAccountArray.GetItem<AccountModel>((nuint) rndNumberIndex).Name;
+					accountModelNew.PrivateKey = marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex).PrivateKey;
 				}
 				
 				lPPutUp.Name = accountModelNew.Name;
