@@ -234,7 +234,6 @@ namespace Web3Tool.Win
 					}
 				}
                 AccountConn.Close();
-                NSIndexSet SetRow = NSIndexSet.FromIndex(0);
             }
 		}
 
@@ -2189,7 +2188,6 @@ namespace Web3Tool.Win
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
 			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
-			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
 			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
 			acquisitionThreadBatchApproveA = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
@@ -2211,7 +2209,6 @@ namespace Web3Tool.Win
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
 			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
-			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
 			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
 			acquisitionThreadBatchApproveB = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
@@ -2254,7 +2251,6 @@ namespace Web3Tool.Win
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
 			Int32 tagId = Convert.ToInt32(alternateTitle);
-			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
 			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
 			acquisitionThreadBatchAllowanceA = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);

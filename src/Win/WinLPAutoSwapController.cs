@@ -230,7 +230,6 @@ namespace Web3Tool.Win
                     }
                 }
                 AccountConn.Close();
-                NSIndexSet indexSet = NSIndexSet.FromIndex(0);
             }
             #endregion
         }
@@ -1738,7 +1737,6 @@ namespace Web3Tool.Win
             {
                 return;
             }
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchApproveA = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
@@ -1769,7 +1767,6 @@ namespace Web3Tool.Win
             {
                 return;
             }
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchApproveB = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
@@ -1824,7 +1821,6 @@ namespace Web3Tool.Win
                 return;
             }
             int index = Convert.ToInt32(strIndex);
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchAllowanceA = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance,chainModel,chainAcquisitionDelegate,contractAModel,accountArray,contractRouter.Address);
