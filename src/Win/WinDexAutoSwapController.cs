@@ -193,8 +193,8 @@ namespace Web3Tool.Win
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type", "100000");
 
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
-                var dexId1 = DexDataSource.IDForIndex(0);
-                LoadSelectedDex(dexId1);
+                var dexId = DexDataSource.IDForIndex(0);
+                LoadSelectedDex(dexId);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
@@ -1648,7 +1648,7 @@ namespace Web3Tool.Win
 			}
 			var putUpTimeInterval = TextFieldBuyPutUpInterval.DoubleValue;
 			Random random = new Random();
-			Int32 iindex = -1;
+			Int32 previousIndex = -1;
 			for (Int32 i = 0; i < putCount; i++)
             {
 				LPPutUpModel lPPutUp = new LPPutUpModel();
@@ -1669,27 +1669,27 @@ namespace Web3Tool.Win
                         rndNumberIndex = accountCount - 1;
 					}
                     //随机数不允许重复
-                    if (rndNumberIndex == iindex)
+                    if (rndNumberIndex == previousIndex)
 					{
                         if (rndNumberIndex == 0)
                         {
 							rndNumberIndex = accountCount - 1;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
                         else if (rndNumberIndex == accountCount - 1)
                         {
 							rndNumberIndex = 0;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
 						else
 						{
 							rndNumberIndex--;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
                     }
 					else
                     {
-						iindex = rndNumberIndex;
+						previousIndex = rndNumberIndex;
 					}
 					accountModelNew.Address = marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex).Address;
 					accountModelNew.Name = marketAccountArray.GetItem<AccountModel>((nuint) rndNumberIndex).Name;
