@@ -1486,20 +1486,20 @@ namespace Web3Tool.Win
 						amountA = 0;
 					}
 
-					double doubleA = random.NextDouble();
+					double randomFraction = random.NextDouble();
 					System.Threading.Thread.Sleep(10);
-					Double intRandom = 0;
+					Double randomAmount = 0;
 					if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 					{
 						if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 						{
-							intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
+							randomAmount = Math.Round(randomFraction * (maxRandom - minRandom) + minRandom, 12);
 						}
 						else
 						{
-							intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
+							randomAmount = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 						}
-						amountB = (Decimal)intRandom;
+						amountB = (Decimal)randomAmount;
 						amountA = priceA <= 0 ? 0 : amountB / priceA;
 					}
 					if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
@@ -1718,20 +1718,20 @@ namespace Web3Tool.Win
 					amountA = 0;
 				}
 
-				double doubleA = random.NextDouble();
+				double randomFraction = random.NextDouble();
 				System.Threading.Thread.Sleep(10);
-				Double intRandom = 0;
+				Double randomAmount = 0;
 				if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 				{
 					if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 					{
-						intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
+						randomAmount = Math.Round(randomFraction * (maxRandom - minRandom) + minRandom, 12);
 					}
 					else
 					{
-						intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
+						randomAmount = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 					}
-					amountB = (Decimal)intRandom;
+					amountB = (Decimal)randomAmount;
 				}
 				if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 				{
