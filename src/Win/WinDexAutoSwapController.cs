@@ -2158,7 +2158,7 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
@@ -2169,7 +2169,7 @@ namespace Web3Tool.Win
 				return;
 			//取消
 			lPPutUpEntityArrLock.EnterWriteLock();
-			UpdateLPPutUpState(tagId, (int)TransState.UserExit);
+			UpdateLPPutUpState(sequence, (int)TransState.UserExit);
 			lPPutUpEntityArrLock.ExitWriteLock();
 		}
 
@@ -2179,7 +2179,7 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
@@ -2189,7 +2189,7 @@ namespace Web3Tool.Win
 			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchApproveA = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchApproveA.start();
 		}
@@ -2200,7 +2200,7 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
@@ -2210,7 +2210,7 @@ namespace Web3Tool.Win
 			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchApproveB = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchApproveB.start();
 		}
@@ -2250,9 +2250,9 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchAllowanceA = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchAllowanceA.start();
 			acquisitionThreadBatchAllowanceB = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
