@@ -40,7 +40,7 @@ namespace Web3Tool.UIThread
         public NSMutableArray lPBuyPutUpEntityArr = new NSMutableArray();
         public ObservableCollection<LPPutUpModel> lPSellPutUpEntityArr = new ObservableCollection<LPPutUpModel>();
 
-        bool isHashPutUpSell;
+        bool hasPutUpSell;
         bool isBuyStartDexSwap = true;
 
         public LPSwapThread(LPSwapType lPSwapType, LPSwapDelegate lPSwapDelegate, ChainModel chain,
@@ -307,7 +307,7 @@ namespace Web3Tool.UIThread
                 this.lPSwapDelegate.Invoke(LPSwapType.AliveTime, bidResult, null);
 
                 sellPutUpMonitorLock.EnterWriteLock();
-                isHashPutUpSell = false;
+                hasPutUpSell = false;
 
                 foreach (LPPutUpModel lPPutUp in this.lPSellPutUpEntityArr)
                 {
@@ -316,7 +316,7 @@ namespace Web3Tool.UIThread
                         if (lPPutUp.State != (int)TransState.UserExit
                         && lPPutUp.State != (int)TransState.Success)
                         {
-                            isHashPutUpSell = true;
+                            hasPutUpSell = true;
                         }
                     }
                     else
@@ -324,7 +324,7 @@ namespace Web3Tool.UIThread
                         //没有可以卖出金额的情况.
                         if (lPPutUp.State == (int)TransState.Run)
                         {
-                            isHashPutUpSell = true;
+                            hasPutUpSell = true;
                         }
                         else
                         {
@@ -370,12 +370,12 @@ namespace Web3Tool.UIThread
 
                                         if (lPPutUp.State != (int)TransState.Success)
                                         {
-                                            isHashPutUpSell = true;
+                                            hasPutUpSell = true;
                                         }
                                     }
                                     else
                                     {
-                                        isHashPutUpSell = true;
+                                        hasPutUpSell = true;
                                     }
                                 }
                             }
@@ -383,7 +383,7 @@ namespace Web3Tool.UIThread
                     }
                 }
 
-                if (!isHashPutUpSell)
+                if (!hasPutUpSell)
                 {
                     //结束当前线程操作.
                     this.isRun = false;
