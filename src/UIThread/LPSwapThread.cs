@@ -484,10 +484,10 @@ namespace Web3Tool.UIThread
                 }
                 else if (lPPutUp.IsIncreaseSell)
                 {
-                    var istartPrice = lPPutUp.BuyPrice;
-                    var iincreasePrice = (decimal)lPPutUp.IncreaseSellPercent * istartPrice;
-                    var isellPrice = iincreasePrice + istartPrice;
-                    if (isellPrice <= lPEntity.TokenAPrice)
+                    var startPrice = lPPutUp.BuyPrice;
+                    var increasePrice = lPPutUp.IncreaseSellPercent * startPrice;
+                    var sellPrice = increasePrice + startPrice;
+                    if (sellPrice <= lPEntity.TokenAPrice)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
                         lPPutUp.SecondLoopSwapCount--;
