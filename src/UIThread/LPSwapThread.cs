@@ -469,7 +469,7 @@ namespace Web3Tool.UIThread
                 //延时交易
                 if (lPPutUp.IsDelaySell)
                 {
-                    if (lPPutUp.DealDateTime.AddSeconds((double)lPPutUp.DelaySellSecond) <= DateTime.Now)
+                    if (lPPutUp.DealDateTime.AddSeconds(lPPutUp.DelaySellSecond) <= DateTime.Now)
                     {
                         lPPutUp.SecondState = (int)TransState.Run;
                         lPPutUp.SecondLoopSwapCount--;
