@@ -94,23 +94,23 @@ namespace Web3Tool.Win {
 			AccountConn = SqliteConnLoad.GetDatabaseConnection (DbFileType.Account);
 
 			//打开账户数据库文件并保存到 集合
-			string colculateStr = "select * from Account where networkId='" + chainModel.NetworkId + "'";
-			DataSet ds = SqliteHelper.ExecuteDataSet (AccountConn, colculateStr, null);
+			string sqlText = "select * from Account where networkId='" + chainModel.NetworkId + "'";
+			DataSet ds = SqliteHelper.ExecuteDataSet (AccountConn, sqlText, null);
 			if (ds.Tables [0].Rows.Count > 0) {
 				foreach (DataRow row in ds.Tables [0].Rows) {
-					AccountModel w = new AccountModel ();
-					w.Id = row["Id"].ToString();
-					w.Address = row["Address"].ToString();
-					w.Name = (row["Name"]).ToString();
-					w.PrivateKey = (row["PrivateKey"]).ToString();
+					AccountModel account = new AccountModel ();
+					account.Id = row["Id"].ToString();
+					account.Address = row["Address"].ToString();
+					account.Name = (row["Name"]).ToString();
+					account.PrivateKey = (row["PrivateKey"]).ToString();
 
-					w.Sequence = (int)accountArray.Count + 1;
+					account.Sequence = (int)accountArray.Count + 1;
 
 					////选中最近已打开的账户
 					foreach (AccountModel accountModel in selectedAccountArray) {
-						if (EthWeb3Fun.IsTheSameAddress (w.Address, accountModel.Address)) {
+						if (EthWeb3Fun.IsTheSameAddress (account.Address, accountModel.Address)) {
 							WillChangeValue ("accountModelArray");
-							w.IsChoice = true;
+							account.IsChoice = true;
 							DidChangeValue ("accountModelArray");
 							accountTotalCount ++;
 							break;
@@ -118,7 +118,7 @@ namespace Web3Tool.Win {
 					}
 
 					//添加账户
-					AddAccount (w);
+					AddAccount (account);
 				}
 			}
 
