@@ -288,8 +288,8 @@ namespace Web3Tool.Win
                 }
                 if(contractBModel.UnitDecimal > 0)
                 {
-                    ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
-                    thread2.start();
+                    ChainAcquisitionThread threadTokenBBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
+                    threadTokenBBalance.start();
                 }
             }
             #endregion
@@ -602,8 +602,8 @@ namespace Web3Tool.Win
                 TextFieldSellGasPrice.DoubleValue = -1;
                 ChainAcquisitionThread thread = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
                 thread.start();
-                ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-                thread2.start();
+                ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+                threadChainBalance.start();
             }
         }
 
@@ -1679,8 +1679,8 @@ namespace Web3Tool.Win
                 threadTokenBalance.start();
                 ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
                 threadChainBalance.start();
-                ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
-                thread2.start();
+                ChainAcquisitionThread threadTokenBBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
+                threadTokenBBalance.start();
             }
         }
 
