@@ -193,8 +193,8 @@ namespace Web3Tool.Win
                 ComboBoxDex.DataSource = new ComboBoxDataSource(DexConn, "LPContract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString(), "Type", "100000");
 
                 ComboBoxDex.StringValue = DexDataSource.ValueForIndex(0);
-                var dexId1 = DexDataSource.IDForIndex(0);
-                LoadSelectedDex(dexId1);
+                var dexId = DexDataSource.IDForIndex(0);
+                LoadSelectedDex(dexId);
 
                 ComboBoxContractA.DataSource = new ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
@@ -234,7 +234,6 @@ namespace Web3Tool.Win
 					}
 				}
                 AccountConn.Close();
-                NSIndexSet SetRow = NSIndexSet.FromIndex(0);
             }
 		}
 
@@ -1080,7 +1079,7 @@ namespace Web3Tool.Win
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "挂单运行中是否全部取消吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			if (lPSwapThreadSell != null)
 			{
@@ -1294,7 +1293,7 @@ namespace Web3Tool.Win
 			if (lPInfoThread != null)
 			{
 				alert.InformativeText = "您确定要停止吗？";
-				if (alert.RunModal() != 1001)
+				if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 					return;
 				lPInfoThread.thread.Abort();
 				lPInfoThread = null;
@@ -1427,13 +1426,13 @@ namespace Web3Tool.Win
 					}
 				}
 				Int32 gasLimit = 0;
-				if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 				{
 					gasLimit = TextFieldBuyEstimate.IntValue;//加载穿透数量
 				}
 				chainModel.GasPrice = (Decimal)TextFieldBuyGasPrice.DoubleValue;
 				DateTime putUpStartTime = DateTime.Now;
-				if (CheckBoxBuyNowTime.State != (NSCellStateValue)1)
+				if (CheckBoxBuyNowTime.State != NSCellStateValue.On)
                 {
 					String dateStr = TextFieldBuyStartTime.StringValue;
 					string format = "yyyy-MM-dd HH:mm:ss";
@@ -1470,7 +1469,7 @@ namespace Web3Tool.Win
 					lPPutUp.Account = new AccountModel();
 					lPPutUp.Account.Address = accountModel.Address;
 
-					if (CheckBoxBuyByAccount.State == (NSCellStateValue)1)
+					if (CheckBoxBuyByAccount.State == NSCellStateValue.On)
 					{
 						lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					}
@@ -1479,7 +1478,7 @@ namespace Web3Tool.Win
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 					}
-					if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
+					if (CheckBoxIsBuyAll.State == NSCellStateValue.On)
 					{
 						lPPutUp.IsAllBuy = true;
 						lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
@@ -1487,28 +1486,28 @@ namespace Web3Tool.Win
 						amountA = 0;
 					}
 
-					double doubleA = random.NextDouble();
+					double randomFraction = random.NextDouble();
 					System.Threading.Thread.Sleep(10);
-					Double intRandom = 0;
-					if (CheckBoxBuyIsRandom.State == (NSCellStateValue)1)
+					Double randomAmount = 0;
+					if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 					{
-						if (CheckBoxBuyRandomIsDecimal.State == (NSCellStateValue)1)
+						if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 						{
-							intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
+							randomAmount = Math.Round(randomFraction * (maxRandom - minRandom) + minRandom, 12);
 						}
 						else
 						{
-							intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
+							randomAmount = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 						}
-						amountB = (Decimal)intRandom;
+						amountB = (Decimal)randomAmount;
 						amountA = priceA <= 0 ? 0 : amountB / priceA;
 					}
-					if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+					if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
 					lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
-					if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
+					if (CheckBoxBuyMaxSlippage.State == NSCellStateValue.On)
 					{
 						lPPutUp.Slippage = 100;
 						lPPutUp.SwapEntity.Slippage = 100;
@@ -1525,14 +1524,14 @@ namespace Web3Tool.Win
 					}
 					if (isChainTokenSwap)
 					{
-						lPPutUp.SwapType = 1;
+						lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 						//Path特殊处理
 						lPPutUp.SwapEntity.Path[0] = chainTokenAddress;
 						lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 					}
 					else
 					{
-						lPPutUp.SwapType = 0;
+						lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 						lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 					}
@@ -1607,12 +1606,12 @@ namespace Web3Tool.Win
 				return;
 			}
 			Int32 gasLimit = 0;
-			if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+			if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 			{
 				gasLimit = TextFieldBuyEstimate.IntValue;//加载穿透数量
 			}
 			DateTime putUpStartTime = DateTime.Now;
-			if (CheckBoxBuyNowTime.State != (NSCellStateValue)1)
+			if (CheckBoxBuyNowTime.State != NSCellStateValue.On)
 			{
 				String dateStr = TextFieldBuyStartTime.StringValue;
 				String format = "yyyy-MM-dd HH:mm:ss";
@@ -1649,7 +1648,7 @@ namespace Web3Tool.Win
 			}
 			var putUpTimeInterval = TextFieldBuyPutUpInterval.DoubleValue;
 			Random random = new Random();
-			Int32 iindex = -1;
+			Int32 previousIndex = -1;
 			for (Int32 i = 0; i < putCount; i++)
             {
 				LPPutUpModel lPPutUp = new LPPutUpModel();
@@ -1670,31 +1669,31 @@ namespace Web3Tool.Win
                         rndNumberIndex = accountCount - 1;
 					}
                     //随机数不允许重复
-                    if (rndNumberIndex == iindex)
+                    if (rndNumberIndex == previousIndex)
 					{
                         if (rndNumberIndex == 0)
                         {
 							rndNumberIndex = accountCount - 1;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
                         else if (rndNumberIndex == accountCount - 1)
                         {
 							rndNumberIndex = 0;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
 						else
 						{
 							rndNumberIndex--;
-							iindex = rndNumberIndex;
+							previousIndex = rndNumberIndex;
 						}
                     }
 					else
                     {
-						iindex = rndNumberIndex;
+						previousIndex = rndNumberIndex;
 					}
-					accountModelNew.Address = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex)).Address;
-					accountModelNew.Name = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint) rndNumberIndex)).Name;
-					accountModelNew.PrivateKey = ((AccountModel)marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex)).PrivateKey;
+					accountModelNew.Address = marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex).Address;
+					accountModelNew.Name = marketAccountArray.GetItem<AccountModel>((nuint) rndNumberIndex).Name;
+					accountModelNew.PrivateKey = marketAccountArray.GetItem<AccountModel>((nuint)rndNumberIndex).PrivateKey;
 				}
 				
 				lPPutUp.Name = accountModelNew.Name;
@@ -1702,7 +1701,7 @@ namespace Web3Tool.Win
 				lPPutUp.Account = accountModelNew;
 				lPPutUp.Account.Address = accountModelNew.Address;
 
-				if (CheckBoxBuyByAccount.State == (NSCellStateValue)1)
+				if (CheckBoxBuyByAccount.State == NSCellStateValue.On)
 				{
 					lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				}
@@ -1711,7 +1710,7 @@ namespace Web3Tool.Win
 					lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 					putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 				}
-				if (CheckBoxIsBuyAll.State == (NSCellStateValue)1)
+				if (CheckBoxIsBuyAll.State == NSCellStateValue.On)
 				{
 					lPPutUp.IsAllBuy = true;
 					lPPutUp.OrderType = (int)LPOrderType.LPOpenBook;
@@ -1719,27 +1718,27 @@ namespace Web3Tool.Win
 					amountA = 0;
 				}
 
-				double doubleA = random.NextDouble();
+				double randomFraction = random.NextDouble();
 				System.Threading.Thread.Sleep(10);
-				Double intRandom = 0;
-				if (CheckBoxBuyIsRandom.State == (NSCellStateValue)1)
+				Double randomAmount = 0;
+				if (CheckBoxBuyIsRandom.State == NSCellStateValue.On)
 				{
-					if (CheckBoxBuyRandomIsDecimal.State == (NSCellStateValue)1)
+					if (CheckBoxBuyRandomIsDecimal.State == NSCellStateValue.On)
 					{
-						intRandom = Math.Round(doubleA * (maxRandom - minRandom) + minRandom, 12);
+						randomAmount = Math.Round(randomFraction * (maxRandom - minRandom) + minRandom, 12);
 					}
 					else
 					{
-						intRandom = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
+						randomAmount = random.Next(Convert.ToInt32(minRandom), Convert.ToInt32(maxRandom));
 					}
-					amountB = (Decimal)intRandom;
+					amountB = (Decimal)randomAmount;
 				}
-				if (CheckBoxBuyIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxBuyIsEstimate.State == NSCellStateValue.On)
 				{
 					lPPutUp.SwapEntity.IsEstimateLimit = true;
 				}
 				lPPutUp.Slippage = TextFieldBuySlippage.DoubleValue;
-				if (CheckBoxBuyMaxSlippage.State == (NSCellStateValue)1)
+				if (CheckBoxBuyMaxSlippage.State == NSCellStateValue.On)
 				{
 					lPPutUp.Slippage = 100;
 					lPPutUp.SwapEntity.Slippage = 100;
@@ -1756,14 +1755,14 @@ namespace Web3Tool.Win
 				}
 				if (isChainTokenSwap)
 				{
-					lPPutUp.SwapType = 1;
+					lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 					//Path特殊处理
 					lPPutUp.SwapEntity.Path[0] = chainTokenAddress;
 					lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 				}
 				else
 				{
-					lPPutUp.SwapType = 0;
+					lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 					lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
 					lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
 				}
@@ -1803,7 +1802,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadBuy.thread.Abort();
 						lPPutUpEntityArrLock.EnterWriteLock();
@@ -1811,7 +1810,7 @@ namespace Web3Tool.Win
 						{
 							if (entity.IsBuy)
 							{
-								UpdateLPPutUpState(entity.Sequence, 9);
+								UpdateLPPutUpState(entity.Sequence, (int)TransState.UserExit);
 							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
@@ -1833,7 +1832,7 @@ namespace Web3Tool.Win
 						Boolean canSwap = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadBuy.lPBuyPutUpEntityArr)
                         {
-							if (lPPutUp.State == -1)
+							if (lPPutUp.State == (int)TransState.Ready)
 								canSwap = true;
 						}
 						if (!canSwap)
@@ -1852,7 +1851,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadBuy.thread = null;//清空缓存，以便重新加载
 						lPSwapThreadBuy.start();
@@ -1876,7 +1875,7 @@ namespace Web3Tool.Win
 					alert1.AddButton("取消");
 					alert1.AddButton("确认");
 					alert1.InformativeText = lPSwapThreadBuy.lPBuyPutUpEntityArr.Count.ToString() + "笔挂单开始交易？";
-					if (alert1.RunModal() != 1001)
+					if (alert1.RunModal() != (int)NSAlertButtonReturn.Second)
 						return;
 					lPSwapThreadBuy.start();
 				}
@@ -1934,13 +1933,13 @@ namespace Web3Tool.Win
 					}
 				}
 				Int32 gasLimit = 0;
-				if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
+				if (CheckBoxSellIsEstimate.State == NSCellStateValue.On)
 				{
 					gasLimit = TextFieldSellEstimate.IntValue;//加载穿透数量
 				}
 				chainModel.GasPrice = (Decimal)TextFieldSellGasPrice.DoubleValue;
 				DateTime putUpStartTime = DateTime.Now;
-				if (CheckBoxSellNowTime.State != (NSCellStateValue)1)
+				if (CheckBoxSellNowTime.State != NSCellStateValue.On)
 				{
 					String dateStr = TextFieldSellStartTime.StringValue;
 					String format = "yyyy-MM-dd HH:mm:ss";
@@ -1966,7 +1965,7 @@ namespace Web3Tool.Win
 					lPPutUp.Address = accountModel.Address;
 					lPPutUp.Account = new AccountModel();
 					lPPutUp.Account.Address = accountModel.Address;
-					if (CheckBoxSellByAccount.State == (NSCellStateValue)1)
+					if (CheckBoxSellByAccount.State == NSCellStateValue.On)
 					{
 						lPPutUp.StartDealTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 					}
@@ -1975,17 +1974,17 @@ namespace Web3Tool.Win
 						lPPutUp.StartDealTime = putUpStartTime.ToString("yyyy-MM-dd HH:mm:ss");
 						putUpStartTime = putUpStartTime.AddSeconds(putUpTimeInterval);
 					}
-					if (CheckBoxIsSellAll.State == (NSCellStateValue)1)
+					if (CheckBoxIsSellAll.State == NSCellStateValue.On)
 					{
 						lPPutUp.IsAllSell = true;
 						lPPutUp.OrderType = (int)LPOrderType.LPOpenBookSell;
 					}
-					if (CheckBoxSellIsEstimate.State == (NSCellStateValue)1)
+					if (CheckBoxSellIsEstimate.State == NSCellStateValue.On)
 					{
 						lPPutUp.SwapEntity.IsEstimateLimit = true;
 					}
 					lPPutUp.Slippage = TextFieldSellSlippage.DoubleValue;
-					if (CheckBoxSellMaxSlippage.State == (NSCellStateValue)1)
+					if (CheckBoxSellMaxSlippage.State == NSCellStateValue.On)
 					{
 						lPPutUp.Slippage = 100;
 						lPPutUp.SwapEntity.Slippage = 100;
@@ -2002,14 +2001,14 @@ namespace Web3Tool.Win
 					}
 					if (isChainTokenSwap)
 					{
-						lPPutUp.SwapType = 1;
+						lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
 						//特殊处理
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = chainTokenAddress;
 					}
 					else
 					{
-						lPPutUp.SwapType = 0;
+						lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
 					}
@@ -2050,7 +2049,7 @@ namespace Web3Tool.Win
 						alert.AddButton("取消");
 						alert.AddButton("确认");
 						alert.InformativeText = "挂单运行中是否全部取消吗？";
-						if (alert.RunModal() != 1001)
+						if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 							return;
 						lPSwapThreadSell.thread.Abort();//可以注销，供再次利用
 						lPPutUpEntityArrLock.EnterWriteLock();
@@ -2058,7 +2057,7 @@ namespace Web3Tool.Win
 						{
 							if (!entity.IsBuy)
 							{
-								UpdateLPPutUpState(entity.Sequence, 9);
+								UpdateLPPutUpState(entity.Sequence, (int)TransState.UserExit);
 							}
 						}
 						lPPutUpEntityArrLock.ExitWriteLock();
@@ -2079,7 +2078,7 @@ namespace Web3Tool.Win
 						Boolean canSwap = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadSell.lPSellPutUpEntityArr)
                         {
-							if (lPPutUp.State == -1)
+							if (lPPutUp.State == (int)TransState.Ready)
 								canSwap = true;
 						}
 						if (!canSwap)
@@ -2114,7 +2113,7 @@ namespace Web3Tool.Win
 					alert1.AddButton("取消");
 					alert1.AddButton("确认");
 					alert1.InformativeText = lPSwapThreadSell.lPSellPutUpEntityArr.Count.ToString() + "笔挂单开始交易？";
-					if (alert1.RunModal() != 1001)
+					if (alert1.RunModal() != (int)NSAlertButtonReturn.Second)
 						return;
 					lPSwapThreadSell.start();
 				}
@@ -2159,18 +2158,18 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要取消吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
 			//取消
 			lPPutUpEntityArrLock.EnterWriteLock();
-			UpdateLPPutUpState(tagId, 9);
+			UpdateLPPutUpState(sequence, (int)TransState.UserExit);
 			lPPutUpEntityArrLock.ExitWriteLock();
 		}
 
@@ -2180,18 +2179,17 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
-			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchApproveA = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchApproveA.start();
 		}
@@ -2202,18 +2200,17 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSAlert alert = new NSAlert();
 			alert.AlertStyle = NSAlertStyle.Warning;
 			alert.MessageText = "提示";
 			alert.AddButton("取消");
 			alert.AddButton("确认");
 			alert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-			if (alert.RunModal() != 1001)
+			if (alert.RunModal() != (int)NSAlertButtonReturn.Second)
 				return;
-			AccountModel accountModel = new AccountModel();
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchApproveB = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchApproveB.start();
 		}
@@ -2253,10 +2250,9 @@ namespace Web3Tool.Win
 			var alternateTitle = sender.AlternateTitle;
 			if (String.IsNullOrEmpty(alternateTitle))
 				return;
-			Int32 tagId = Convert.ToInt32(alternateTitle);
-			AccountModel accountModel = new AccountModel();
+			Int32 sequence = Convert.ToInt32(alternateTitle);
 			NSMutableArray accountArray = new NSMutableArray();
-			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)tagId - 1).Account);
+			accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)sequence - 1).Account);
 			acquisitionThreadBatchAllowanceA = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
 			acquisitionThreadBatchAllowanceA.start();
 			acquisitionThreadBatchAllowanceB = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);

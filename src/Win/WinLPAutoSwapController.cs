@@ -230,7 +230,6 @@ namespace Web3Tool.Win
                     }
                 }
                 AccountConn.Close();
-                NSIndexSet indexSet = NSIndexSet.FromIndex(0);
             }
             #endregion
         }
@@ -289,8 +288,8 @@ namespace Web3Tool.Win
                 }
                 if(contractBModel.UnitDecimal > 0)
                 {
-                    ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
-                    thread2.start();
+                    ChainAcquisitionThread threadTokenBBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
+                    threadTokenBBalance.start();
                 }
             }
             #endregion
@@ -603,8 +602,8 @@ namespace Web3Tool.Win
                 TextFieldSellGasPrice.DoubleValue = -1;
                 ChainAcquisitionThread thread = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
                 thread.start();
-                ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-                thread2.start();
+                ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+                threadChainBalance.start();
             }
         }
 
@@ -807,7 +806,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1019,7 +1018,7 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "您确定要全部取消删除吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
@@ -1034,7 +1033,7 @@ namespace Web3Tool.Win
             foreach (LPPutUpModel lPPutUp in lPPutUpArray)
             {
                 if(lPPutUp.IsBuy)
-                    UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                    UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
             }
             lPPutUpEntityArrLock.ExitWriteLock();
         }
@@ -1090,7 +1089,7 @@ namespace Web3Tool.Win
             if (lPInfoThread != null)
             {
                 nSAlert.InformativeText = "您确定要停止吗？";
-                if (nSAlert.RunModal() != 1001)
+                if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                 {
                     return;
                 }
@@ -1263,13 +1262,13 @@ namespace Web3Tool.Win
                     }
                     if (isPlatformCurrency)
                     {
-                        lPPutUp.SwapType = 1;
+                        lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
                         lPPutUp.SwapEntity.Path[0] = tokenBAddress;
                         lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
                     }
                     else
                     {
-                        lPPutUp.SwapType = 0;
+                        lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractBModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractAModel.Address;
                     }
@@ -1316,7 +1315,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1325,7 +1324,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadBuy.thread = null;
@@ -1347,7 +1346,7 @@ namespace Web3Tool.Win
                         bool hasState = false;
                         foreach(LPPutUpModel lPPutUp in lPSwapThreadBuy.lPBuyPutUpEntityArr)
                         {
-                            if(lPPutUp.State == -1)
+                            if(lPPutUp.State == (int)TransState.Ready)
                             {
                                 hasState = true;
                                 break;
@@ -1486,13 +1485,13 @@ namespace Web3Tool.Win
                     }
                     if (isPlatformCurrency)
                     {
-                        lPPutUp.SwapType = 1;
+                        lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = tokenBAddress;
                     }
                     else
                     {
-                        lPPutUp.SwapType = 0;
+                        lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
                     }
@@ -1537,7 +1536,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1546,7 +1545,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (!lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadSell.thread = null;
@@ -1568,7 +1567,7 @@ namespace Web3Tool.Win
                         bool hasState = false;
                         foreach (LPPutUpModel lPPutUp in lPSwapThreadSell.lPSellPutUpEntityArr)
                         {
-                            if (lPPutUp.State == -1)
+                            if (lPPutUp.State == (int)TransState.Ready)
                             {
                                 hasState = true;
                                 break;
@@ -1634,7 +1633,7 @@ namespace Web3Tool.Win
                         nSAlert.AddButton("取消");
                         nSAlert.AddButton("确认");
                         nSAlert.InformativeText = "挂单运行中是否全部取消吗？";
-                        if (nSAlert.RunModal() != 1001)
+                        if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
                         {
                             return;
                         }
@@ -1643,7 +1642,7 @@ namespace Web3Tool.Win
                         foreach (LPPutUpModel lPPutUp in lPPutUpArray)
                         {
                             if (!lPPutUp.IsBuy)
-                                UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                                UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
                         }
                         lPPutUpEntityArrLock.ExitWriteLock();
                         lPSwapThreadSell.thread = null;
@@ -1653,7 +1652,7 @@ namespace Web3Tool.Win
             foreach(LPPutUpModel lPPutUp in lPPutUpArray)
             {
                 if (!lPPutUp.IsBuy)
-                    UpdateLPPutUpState(lPPutUp.Sequence, 9);
+                    UpdateLPPutUpState(lPPutUp.Sequence, (int)TransState.UserExit);
             }
         }
         /// <summary>
@@ -1680,8 +1679,8 @@ namespace Web3Tool.Win
                 threadTokenBalance.start();
                 ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
                 threadChainBalance.start();
-                ChainAcquisitionThread thread2 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
-                thread2.start();
+                ChainAcquisitionThread threadTokenBBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractBModel, accountModel.Address);
+                threadTokenBBalance.start();
             }
         }
 
@@ -1705,12 +1704,12 @@ namespace Web3Tool.Win
             nSAlert.AddButton("取消");
             nSAlert.AddButton("确认");
             nSAlert.InformativeText = "您确定要取消吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
             lPPutUpEntityArrLock.EnterWriteLock();
-            UpdateLPPutUpState(index, 9);
+            UpdateLPPutUpState(index, (int)TransState.UserExit);
             lPPutUpEntityArrLock.ExitWriteLock();
         }
         /// <summary>
@@ -1734,11 +1733,10 @@ namespace Web3Tool.Win
             nSAlert.AddButton("确认");
 
             nSAlert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchApproveA = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractAModel, accountArray, contractRouter.Address);
@@ -1765,11 +1763,10 @@ namespace Web3Tool.Win
             nSAlert.AddButton("确认");
 
             nSAlert.InformativeText = "您确定要对Dex路由合约进行授权吗？";
-            if (nSAlert.RunModal() != 1001)
+            if (nSAlert.RunModal() != (int)NSAlertButtonReturn.Second)
             {
                 return;
             }
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchApproveB = new ChainAcquisitionThread(ChainAcquisitionType.Approve, chainModel, chainAcquisitionDelegate, contractBModel, accountArray, contractRouter.Address);
@@ -1824,7 +1821,6 @@ namespace Web3Tool.Win
                 return;
             }
             int index = Convert.ToInt32(strIndex);
-            AccountModel account = new AccountModel();
             NSMutableArray accountArray = new NSMutableArray();
             accountArray.Add(lPPutUpArray.GetItem<LPPutUpModel>((nuint)index-1).Account);
             acquisitionThreadBatchAllowanceA = new ChainAcquisitionThread(ChainAcquisitionType.BatchAllowance,chainModel,chainAcquisitionDelegate,contractAModel,accountArray,contractRouter.Address);
