@@ -30,7 +30,7 @@ namespace Web3Tool.Win
         ChainAcquisitionThread acquisitionThreadBatchTokenBalance;
         ChainAcquisitionThread.ChainAcquisitionDelegate chainAcquisitionDelegate;
         BatchTransferByContractThread.BatchTransferByContractDelegate batchTransferByContractDelegate;
-        WinPasswordAffirmController winLoginController;
+        WinPasswordAffirmController winPasswordAffirmController;
         WinPasswordAffirmController.PasswordAffirmOk passwordAffirmOk;
         NSDecimalNumber transferAmount;
         int transferTotalCount = 0;
@@ -725,8 +725,8 @@ namespace Web3Tool.Win
 
             if (alert2.RunModal() == 1001)
             {
-                winLoginController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
-                winLoginController.ShowWindowSheet(null, Window);
+                winPasswordAffirmController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
+                winPasswordAffirmController.ShowWindowSheet(null, Window);
             }
         }
 

@@ -33,7 +33,7 @@ namespace Web3Tool.Win
         private ChainAcquisitionThread acquisitionThreadBatchChainBalance;
         private ChainAcquisitionThread acquisitionThreadBatchTokenBalance;
         private BatchTransferByContractThread.BatchTransferByContractDelegate batchTransferByContractDelegate;
-        private WinPasswordAffirmController winLoginController;
+        private WinPasswordAffirmController winPasswordAffirmController;
         private WinPasswordAffirmController.PasswordAffirmOk passwordAffirmOk;
         private NSDecimalNumber transferAmount;
         private NSDecimalNumber transferTotalAmount = new NSDecimalNumber(0);
@@ -773,8 +773,8 @@ namespace Web3Tool.Win
             {
                 return;
             }
-            winLoginController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
-            winLoginController.ShowWindowSheet(null, Window);
+            winPasswordAffirmController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
+            winPasswordAffirmController.ShowWindowSheet(null, Window);
         }
 
         /// <summary>
