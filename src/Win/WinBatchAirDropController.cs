@@ -785,7 +785,7 @@ namespace Web3Tool.Win
 			};
 			confirmAlert.AddButton("取消");
 			confirmAlert.AddButton("确认");
-			if (confirmAlert.RunModal() != 1001)
+			if (confirmAlert.RunModal() != (int)NSAlertButtonReturn.Second)
 			{
 				return;
 			}

@@ -723,7 +723,7 @@ namespace Web3Tool.Win
             alert2.AddButton("取消");
             alert2.AddButton("确认");
 
-            if (alert2.RunModal() == 1001)
+            if (alert2.RunModal() == (int)NSAlertButtonReturn.Second)
             {
                 winPasswordAffirmController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
                 winPasswordAffirmController.ShowWindowSheet(null, Window);
