@@ -257,8 +257,8 @@ namespace Web3Tool.Win
                 this.TextFieldGasPrice.StringValue = "-1";
                 airDropTotalCount = 0;
                 TextFieldTotalCount.IntValue = airDropTotalCount;
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-                cat.start();
+                ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 ComboBoxContract.DataSource = new DataSource.ComboBoxDataSource(this.Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
                 //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
@@ -345,15 +345,15 @@ namespace Web3Tool.Win
                 this.TextFieldTokenBalance.StringValue = "-1";
                 this.TextFieldUnitDecimal.IntValue = -1;
 
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
-                cat.start();
+                ChainAcquisitionThread threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
+                threadContractInfo.start();
 
                 //加载代币余额
                 if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
-                    ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
+                    ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
                                                                                 contractModel, accountModel.Address);
-                    cat1.start();
+                    threadTokenBalance.start();
                 }
 
 
@@ -367,12 +367,12 @@ namespace Web3Tool.Win
                 Account = new AccountModel(AccountConn, id);
                 this.TextFieldChainBalance.StringValue = "-1";
 
-				ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-				cat.start();
+				ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+				threadChainBalance.start();
 
 				this.TextFieldTokenBalance.StringValue = "-1";
-				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
-				cat1.start();
+				ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
+				threadTokenBalance.start();
 			}
         }
 
@@ -568,12 +568,12 @@ namespace Web3Tool.Win
                 ChainModel.RpcChange(Conn, chainModel, chain, curRpcChain);
 
                 //GasPrice
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-                cat.start();
+                ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 //主币余额
-                ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-                cat1.start();
+                ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+                threadChainBalance.start();
             }
         }
         #endregion
@@ -846,11 +846,11 @@ namespace Web3Tool.Win
 		[Action("ButtonChainBalanceRefresh_Action:")]
 		void ButtonChainBalanceRefresh_Action(NSButton sender)
 		{
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-			cat.start();
+			ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+			threadGasPrice.start();
 
-			ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-			cat1.start();
+			ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+			threadChainBalance.start();
 		}
 
 		[Action("ButtonExcelImportAddress_Action:")]
@@ -1010,15 +1010,15 @@ namespace Web3Tool.Win
         [Action("ButtonTokenBalanceRefresh_Action:")]
         void ButtonTokenBalanceRefresh_Action(NSButton sender)
         {
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, 
+			ChainAcquisitionThread threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																	contractModel);
-			cat.start();
+			threadContractInfo.start();
 
 			if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
 			{
-				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
+				ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																		 contractModel, accountModel.Address);
-				cat1.start();
+				threadTokenBalance.start();
 			}
 
         }
@@ -1088,12 +1088,12 @@ namespace Web3Tool.Win
 					break;
 				}
 			}
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.BatchChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, array);
-			cat.start();
+			ChainAcquisitionThread threadBatchChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.BatchChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, array);
+			threadBatchChainBalance.start();
 
-			ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.BatchTokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
+			ChainAcquisitionThread threadBatchTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.BatchTokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																	 contractModel, array);
-			cat1.start();
+			threadBatchTokenBalance.start();
 		}
 
 		[Action("TableButtonTransHashToExplorer_Action:")]
