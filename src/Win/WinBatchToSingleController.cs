@@ -252,8 +252,8 @@ namespace Web3Tool.Win
                 transferTotalCount = 0;
                 TextFieldTransferTotalCount.IntValue = transferTotalCount;
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-                asynchDelegate.start();
+                var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 ComboBoxContract.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
@@ -345,8 +345,8 @@ namespace Web3Tool.Win
                 TextFieldTokenBalance.StringValue = "-1";
                 TextFieldUnitDecimal.IntValue = -1;
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
-                asynchDelegate.start();
+                var threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
+                threadContractInfo.start();
 
                 if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
@@ -513,8 +513,8 @@ namespace Web3Tool.Win
                 chainModel.RpcUrl = chain.RpcUrl;
                 ChainModel.RpcChange(Conn, chainModel, chain, curRpcChain);
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-                asynchDelegate.start();
+                var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+                threadGasPrice.start();
                 var threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, accountModel.Address);
                 threadChainBalance.start();
             }
@@ -734,16 +734,16 @@ namespace Web3Tool.Win
         [Action("ButtonContractRefresh_Action:")]
         void ButtonContractRefresh_Action(NSButton sender)
         {
-            var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
-            asynchDelegate.start();
+            var threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
+            threadContractInfo.start();
 
         }
 
         [Action("ButtonGasRefresh_Action:")]
         void ButtonGasRefresh_Action(NSButton sender)
         {
-            var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-            asynchDelegate.start();
+            var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+            threadGasPrice.start();
         }
 
         [Action("ButtonRpcMore_Action:")]
