@@ -318,16 +318,16 @@ namespace Web3Tool.Win
 					cmd.Parameters.AddWithValue("@COL1", chainModel.NetworkId);
                     using (SqliteDataReader rdr = cmd.ExecuteReader())
                     {
-                        int intx = 1;
+                        int sequence = 1;
                         while (rdr.Read())
                         {
-                            AccountModel accountModel1 = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(),
+                            AccountModel account = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(),
                                                                         rdr["Address"].ToString(), rdr["PrivateKey"].ToString(),
                                                                        rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
-                                                                        accountModel1.Sequence = intx;
-                                                                        accountModel1.TransferAmount = airDropAmount;
-                            intx++;
-                            AddAccount(accountModel1);
+                                                                        account.Sequence = sequence;
+                                                                        account.TransferAmount = airDropAmount;
+                            sequence++;
+                            AddAccount(account);
                         }
 					}
                 }
@@ -586,19 +586,19 @@ namespace Web3Tool.Win
                 return;
             }
 
-            ChainResultModel userInfoAES = AESHelper.AesDecrypt(accountModel.PrivateKey,(CoreFunType.userInfoEntity).Password);
+            ChainResultModel decode = AESHelper.AesDecrypt(accountModel.PrivateKey,CoreFunType.userInfoEntity.Password);
 
             NSAlert alert = new NSAlert { AlertStyle = NSAlertStyle.Informational, InformativeText = "提示" };
             alert.AddButton("OK");
 
-            if (userInfoAES.State != 1)
+            if (decode.State != 1)
             {
-                alert.MessageText = userInfoAES.ErrorMessage;
+                alert.MessageText = decode.ErrorMessage;
                 alert.RunModal();
                 return;
             }
 
-            accountModel.PrivateKeyDecode = userInfoAES.StrValue;
+            accountModel.PrivateKeyDecode = decode.StrValue;
 
             foreach (AccountModel accountModel in accountArray)
             {
@@ -1077,13 +1077,13 @@ namespace Web3Tool.Win
 			AccountModel accountModel = new AccountModel();
 			accountModel.Address = address;
 			NSMutableArray array = new NSMutableArray();
-			foreach (AccountModel accountModel1 in accountArray)
+			foreach (AccountModel model in accountArray)
 			{
-				if (accountModel.Address == accountModel1.Address)
+				if (accountModel.Address == model.Address)
 				{
-					accountModel.Id = accountModel1.Id;
-					accountModel.Sequence = accountModel1.Sequence;
-					accountModel.NetworkId = accountModel1.NetworkId;
+					accountModel.Id = model.Id;
+					accountModel.Sequence = model.Sequence;
+					accountModel.NetworkId = model.NetworkId;
 					array.Add(accountModel);
 					break;
 				}
@@ -1099,15 +1099,15 @@ namespace Web3Tool.Win
 		[Action("TableButtonTransHashToExplorer_Action:")]
 		void TableButtonTransHashToExplorer_Action(NSButton sender)
 		{
-			String hashUrl = sender.AlternateTitle;
+			String transHash = sender.AlternateTitle;
 			NSAlert alert = new NSAlert { AlertStyle = NSAlertStyle.Informational, InformativeText = "提示" };
 			alert.AddButton("OK");
-			if (!String.IsNullOrEmpty(hashUrl))
+			if (!String.IsNullOrEmpty(transHash))
 			{
 				String networkExplorer = chainModel.ChainExplorer;
 				if (!String.IsNullOrEmpty(networkExplorer))
 				{
-					networkExplorer = networkExplorer + "/tx/" + hashUrl;
+					networkExplorer = networkExplorer + "/tx/" + transHash;
 					System.Diagnostics.Process.Start(networkExplorer);
 				}
 				else
