@@ -975,9 +975,8 @@ namespace Web3Tool.Win
                     return;
                 }
 
-                NSCellStateValue r1 = CheckBoxRandomIsDecimal.State;
                 Boolean isDecimal = false;
-                if (r1 == NSCellStateValue.On)
+                if (CheckBoxRandomIsDecimal.State == NSCellStateValue.On)
                     isDecimal = true;
 
                 randomAmount(minimum, maximum, isDecimal);
