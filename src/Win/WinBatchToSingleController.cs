@@ -243,9 +243,9 @@ namespace Web3Tool.Win
             if (id != "")
             {
                 Chain = new ChainModel(Conn, id);
-                Web3Tool.DataModel.ContractModel contractModel = Web3Tool.FunClass.CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
-                multiContract.Address = contractModel.Address;
-                multiContract.Type = contractModel.Type;
+                Web3Tool.DataModel.ContractModel multiSendContract = Web3Tool.FunClass.CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
+                multiContract.Address = multiSendContract.Address;
+                multiContract.Type = multiSendContract.Type;
 
                 TextFieldGasPrice.StringValue = "-1";
 
@@ -321,11 +321,11 @@ namespace Web3Tool.Win
                         int seq = 1;
                         while (rdr.Read())
                         {
-                            AccountModel accountModel = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(), rdr["Address"].ToString(), rdr["PrivateKey"].ToString(), rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
-                            accountModel.Sequence = seq;
-                            accountModel.TransferAmount = transferAmount;
+                            AccountModel account = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(), rdr["Address"].ToString(), rdr["PrivateKey"].ToString(), rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
+                            account.Sequence = seq;
+                            account.TransferAmount = transferAmount;
                             seq++;
-                            AddAccount(accountModel);
+                            AddAccount(account);
                         }
                     }
                 }
