@@ -445,9 +445,9 @@ namespace Web3Tool.UIThread
                                         chainResult.Id = fromAccount.Id;
                                         batchTransferByContractDelegate(BatchTransferType.BatchToSingle, chainResult);
 
-                                        decimal ethv1 = chainResult.DecimalValue;
+                                        decimal ethBalance = chainResult.DecimalValue;
 
-                                        if (ethv1 == 0)
+                                        if (ethBalance == 0)
                                         {
                                             chainResult.Id = fromAccount.Id;
                                             chainResult.BidType = 0;
@@ -455,7 +455,7 @@ namespace Web3Tool.UIThread
                                             batchTransferByContractDelegate(BatchTransferType.BatchToSingle, chainResult);
                                             continue;
                                         }
-                                        else if (ethv1 < 0)
+                                        else if (ethBalance < 0)
                                         {
                                             chainResult.Id = fromAccount.Id;
                                             chainResult.BidType = 0;
@@ -466,10 +466,10 @@ namespace Web3Tool.UIThread
 
                                         if (!isBacthNft)
                                         {
-                                            amounts[0] = EthWeb3Fun.getWei(ethv1 / 100, contractModel.UnitDecimal);
+                                            amounts[0] = EthWeb3Fun.getWei(ethBalance / 100, contractModel.UnitDecimal);
                                         }
                                         BigInteger estimateGas = 0;
-                                        decimal ethValue = ethv1;
+                                        decimal ethValue = ethBalance;
                                         chainResult.SetBidType(ChainAcquisitionType.EstimateSendEth);
                                         batchTransferByContractDelegate(BatchTransferType.BatchToSingle, chainResult);
                                         if (!string.IsNullOrEmpty(multiContract.Address))
@@ -533,8 +533,8 @@ namespace Web3Tool.UIThread
                                         if (isAllAmountBatchToSingle)
                                         {
                                             Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                            toAccountTmp.Amount = ethv1 - gasMinEth - txFee;
-                                            fromAccount.Amount = ethv1 - gasMinEth;
+                                            toAccountTmp.Amount = ethBalance - gasMinEth - txFee;
+                                            fromAccount.Amount = ethBalance - gasMinEth;
                                             if (!String.IsNullOrEmpty(multiContract.Address))
                                             {
                                                 if (toAccountTmp.Amount <= 0)
@@ -569,7 +569,7 @@ namespace Web3Tool.UIThread
                                         }
                                         else
                                         {
-                                            if (ethv1 < fromAccount.Amount)
+                                            if (ethBalance < fromAccount.Amount)
                                             {
                                                 chainResult.Id = fromAccount.Id;
                                                 chainResult.BidType = 0;
@@ -580,7 +580,7 @@ namespace Web3Tool.UIThread
 
                                             decimal feeTotal = gasMinEth + txFee;
 
-                                            if ((ethv1 - fromAccount.Amount) > (feeTotal))
+                                            if ((ethBalance - fromAccount.Amount) > (feeTotal))
                                             {
                                                 toAccountTmp.Amount = fromAccount.Amount;
                                                 fromAccount.Amount = fromAccount.Amount + txFee;
@@ -596,7 +596,7 @@ namespace Web3Tool.UIThread
                                             }
                                         }
 
-                                        if (ethv1 < batchToSingleLimit)
+                                        if (ethBalance < batchToSingleLimit)
                                         {
                                             chainResult.Id = fromAccount.Id;
                                             chainResult.BidType = 0;
