@@ -518,7 +518,7 @@ namespace Web3Tool.UIThread
                                         {
                                             estimateGas = batchToSingleEstimateGas;
                                         }
-                                        decimal gasmax = Web3.Convert.FromWei(new BigInteger((decimal)chainModel.GasPrice * (decimal)1000000000), Nethereum.Util.UnitConversion.EthUnit.Ether);
+                                        decimal gasmax = Web3.Convert.FromWei(new BigInteger(chainModel.GasPrice * 1000000000), Nethereum.Util.UnitConversion.EthUnit.Ether);
 
                                         //需要预留的手续费计算
                                         decimal gasMinEth = (decimal)estimateGas * gasmax /
