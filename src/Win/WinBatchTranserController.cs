@@ -241,9 +241,9 @@ namespace Web3Tool.Win
                 TextFieldTransferTotalAmount.StringValue = transferTotalAmount.StringValue;
                 TextFieldTransferTotalCount.StringValue = transferTotalCount.ToString();
                 Chain = new ChainModel(Conn, id);
-                ContractModel m = CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
-                multiContract.Address = m.Address;
-                multiContract.Type = m.Type;
+                ContractModel multiSendContract = CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
+                multiContract.Address = multiSendContract.Address;
+                multiContract.Type = multiSendContract.Type;
 
                 TextFieldGasPrice.StringValue = "-1";
                 transferTotalCount = 0;
