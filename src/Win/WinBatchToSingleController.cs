@@ -749,8 +749,8 @@ namespace Web3Tool.Win
         [Action("ButtonRpcMore_Action:")]
         void ButtonRpcMore_Action(NSButton sender)
         {
-            var window = new WinMoreRpcController(Conn, chainModel, this.winMoreRpcDelegate);
-            window.ShowSheet(Window);
+            var winMoreRpc = new WinMoreRpcController(Conn, chainModel, this.winMoreRpcDelegate);
+            winMoreRpc.ShowSheet(Window);
         }
 
         //全选
