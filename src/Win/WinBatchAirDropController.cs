@@ -257,8 +257,8 @@ namespace Web3Tool.Win
                 this.TextFieldGasPrice.StringValue = "-1";
                 airDropTotalCount = 0;
                 TextFieldTotalCount.IntValue = airDropTotalCount;
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-                cat.start();
+                ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 ComboBoxContract.DataSource = new DataSource.ComboBoxDataSource(this.Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
                 //下拉框动作只在第一次加载链时注册, 切换链时不再重复注册
@@ -318,16 +318,16 @@ namespace Web3Tool.Win
 					cmd.Parameters.AddWithValue("@COL1", chainModel.NetworkId);
                     using (SqliteDataReader rdr = cmd.ExecuteReader())
                     {
-                        int intx = 1;
+                        int sequence = 1;
                         while (rdr.Read())
                         {
-                            AccountModel accountModel1 = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(),
+                            AccountModel account = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(),
                                                                         rdr["Address"].ToString(), rdr["PrivateKey"].ToString(),
                                                                        rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
-                                                                        accountModel1.Sequence = intx;
-                                                                        accountModel1.TransferAmount = airDropAmount;
-                            intx++;
-                            AddAccount(accountModel1);
+                                                                        account.Sequence = sequence;
+                                                                        account.TransferAmount = airDropAmount;
+                            sequence++;
+                            AddAccount(account);
                         }
 					}
                 }
@@ -345,15 +345,15 @@ namespace Web3Tool.Win
                 this.TextFieldTokenBalance.StringValue = "-1";
                 this.TextFieldUnitDecimal.IntValue = -1;
 
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
-                cat.start();
+                ChainAcquisitionThread threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel);
+                threadContractInfo.start();
 
                 //加载代币余额
                 if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
-                    ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
+                    ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate,
                                                                                 contractModel, accountModel.Address);
-                    cat1.start();
+                    threadTokenBalance.start();
                 }
 
 
@@ -367,12 +367,12 @@ namespace Web3Tool.Win
                 Account = new AccountModel(AccountConn, id);
                 this.TextFieldChainBalance.StringValue = "-1";
 
-				ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-				cat.start();
+				ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+				threadChainBalance.start();
 
 				this.TextFieldTokenBalance.StringValue = "-1";
-				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
-				cat1.start();
+				ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, contractModel, accountModel.Address);
+				threadTokenBalance.start();
 			}
         }
 
@@ -568,12 +568,12 @@ namespace Web3Tool.Win
                 ChainModel.RpcChange(Conn, chainModel, chain, curRpcChain);
 
                 //GasPrice
-                ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-                cat.start();
+                ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 //主币余额
-                ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-                cat1.start();
+                ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+                threadChainBalance.start();
             }
         }
         #endregion
@@ -586,19 +586,19 @@ namespace Web3Tool.Win
                 return;
             }
 
-            ChainResultModel userInfoAES = AESHelper.AesDecrypt(accountModel.PrivateKey,(CoreFunType.userInfoEntity).Password);
+            ChainResultModel decode = AESHelper.AesDecrypt(accountModel.PrivateKey,CoreFunType.userInfoEntity.Password);
 
             NSAlert alert = new NSAlert { AlertStyle = NSAlertStyle.Informational, InformativeText = "提示" };
             alert.AddButton("OK");
 
-            if (userInfoAES.State != 1)
+            if (decode.State != 1)
             {
-                alert.MessageText = userInfoAES.ErrorMessage;
+                alert.MessageText = decode.ErrorMessage;
                 alert.RunModal();
                 return;
             }
 
-            accountModel.PrivateKeyDecode = userInfoAES.StrValue;
+            accountModel.PrivateKeyDecode = decode.StrValue;
 
             foreach (AccountModel accountModel in accountArray)
             {
@@ -785,7 +785,7 @@ namespace Web3Tool.Win
 			};
 			confirmAlert.AddButton("取消");
 			confirmAlert.AddButton("确认");
-			if (confirmAlert.RunModal() != 1001)
+			if (confirmAlert.RunModal() != (int)NSAlertButtonReturn.Second)
 			{
 				return;
 			}
@@ -846,11 +846,11 @@ namespace Web3Tool.Win
 		[Action("ButtonChainBalanceRefresh_Action:")]
 		void ButtonChainBalanceRefresh_Action(NSButton sender)
 		{
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
-			cat.start();
+			ChainAcquisitionThread threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, chainModel.RpcUrl, chainAcquisitionDelegate);
+			threadGasPrice.start();
 
-			ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
-			cat1.start();
+			ChainAcquisitionThread threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, accountModel.Address);
+			threadChainBalance.start();
 		}
 
 		[Action("ButtonExcelImportAddress_Action:")]
@@ -975,9 +975,8 @@ namespace Web3Tool.Win
                     return;
                 }
 
-                NSCellStateValue r1 = CheckBoxRandomIsDecimal.State;
                 Boolean isDecimal = false;
-                if (r1 == NSCellStateValue.On)
+                if (CheckBoxRandomIsDecimal.State == NSCellStateValue.On)
                     isDecimal = true;
 
                 randomAmount(minimum, maximum, isDecimal);
@@ -1010,15 +1009,15 @@ namespace Web3Tool.Win
         [Action("ButtonTokenBalanceRefresh_Action:")]
         void ButtonTokenBalanceRefresh_Action(NSButton sender)
         {
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, 
+			ChainAcquisitionThread threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																	contractModel);
-			cat.start();
+			threadContractInfo.start();
 
 			if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
 			{
-				ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
+				ChainAcquisitionThread threadTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.TokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																		 contractModel, accountModel.Address);
-				cat1.start();
+				threadTokenBalance.start();
 			}
 
         }
@@ -1077,37 +1076,37 @@ namespace Web3Tool.Win
 			AccountModel accountModel = new AccountModel();
 			accountModel.Address = address;
 			NSMutableArray array = new NSMutableArray();
-			foreach (AccountModel accountModel1 in accountArray)
+			foreach (AccountModel model in accountArray)
 			{
-				if (accountModel.Address == accountModel1.Address)
+				if (accountModel.Address == model.Address)
 				{
-					accountModel.Id = accountModel1.Id;
-					accountModel.Sequence = accountModel1.Sequence;
-					accountModel.NetworkId = accountModel1.NetworkId;
+					accountModel.Id = model.Id;
+					accountModel.Sequence = model.Sequence;
+					accountModel.NetworkId = model.NetworkId;
 					array.Add(accountModel);
 					break;
 				}
 			}
-			ChainAcquisitionThread cat = new ChainAcquisitionThread(ChainAcquisitionType.BatchChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, array);
-			cat.start();
+			ChainAcquisitionThread threadBatchChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.BatchChainBalance, chainModel.RpcUrl, chainAcquisitionDelegate, array);
+			threadBatchChainBalance.start();
 
-			ChainAcquisitionThread cat1 = new ChainAcquisitionThread(ChainAcquisitionType.BatchTokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
+			ChainAcquisitionThread threadBatchTokenBalance = new ChainAcquisitionThread(ChainAcquisitionType.BatchTokenBalance, chainModel.RpcUrl, chainAcquisitionDelegate, 
 																	 contractModel, array);
-			cat1.start();
+			threadBatchTokenBalance.start();
 		}
 
 		[Action("TableButtonTransHashToExplorer_Action:")]
 		void TableButtonTransHashToExplorer_Action(NSButton sender)
 		{
-			String hashUrl = sender.AlternateTitle;
+			String transHash = sender.AlternateTitle;
 			NSAlert alert = new NSAlert { AlertStyle = NSAlertStyle.Informational, InformativeText = "提示" };
 			alert.AddButton("OK");
-			if (!String.IsNullOrEmpty(hashUrl))
+			if (!String.IsNullOrEmpty(transHash))
 			{
 				String networkExplorer = chainModel.ChainExplorer;
 				if (!String.IsNullOrEmpty(networkExplorer))
 				{
-					networkExplorer = networkExplorer + "/tx/" + hashUrl;
+					networkExplorer = networkExplorer + "/tx/" + transHash;
 					System.Diagnostics.Process.Start(networkExplorer);
 				}
 				else

@@ -30,7 +30,7 @@ namespace Web3Tool.Win
         ChainAcquisitionThread acquisitionThreadBatchTokenBalance;
         ChainAcquisitionThread.ChainAcquisitionDelegate chainAcquisitionDelegate;
         BatchTransferByContractThread.BatchTransferByContractDelegate batchTransferByContractDelegate;
-        WinPasswordAffirmController winLoginController;
+        WinPasswordAffirmController winPasswordAffirmController;
         WinPasswordAffirmController.PasswordAffirmOk passwordAffirmOk;
         NSDecimalNumber transferAmount;
         int transferTotalCount = 0;
@@ -243,17 +243,17 @@ namespace Web3Tool.Win
             if (id != "")
             {
                 Chain = new ChainModel(Conn, id);
-                Web3Tool.DataModel.ContractModel contractModel = Web3Tool.FunClass.CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
-                multiContract.Address = contractModel.Address;
-                multiContract.Type = contractModel.Type;
+                Web3Tool.DataModel.ContractModel multiSendContract = Web3Tool.FunClass.CoreFunUtils.GetMultiSendAddress(chainModel.NetworkId);
+                multiContract.Address = multiSendContract.Address;
+                multiContract.Type = multiSendContract.Type;
 
                 TextFieldGasPrice.StringValue = "-1";
 
                 transferTotalCount = 0;
                 TextFieldTransferTotalCount.IntValue = transferTotalCount;
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-                asynchDelegate.start();
+                var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+                threadGasPrice.start();
 
                 ComboBoxContract.DataSource = new Web3Tool.DataSource.ComboBoxDataSource(Conn, "Contract", "Id", "Name", "NetworkId", Chain.NetworkId.ToString());
 
@@ -321,11 +321,11 @@ namespace Web3Tool.Win
                         int seq = 1;
                         while (rdr.Read())
                         {
-                            AccountModel accountModel = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(), rdr["Address"].ToString(), rdr["PrivateKey"].ToString(), rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
-                            accountModel.Sequence = seq;
-                            accountModel.TransferAmount = transferAmount;
+                            AccountModel account = new AccountModel(rdr["Id"].ToString(), rdr["Name"].ToString(), rdr["Address"].ToString(), rdr["PrivateKey"].ToString(), rdr["Remark"].ToString(), rdr["CreateTime"].ToString());
+                            account.Sequence = seq;
+                            account.TransferAmount = transferAmount;
                             seq++;
-                            AddAccount(accountModel);
+                            AddAccount(account);
                         }
                     }
                 }
@@ -345,8 +345,8 @@ namespace Web3Tool.Win
                 TextFieldTokenBalance.StringValue = "-1";
                 TextFieldUnitDecimal.IntValue = -1;
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
-                asynchDelegate.start();
+                var threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
+                threadContractInfo.start();
 
                 if (accountModel != null && !String.IsNullOrEmpty(accountModel.Address))
                 {
@@ -513,8 +513,8 @@ namespace Web3Tool.Win
                 chainModel.RpcUrl = chain.RpcUrl;
                 ChainModel.RpcChange(Conn, chainModel, chain, curRpcChain);
 
-                var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-                asynchDelegate.start();
+                var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+                threadGasPrice.start();
                 var threadChainBalance = new ChainAcquisitionThread(ChainAcquisitionType.ChainBalance, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, accountModel.Address);
                 threadChainBalance.start();
             }
@@ -723,10 +723,10 @@ namespace Web3Tool.Win
             alert2.AddButton("取消");
             alert2.AddButton("确认");
 
-            if (alert2.RunModal() == 1001)
+            if (alert2.RunModal() == (int)NSAlertButtonReturn.Second)
             {
-                winLoginController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
-                winLoginController.ShowWindowSheet(null, Window);
+                winPasswordAffirmController = new WinPasswordAffirmController(passwordAffirmOk, AffirmOperType.TransferFrom);
+                winPasswordAffirmController.ShowWindowSheet(null, Window);
             }
         }
 
@@ -734,23 +734,23 @@ namespace Web3Tool.Win
         [Action("ButtonContractRefresh_Action:")]
         void ButtonContractRefresh_Action(NSButton sender)
         {
-            var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
-            asynchDelegate.start();
+            var threadContractInfo = new ChainAcquisitionThread(ChainAcquisitionType.ContractErc20Info, this.chainModel.RpcUrl, this.chainAcquisitionDelegate, this.contractModel);
+            threadContractInfo.start();
 
         }
 
         [Action("ButtonGasRefresh_Action:")]
         void ButtonGasRefresh_Action(NSButton sender)
         {
-            var asynchDelegate = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
-            asynchDelegate.start();
+            var threadGasPrice = new ChainAcquisitionThread(ChainAcquisitionType.GasPrice, this.chainModel.RpcUrl, this.chainAcquisitionDelegate);
+            threadGasPrice.start();
         }
 
         [Action("ButtonRpcMore_Action:")]
         void ButtonRpcMore_Action(NSButton sender)
         {
-            var window = new WinMoreRpcController(Conn, chainModel, this.winMoreRpcDelegate);
-            window.ShowSheet(Window);
+            var winMoreRpc = new WinMoreRpcController(Conn, chainModel, this.winMoreRpcDelegate);
+            winMoreRpc.ShowSheet(Window);
         }
 
         //全选
