@@ -2001,14 +2001,14 @@ namespace Web3Tool.Win
 					}
 					if (isChainTokenSwap)
 					{
-						lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
+						lPPutUp.SwapType = 1;
 						//特殊处理
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = chainTokenAddress;
 					}
 					else
 					{
-						lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
+						lPPutUp.SwapType = 0;
 						lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
 						lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
 					}

@@ -1485,13 +1485,13 @@ namespace Web3Tool.Win
                     }
                     if (isPlatformCurrency)
                     {
-                        lPPutUp.SwapType = CoreFunType.swapExactEthForTokens;
+                        lPPutUp.SwapType = 1;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = tokenBAddress;
                     }
                     else
                     {
-                        lPPutUp.SwapType = CoreFunType.swapExactTokensForTokens;
+                        lPPutUp.SwapType = 0;
                         lPPutUp.SwapEntity.Path[0] = contractAModel.Address;
                         lPPutUp.SwapEntity.Path[1] = contractBModel.Address;
                     }
