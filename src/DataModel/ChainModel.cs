@@ -284,23 +284,23 @@ namespace Web3Tool.DataModel
         }
 
         [Export("addObject:")]
-        public void AddPerson(ChainModel person)
+        public void AddChain(ChainModel chain)
         {
             WillChangeValue("chainModelArray");
-            chainArray.Add(person);
+            chainArray.Add(chain);
             DidChangeValue("chainModelArray");
         }
 
         [Export("insertObject:inChainModelArrayAtIndex:")]
-        public void InsertPerson(ChainModel person, nint index)
+        public void InsertChain(ChainModel chain, nint index)
         {
             WillChangeValue("chainModelArray");
-            chainArray.Insert(person, index);
+            chainArray.Insert(chain, index);
             DidChangeValue("chainModelArray");
         }
 
         [Export("removeObjectFromChainModelArrayAtIndex:")]
-        public void RemovePerson(nint index)
+        public void RemoveChainAt(nint index)
         {
             WillChangeValue("chainModelArray");
             chainArray.RemoveObject(index);
@@ -308,7 +308,7 @@ namespace Web3Tool.DataModel
         }
 
         [Export("setChainModelArray:")]
-        public void SetPeople(NSMutableArray array)
+        public void SetChainArray(NSMutableArray array)
         {
             WillChangeValue("chainModelArray");
             chainArray = array;
